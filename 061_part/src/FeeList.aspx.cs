@@ -1,0 +1,32 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+
+public partial class Phone_ProjectFee_EvroDex_FeeList : System.Web.UI.Page
+{
+    protected string strOpenID = string.Empty;
+    protected string strFtablename = string.Empty;
+    protected string strStudentName = string.Empty;
+    protected string strSex = string.Empty;
+
+    protected string strStID = string.Empty;
+    protected string strClass = string.Empty;
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        strOpenID = Request.QueryString["oi"];
+        strFtablename = new DAL().GetFieldByWhere("user_id", "w_user", "open_id", strOpenID);
+        System.Data.DataSet myds = new DAL().GetFieldByWhereDs("FCARDNO,MC,fsex,fcity", "VIEW_SCHOOLwx_STUQUERY", "Ftablename", strFtablename);
+        if (myds != null && myds.Tables[0].Rows.Count > 0)
+        {
+            strStID = myds.Tables[0].Rows[0]["FCARDNO"].ToString();
+            strStudentName = myds.Tables[0].Rows[0]["MC"].ToString();
+            strSex = myds.Tables[0].Rows[0]["fsex"].ToString();
+            strClass = myds.Tables[0].Rows[0]["fcity"].ToString();
+        }
+        else
+        {
+            CCLog.Error("未找到此信息");
+        }
+    }
+}
