@@ -65,7 +65,7 @@ namespace OrderApi
                         string appKey = ConfigHelper.GetValue("appKey");
                         int id = tuple.Item2;
 
-                        Dictionary<string, string> dPostData = UtilHelper.GetPostData(appKey, id);
+                        Newtonsoft.Json.Linq.JObject dPostData = UtilHelper.GetPostData(appKey, id);
                         Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(
                             UtilHelper.GetPostStr(url, UtilHelper.ToJson(dPostData))
                             );
@@ -191,7 +191,7 @@ namespace OrderApi
                                         string appKey = ConfigHelper.GetValue("appKey");
                                         int id = tuple.Item2;
 
-                                        Dictionary<string, string> dPostData = UtilHelper.GetPostData(appKey, id);
+                                        Newtonsoft.Json.Linq.JObject dPostData = UtilHelper.GetPostData(appKey, id);
                                         Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(
                                             UtilHelper.GetPostStr(url, UtilHelper.ToJson(dPostData))
                                             );

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using CalbeZo.GalleNixCore;
-using BouncyCastle;
 using Newtonsoft.Json;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Security;

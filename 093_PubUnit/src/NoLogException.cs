@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// 业务异常：调用方按提示处理
+/// </summary>
+public class NoLogException : Exception
+{
+    public NoLogException(string message) : base(message)
+    {
+    }
+}
