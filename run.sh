@@ -37,6 +37,19 @@ SQL
 
 build() {
     dotnet build Web.csproj -nologo -v q
+    dotnet build stubs/Hosts/Hosts.csproj -nologo -v q
+}
+
+start_hosts() {
+    mkdir -p "$RUN"
+    mono stubs/Hosts/bin/Debug/net48/Hosts.exe "$ROOT/stubs/keys" > "$RUN/hosts.log" 2>&1 &
+    echo $! > "$RUN/hosts.pid"
+    for _ in $(seq 1 30); do
+        curl -s -o /dev/null http://127.0.0.1:8081/ && return 0
+        sleep 1
+    done
+    echo "the stand-in hosts did not start; see $RUN/hosts.log" >&2
+    return 1
 }
 
 start_site() {
@@ -77,8 +90,10 @@ CONF
 
 stop_all() {
     [ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop 2>/dev/null || true
-    [ -f "$RUN/fastcgi.pid" ] && kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null || true
-    rm -f "$RUN/nginx.pid" "$RUN/fastcgi.pid"
+    for p in fastcgi hosts; do
+        [ -f "$RUN/$p.pid" ] && kill "$(cat "$RUN/$p.pid")" 2>/dev/null || true
+    done
+    rm -f "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/hosts.pid"
 }
 
 case "${1:-}" in
@@ -88,6 +103,7 @@ case "${1:-}" in
         trap stop_all EXIT
         start_database
         build
+        start_hosts
         start_site
         if [ "$1" = test ]; then
             dotnet test tests/Tests.csproj -nologo
