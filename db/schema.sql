@@ -26,15 +26,98 @@ create table w_user_query (
     open_id varchar(128)
 );
 
--- Students; FTABLENAME is the registration number, FTYPE '预报名' marks a pre-registration.
+-- ===== Shared by the student, payment and notification pages =====
+
+-- Students; FTABLENAME is the registration number, MC the name, FCITY the class, FTYPE '预报名' marks a
+-- pre-registration, FDELETE the fast-pay state.
 create table TALVEBEX_CUST_STU (
     FTABLENAME varchar(64) primary key,
     MC varchar(64),
-    FTYPE varchar(16)
+    FTYPE varchar(16),
+    FCARDNO varchar(64),
+    FSEX varchar(8),
+    FCITY varchar(64),
+    FSTUMC varchar(64),
+    FAREABANK varchar(64),
+    FMEMO varchar(256),
+    QUERUCARDNO varchar(64),
+    school_id varchar(64),
+    FDELETE varchar(8),
+    ORGNUM varchar(64),
+    FFREEITEM9 varchar(64),
+    FFREEITEM10 varchar(64),
+    FFREEITEM11 varchar(64),
+    FFREEITEM21 varchar(64),
+    FFREEITEM31 varchar(64),
+    FFREEITEM61 varchar(64)
 );
 
 -- Purges the pre-registration students; dataState 0 is success.
 create function bs_sp_delPreRegStuData() returns table (dataState int) language sql as $$
     delete from TALVEBEX_CUST_STU where FTYPE = '预报名';
     select 0;
+$$;
+
+-- The students as the WeChat pages query them.
+create view VIEW_SCHOOLwx_STUQUERY as
+    select FTABLENAME, FCARDNO, MC, FSEX, FCITY, FSTUMC, FAREABANK, FMEMO, QUERUCARDNO, school_id
+    from TALVEBEX_CUST_STU;
+
+-- System parameters; SOFTUSEDW is the school's name.
+create table PRP_SYS_PARA (
+    SOFTUSEDW varchar(128)
+);
+
+-- Fee orders and their receipts. An order placed online (CREATE_BY '网络') waits with FCHECKERID '待支付' until
+-- a bank's notice or a poll marks it paid: FCHECKERID cleared, REZF_LSH the bank's serial. FPIAOHAO holds the
+-- e-invoice number. MARKETBH is the order number the banks see, ITEMBH the student's registration number.
+create table SCHOOL_SKFREE (
+    ID serial primary key,
+    MARKETBH varchar(64),
+    MARKETID varchar(32),
+    ITEMBH varchar(64),
+    ITEMMC varchar(64),
+    FDEBITTOTAL numeric(12, 2),
+    FDATE timestamp default localtimestamp,
+    FMEMO varchar(256),
+    CREATE_BY varchar(16) default '网络',
+    FCHECKERID varchar(32) default '待支付',
+    REZF_LSH varchar(64),
+    FPIAOHAO varchar(128)
+);
+
+-- Bank serials of paid orders that could not be marked paid.
+create table w_order_query (
+    id serial primary key,
+    orderId varchar(64),
+    wxOrderId varchar(64),
+    totalFee varchar(32),
+    CreateTime timestamp
+);
+
+-- Marks an order paid: message 1 and the receipt id when it was waiting, else message 0 and billid 0.
+create function SP_PostData_wxSCHOOL_SKFREEsucciD(p_order varchar, p_lsh varchar)
+returns table (message int, billid int, STUID varchar, open_id varchar) language sql as $$
+    with paid as (
+        update SCHOOL_SKFREE set FCHECKERID = null, REZF_LSH = p_lsh
+        where MARKETBH = p_order and coalesce(FCHECKERID, '') <> ''
+        returning ID, ITEMBH
+    )
+    select 1, paid.ID, paid.ITEMBH, (select u.open_id from w_user u where u.user_id = paid.ITEMBH limit 1) from paid
+    union all
+    select 0, 0, '', '' where not exists (select 1 from paid);
+$$;
+
+-- The same for the order polls.
+create function SP_PostData_wxSCHOOL_SKFREEsucciD_repair(p_order varchar, p_lsh varchar)
+returns table (message int, billid int) language sql as $$
+    select message, billid from SP_PostData_wxSCHOOL_SKFREEsucciD(p_order, p_lsh);
+$$;
+
+-- Stores the e-invoice number on a receipt.
+create function sp_byschool_dzfapiaoretu_Single(p_billid int, p_billno varchar)
+returns table (响应状态 int, 相应消息 varchar) language sql as $$
+    with billed as (update SCHOOL_SKFREE set FPIAOHAO = p_billno where ID = p_billid returning ID)
+    select case when exists (select 1 from billed) then 1 else 0 end,
+           case when exists (select 1 from billed) then '开票成功' else '单据不存在' end::varchar;
 $$;

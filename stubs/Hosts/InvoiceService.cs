@@ -1,0 +1,18 @@
+// Stand-in for the e-invoice service (interfaceUrl + /WJJTYS/InvoiceBill): issues a bill number for a receipt.
+using Newtonsoft.Json.Linq;
+
+namespace Hosts
+{
+    public static class InvoiceService
+    {
+        [Route("/WJJTYS/InvoiceBill")]
+        public static Reply InvoiceBill(Call call)
+        {
+            JObject request = JObject.Parse(call.Body);
+            int id = (int)request["m_id"];
+            if (string.IsNullOrEmpty((string)request["m_appKey"]) || id <= 0)
+                return Reply.Json(new { code = 1, msg = "单据不存在", data = (object)null });
+            return Reply.Json(new { code = 0, msg = "开票成功", data = new { pBillNo = "FP" + id.ToString("D8"), pBillCode = "044001" + (id % 1000).ToString("D3") } });
+        }
+    }
+}
