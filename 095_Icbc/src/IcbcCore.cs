@@ -1,0 +1,36 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Web;
+
+public class IcbcCore
+{
+    /// <summary>
+    /// 记录日志
+    /// </summary>
+    /// <param name="msg"></param>
+    /// <param name="type"></param>
+    public static void LogResult(string msg = "", string type = "工行缴费类")
+    {
+        string path = HttpRuntime.AppDomainAppPath.ToString() + IcbcCore.GetValue("icbc_log_id") + "\\";
+        String suffix = DateTime.Now.ToString("yyyy-MM-dd");
+        //文件夹不存在则创建文件夹
+        if (!Directory.Exists(path))
+        {
+            Directory.CreateDirectory(path);
+        }
+        using (StreamWriter stream = new StreamWriter(new FileStream(path + "\\" + suffix + ".txt",
+                FileMode.Append, FileAccess.Write)))
+        {
+            stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
+        }
+    }
+
+    /// <summary>
+    /// 获取配置参数
+    /// </summary>
+    public static string GetValue(string key)
+    {
+        return ConfigurationManager.AppSettings[key].ToString().Trim();
+    }
+}
