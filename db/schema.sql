@@ -121,3 +121,12 @@ returns table (响应状态 int, 相应消息 varchar) language sql as $$
     select case when exists (select 1 from billed) then 1 else 0 end,
            case when exists (select 1 from billed) then '开票成功' else '单据不存在' end::varchar;
 $$;
+
+-- ===== issue 3: sign-in and account pages =====
+
+-- Checks a user to be bound: message 1 when a student (p_type '学生') with registration number p_id exists
+-- (Phone/Default hands the school's name as the third value; one school a database, it is not compared).
+create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
+returns table (message int) language sql as $$
+    select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
+$$;

@@ -16,6 +16,14 @@ namespace Loogn.WeiXinSDK
             tokenUrl = url;
         }
 
+        /// <summary>The WeChat web sign-in address: WeChat asks the user, then sends the browser back to
+        /// redirectEncoded (already URL-encoded) with code and state.</summary>
+        public static string BuildWebCodeUrl(string appId, string redirectEncoded, string scope, string state)
+        {
+            return "https://open.weixin.qq.com/connect/oauth2/authorize?appid=" + appId + "&redirect_uri=" + redirectEncoded
+                + "&response_type=code&scope=" + scope + "&state=" + Uri.EscapeDataString(state ?? "") + "#wechat_redirect";
+        }
+
         public static void ConfigAccessTokenCache(Action<AccessTokenCredential> save, Func<string, string> read)
         {
             saveToken = save;
