@@ -29,6 +29,16 @@ namespace Tests
             return new HttpClient(handler) { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromMinutes(2) };
         }
 
+        /// <summary>Signs the browser in as openid through Phone/Default (SysType 2), as a user would: the page
+        /// stores the openid as the session user that the pages check their oi/opID against.</summary>
+        public static HttpResponseMessage SignIn(HttpClient browser, string openid)
+        {
+            var response = browser.GetAsync("/Phone/Default.aspx?openid=" + Uri.EscapeDataString(openid)).Result;
+            if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Found)
+                throw new InvalidOperationException("sign-in as " + openid + " gave " + response.StatusCode);
+            return response;
+        }
+
         public static int Exec(string sql, params object[] values)
         {
             using (var conn = new NpgsqlConnection(ConnString))
