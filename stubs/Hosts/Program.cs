@@ -1,7 +1,8 @@
 // Stand-in hosts: one HttpListener on 127.0.0.1:8081 answering the remote services that the program reaches
 // through its settings (payment gateways, e-invoice, recharge, WeChat/DingTalk APIs). Each service is a static
 // method marked [Route("/path")] in a file of its own; each answer is computed from the request. A gateway
-// says an order is paid only after a test has marked it so with POST /test/paid?order=<id>.
+// says an order is paid only after a test has marked it so with POST /test/paid?order=<id> (&fee=<amount in
+// fen>, for a gateway that reports the amount).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,7 +18,7 @@ namespace Hosts
     public static class Program
     {
         public static string KeysDir;
-        private static readonly ConcurrentDictionary<string, bool> PaidOrders = new ConcurrentDictionary<string, bool>();
+        private static readonly ConcurrentDictionary<string, string> PaidOrders = new ConcurrentDictionary<string, string>();
         private static Dictionary<string, MethodInfo> routes;
 
         public static void Main(string[] args)
@@ -48,10 +49,16 @@ namespace Hosts
             return order != null && PaidOrders.ContainsKey(order);
         }
 
+        /// <summary>The amount in fen the test gave when it marked the order paid, or "".</summary>
+        public static string PaidFee(string order)
+        {
+            return PaidOrders.TryGetValue(order, out string fee) ? fee : "";
+        }
+
         [Route("/test/paid")]
         public static Reply MarkPaid(Call call)
         {
-            PaidOrders[call.Query["order"]] = true;
+            PaidOrders[call.Query["order"]] = call.Query["fee"] ?? "";
             return Reply.Text("ok");
         }
 
