@@ -121,3 +121,18 @@ returns table (响应状态 int, 相应消息 varchar) language sql as $$
     select case when exists (select 1 from billed) then 1 else 0 end,
            case when exists (select 1 from billed) then '开票成功' else '单据不存在' end::varchar;
 $$;
+
+-- ===== issue 9: order polling =====
+
+-- Online orders still waiting for payment, as the order polls ask the banks about them.
+create view VIEW_BS_BANKSKQUERY as
+    select MARKETBH as 交易流水号, FDATE as 交易日期 from SCHOOL_SKFREE
+    where CREATE_BY = '网络' and coalesce(FCHECKERID, '') <> '';
+
+-- How many times the polls have asked a bank about an order (up to SendNumLimit).
+create table w_order_pay_query (
+    id serial primary key,
+    orderId varchar(64),
+    createTime timestamp,
+    queryNum int
+);

@@ -43,7 +43,7 @@ public class DAL
     public DataSet GetWechatToken(string appid)
     {
         string strSql = @"select appid, access_token, expires_in from w_wechat_token where appid=? and expires_in>?";
-        DataSet ds = du.GetData("w_wechat_token", strSql, new object[] { appid, UtilHelper.FromDateTime(DateTime.Now.AddMinutes(-5)) });//有效时长小5分钟的要更新一下
+        DataSet ds = du.GetData("w_wechat_token", strSql, new object[] { appid, UtilHelper.FromDateTime(DateTime.Now.AddMinutes(5)) });//有效时长小5分钟的要更新一下
         return ds;
     }
     #endregion

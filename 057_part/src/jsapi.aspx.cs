@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.SessionState;
-using DingPayApi;
 
 public partial class SysAuth_Ding_JsApi : System.Web.UI.Page
 {
