@@ -130,3 +130,17 @@ create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
 returns table (message int) language sql as $$
     select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
 $$;
+-- ===== issue 9: order polling =====
+
+-- Online orders still waiting for payment, as the order polls ask the banks about them.
+create view VIEW_BS_BANKSKQUERY as
+    select MARKETBH as 交易流水号, FDATE as 交易日期 from SCHOOL_SKFREE
+    where CREATE_BY = '网络' and coalesce(FCHECKERID, '') <> '';
+
+-- How many times the polls have asked a bank about an order (up to SendNumLimit).
+create table w_order_pay_query (
+    id serial primary key,
+    orderId varchar(64),
+    createTime timestamp,
+    queryNum int
+);
