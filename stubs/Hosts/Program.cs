@@ -34,7 +34,11 @@ namespace Hosts
             while (true)
             {
                 HttpListenerContext context = listener.GetContext();
-                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    try { Answer(context); }
+                    catch (Exception ex) { Console.WriteLine(ex.Message); }
+                });
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the Loogn WeChat SDK's entry point: where access tokens come from and how they are cached
 // through the program's callbacks, and the template-message calls. The WeChat API address, fixed in the real
-// SDK, comes from the WeiXinApiUrl setting here.
+// SDK, comes from the WeChatApiUrl setting here.
 using System;
 using System.Configuration;
 using System.Net;
@@ -84,7 +84,7 @@ namespace Loogn.WeiXinSDK
         /// <summary>GET (body null) or POST a call to the WeChat API.</summary>
         private static JObject Call(string path, JObject body)
         {
-            string url = ConfigurationManager.AppSettings["WeiXinApiUrl"] + path;
+            string url = ConfigurationManager.AppSettings["WeChatApiUrl"] + path;
             return JObject.Parse(body == null ? Client().DownloadString(url) : Client().UploadString(url, body.ToString()));
         }
 
