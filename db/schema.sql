@@ -121,3 +121,74 @@ returns table (响应状态 int, 相应消息 varchar) language sql as $$
     select case when exists (select 1 from billed) then 1 else 0 end,
            case when exists (select 1 from billed) then '开票成功' else '单据不存在' end::varchar;
 $$;
+
+-- ===== issue 7: bank payment notifications =====
+
+-- Meal-card top-ups. An order placed online waits with FCHECKERID '待支付' until the bank's notice marks it paid:
+-- FMONEY the amount paid, REZF_LSH the bank's serial; its ID is the serial the recharge service is told.
+create table SCHOOL_MEALCARD (
+    ID serial primary key,
+    MARKETBH varchar(64),
+    ITEMBH varchar(64),
+    FMONEY numeric(12, 2),
+    FDATE timestamp default localtimestamp,
+    FCHECKERID varchar(32) default '待支付',
+    REZF_LSH varchar(64)
+);
+
+-- Marks a top-up paid: state 1 and its serial when it was waiting, else state 0 and no serial.
+create function SP_PostData_wxSCHOOL_Mealcardre_retu(p_order varchar, p_money numeric, p_lsh varchar)
+returns table (Reture_State int, Reture_LSH varchar) language sql as $$
+    with paid as (
+        update SCHOOL_MEALCARD set FCHECKERID = null, FMONEY = p_money, REZF_LSH = p_lsh
+        where MARKETBH = p_order and coalesce(FCHECKERID, '') <> ''
+        returning ID
+    )
+    select 1, ID::varchar from paid
+    union all
+    select 0, ''::varchar where not exists (select 1 from paid);
+$$;
+
+-- The fee items of an order (PARID is SCHOOL_SKFREE.ID).
+create table SCHOOL_SKFREEENTRY (
+    ID serial primary key,
+    PARID int,
+    ITEMMC varchar(64),
+    FTYPE varchar(32)
+);
+
+-- Dictionary: LB the kind, BH the code, MC the name. For LB '银行分账ID' BH is a split account and MC a fee item,
+-- FMONEY1 the school's rate, FMONEY2 the partner's, FMONEY3 the platform's.
+create table GD_DICT (
+    ID serial primary key,
+    LB varchar(64),
+    BH varchar(64),
+    MC varchar(64),
+    FMONEY1 numeric(12, 4),
+    FMONEY2 numeric(12, 4),
+    FMONEY3 numeric(12, 4)
+);
+
+-- A paid order the bank split between accounts, and each account's share.
+create table Prorate (
+    ID serial primary key,
+    OrderCode varchar(64),
+    StuPayFee numeric(12, 2),
+    CreateDate timestamp
+);
+
+create table ProrateRecord (
+    ID serial primary key,
+    OrderCode varchar(64),
+    AccountCode varchar(64),
+    AccountAmount numeric(12, 2),
+    SchServiceFee numeric(12, 2),
+    ByServiceFee numeric(12, 2),
+    PartnerServiceFee numeric(12, 2),
+    SchRate numeric(12, 4),
+    ByRate numeric(12, 4),
+    PartnerRate numeric(12, 4),
+    ItemName varchar(64),
+    ItemType varchar(32),
+    SchChargeFee numeric(12, 2)
+);

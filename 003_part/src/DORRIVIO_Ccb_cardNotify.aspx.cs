@@ -66,8 +66,6 @@ public class DORRIVIO_Ccb_cardNotify : System.Web.UI.Page, System.Web.SessionSta
             sb.Append(Encoding.UTF8.GetString(buffer, 0, i2));
         }
         instream.Flush();
-        instream.Close();
-        instream.Dispose();
 
         String strResult = sb.ToString();
         CcbBank.CcbCore.LogResult("异步通知返回报文 : " + strResult, resultDesc);

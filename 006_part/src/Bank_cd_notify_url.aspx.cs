@@ -4,7 +4,6 @@ using System.Data;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using ClientApi.Config;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -79,7 +78,7 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                     #region 支付成功
 
                     // 获取商户系统订单的“支付金额”
-                    string strActual_Fee = new DataAccess.DAL().GetFieldByWhere("FDEBITTOTAL", "SCHOOL_SKFREE", "MARKETBH", strTxnOrderId);
+                    string strActual_Fee = new DAL().GetFieldByWhere("FDEBITTOTAL", "SCHOOL_SKFREE", "MARKETBH", strTxnOrderId);
                     CdBankCore.LogResult("异步通知订单支付成功返回记录：订单号strTxnOrderId:" + strTxnOrderId + ",交易单号strRespTxnSsn:" + strRespTxnSsn + ",金额strSettleAmt:" + strSettleAmt, "银行类");
                     // A missing or blank fee means the order number was not found; nothing is
                     // changed and "200" is still returned.
@@ -109,7 +108,7 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                             {
 
                                 #region 修改订单信息
-                                Tuple<int, int, string, string> tp = new DataAccess.DAL().SuccReturn(strTxnOrderId, strRespTxnSsn); //修改订单信息
+                                Tuple<int, int, string, string> tp = new DAL().SuccReturn(strTxnOrderId, strRespTxnSsn); //修改订单信息
                                 CdBankCore.LogResult("TRADE_FINISHED执行用户支付trade_no:" + strRespTxnSsn + ",out_trade_no:" + strTxnOrderId + ",message:" + tp.Item1.ToString() + ",billid:" + tp.Item2.ToString(), "银行类");
 
                                 // The payment log is written only when SuccReturn reports a result
@@ -119,7 +118,7 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                                     CdBankCore.LogResult("TRADE_FINISHED:付款成功，修改" + strTxnOrderId + "订单未成功，错误代码为：" + tp.Item1 + "请联系管理员！", "银行类");
                                     if (!string.IsNullOrWhiteSpace(strRespTxnSsn))
                                     {
-                                        int saveOrder = new DataAccess.DAL().SaveOrder(strTxnOrderId, strRespTxnSsn, strSettleAmt);
+                                        int saveOrder = new DAL().SaveOrder(strTxnOrderId, strRespTxnSsn, strSettleAmt);
                                         if (saveOrder > 0)//订单支付日志
                                         {
                                             CdBankCore.LogResult("订单支付日志，写入成功:" + saveOrder, "银行类");
@@ -162,7 +161,7 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                                         string strBillCode = jsonMessage["data"]["pBillNo"].ToString() + "," + jsonMessage["data"]["pBillCode"].ToString();
                                         CdBankCore.LogResult("strBillCode:" + strBillCode, "银行类");
                                         //更新开票状态、开票电子票票号、代码
-                                        Tuple<int, string> updateBillSucc = new DataAccess.DAL().UpdateBillSuccReturn(tp.Item2.ToString(), strBillCode);
+                                        Tuple<int, string> updateBillSucc = new DAL().UpdateBillSuccReturn(tp.Item2.ToString(), strBillCode);
                                         CdBankCore.LogResult("开票成功响应状态:" + updateBillSucc.Item1.ToString() + ",相应消息:" + updateBillSucc.Item2.ToString(), "银行类");
                                     }
                                     else

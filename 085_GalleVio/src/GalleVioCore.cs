@@ -49,7 +49,16 @@ namespace GalleVio
 
         public static void LogResultOS(string msg = "", string type = "汇付天下支付类")
         {
-
+            string logPath = HttpRuntime.AppDomainAppPath.ToString() + GetValue("gallevio_log_id") + "\\";
+            string date = "os_" + DateTime.Now.ToString("yyyy-MM-dd");
+            if (!Directory.Exists(logPath))
+            {
+                Directory.CreateDirectory(logPath);
+            }
+            using (StreamWriter sw = new StreamWriter(new FileStream(logPath + "\\" + date + ".txt", FileMode.Append, FileAccess.Write)))
+            {
+                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
+            }
         }
 
         public static string GetValue(string key)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Web;
 
 namespace CDBankApi
@@ -38,11 +39,11 @@ namespace CDBankApi
         }
 
         /// <summary>
-        /// 除去签名及空值参数
+        /// 除去签名（signAture）及空值参数
         /// </summary>
         public static Dictionary<string, string> FilterPara(SortedDictionary<string, string> dicArrayPre)
         {
-            return GalleVio.GalleVioCore.FilterPara(dicArrayPre);
+            return dicArrayPre.Where(p => p.Key != "signAture" && !string.IsNullOrEmpty(p.Value)).ToDictionary(p => p.Key, p => p.Value);
         }
 
         /// <summary>
