@@ -84,7 +84,8 @@ namespace Tests
             var request = JObject.Parse(line.Substring(line.IndexOf("请求：") + 3));
             var data = JObject.Parse((string)request["data"]);
             Assert.Equal(Site.Setting("gallevio_merId"), (string)data["gallevio_id"]);
-            Assert.True(GalleVio.RsaUtils.verfySign(Site.Setting("gallevio_public_key"), (string)request["sign"], (string)request["data"], "SHA256", "UTF-8"));
+            string merchantKey = File.ReadAllText(Path.Combine(Site.Root, "../stubs/keys/gallevio_merchant.pub")).Trim();
+            Assert.True(GalleVio.RsaUtils.verfySign(merchantKey, (string)request["sign"], (string)request["data"], "SHA256", "UTF-8"));
         }
     }
 }
