@@ -130,3 +130,34 @@ create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
 returns table (message int) language sql as $$
     select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
 $$;
+
+-- ===== issue 5: project-fee and staff pages =====
+
+-- Staff (head teachers, finance staff, leaders): AUTOID is the id bound in w_user.user_id, FTYPE '新建' marks
+-- a current record.
+create table PRP_STUFF_INFO (
+    AUTOID varchar(64) primary key,
+    STUFF_NAME varchar(64),
+    FTYPE varchar(16)
+);
+
+-- The choices a student makes for a way of paying (FPAYWAY, e.g. '迎新报名') that the add-fee pages show.
+create table SCHOOL_PLAN (
+    FTABLENAME varchar(64),
+    FPAYWAY varchar(32),
+    住宿类别 varchar(32),
+    是否助学贷款 varchar(8),
+    贷款金额 numeric(12, 2),
+    是否缓交学费 varchar(8),
+    缓交金额 numeric(12, 2),
+    自愿购买床上用品 varchar(8),
+    primary key (FTABLENAME, FPAYWAY)
+);
+
+-- A student's plan row for one way of paying.
+create function SP_PostData_wxSCHOOL_PLANselect(p_stu varchar, p_payway varchar)
+returns table (住宿类别 varchar, 是否助学贷款 varchar, 贷款金额 numeric, 是否缓交学费 varchar, 缓交金额 numeric,
+               自愿购买床上用品 varchar) language sql as $$
+    select 住宿类别, 是否助学贷款, 贷款金额, 是否缓交学费, 缓交金额, 自愿购买床上用品
+    from SCHOOL_PLAN where FTABLENAME = p_stu and FPAYWAY = p_payway;
+$$;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Utility;
-using PubClassA;
 //查询师傅
 
 

@@ -1,4 +1,3 @@
-using J_XSTYMH;
 using PubUnit;
 using System;
 using System.Data;

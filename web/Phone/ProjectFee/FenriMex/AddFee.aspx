@@ -1,0 +1,5 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="Phone_ProjectFee_FenriMex_AddFee" MasterPageFile="~/MasterPageWechat.master" %>
+<asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
+<h1>迎新报名</h1>
+<p>学号 <%= strStID %> 姓名 <%= strStudentName %> 性别 <%= strSex %> 班级 <%= strClass %></p>
+</asp:Content>
