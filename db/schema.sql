@@ -130,6 +130,7 @@ create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
 returns table (message int) language sql as $$
     select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
 $$;
+
 -- ===== issue 9: order polling =====
 
 -- Online orders still waiting for payment, as the order polls ask the banks about them.
@@ -143,6 +144,8 @@ create table w_order_pay_query (
     orderId varchar(64),
     createTime timestamp,
     queryNum int
+);
+
 -- ===== issue 7: bank payment notifications =====
 
 -- Meal-card top-ups. An order placed online waits with FCHECKERID '待支付' until the bank's notice marks it paid:
