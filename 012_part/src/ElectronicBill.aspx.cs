@@ -1,12 +1,7 @@
 using System;
 using System.Web.SessionState;
-using CommonClass;
 using DataAccess;
 using System.Data;
-using DBOperation;
-using Encipher;
-using Com.ELTATIX;
-using Com.ELTATIX.Wechat;
 using System.Web;
 
 public partial class Phone_StudentPay_ElectronicBill : System.Web.UI.Page, IRequiresSessionState

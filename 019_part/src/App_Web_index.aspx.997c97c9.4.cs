@@ -58,10 +58,10 @@ public partial class Phone_My_Index : System.Web.UI.Page
 
         strOpenID = string.IsNullOrWhiteSpace(strOpenID) ? "" : strOpenID;
 
-        strStuId = new DataAccess.DAL().GetFieldByWhere("user_id", "w_user", "open_id", strOpenID);
+        strStuId = new DAL().GetFieldByWhere("user_id", "w_user", "open_id", strOpenID);
 
-        strStudentName = new DataAccess.DAL().GetFieldByWhere("MC", "TALVEBEX_CUST_STU", "Ftablename", strStuId);
+        strStudentName = new DAL().GetFieldByWhere("MC", "TALVEBEX_CUST_STU", "Ftablename", strStuId);
 
-        strStudentLimit = new DataAccess.DAL().GetFieldByWhere("FAREABANK", "TALVEBEX_CUST_STU", "FTABLENAME", strStuId);
+        strStudentLimit = new DAL().GetFieldByWhere("FAREABANK", "TALVEBEX_CUST_STU", "FTABLENAME", strStuId);
     }
 }

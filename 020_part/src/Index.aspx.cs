@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using FastPayMent;
 using DataAccess;
 using PubUnit;
 using System.Data.SqlClient;

@@ -30,7 +30,7 @@ public partial class Phone_My_MyPayList : System.Web.UI.Page
 
         strIsRefundUse = ConfigHelper.GetValue("IsRefundUse");
         strIsRefundUse = string.IsNullOrWhiteSpace(strIsRefundUse)?"weui-btn_dis":strIsRefundUse;
-        strIsUseOrderQuery = ConfigHelper.GetValue("OrderQueryUrl");
+        strIsUseOrderQuery = ConfigHelper.GetValue("IsUseOrderQuery");
         strIsUseOrderQuery = string.IsNullOrWhiteSpace(strIsUseOrderQuery) ? "1" : strIsUseOrderQuery;
         strOrderKey=Util.EncodeBase64("utf-8",ConfigHelper.GetValue("OrderQueryKey"));
         strOpenID = Request.QueryString["oi"];

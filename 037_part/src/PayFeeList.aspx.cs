@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Common;
-using JALRENIA;
 using System.Data.SqlClient;
 using System.Xml.XPath;
 using DataAccess;

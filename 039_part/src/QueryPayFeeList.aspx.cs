@@ -6,7 +6,6 @@ using System.Web.UI.HtmlControls;
 using Model;
 using PubUnit;
 using DataAccess;
-using PayOnlineConfigSet;
 
 public partial class Phone_StudentPay_QueryPayFeeList : System.Web.UI.Page
 {

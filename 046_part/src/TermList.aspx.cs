@@ -74,7 +74,7 @@ public partial class Phone_StudentPay_TermList : System.Web.UI.Page
                     strXZRcuBank = ConfigHelper.GetValue("IsXZRcuBankUse");
                     strGalleNixBank = ConfigHelper.GetValue("IsGalleNixBankUse");
                     strCcbBank = ConfigHelper.GetValue("IsCcbBankUse");
-                    strQRcodeUrl = ConfigHelper.GetValue("DomainUrl") + "Phone/Default.aspx?state=" + strZcID;
+                    strQRcodeUrl = ConfigHelper.GetValue("DomainUrl") + "Phone/Default.aspx?state=" + Util.EncodeBase64("utf-8", strZcID);
                 }
                 else
                 {

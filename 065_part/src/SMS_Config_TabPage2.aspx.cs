@@ -42,7 +42,7 @@ public partial class Phone_StudentPay_GetQRCode : System.Web.UI.Page
             // used whole.
             string[] s = (pp).Split('-');
             if (s != null && s[0] != null)
-                strStudentName = new DAL().GetFieldByWhere("MC", "ORYERP_CUST_STU", "Ftablename", s[0]);
+                strStudentName = new DAL().GetFieldByWhere("MC", "TALVEBEX_CUST_STU", "Ftablename", s[0]);
         }
     }
     #endregion
