@@ -130,3 +130,24 @@ create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
 returns table (message int) language sql as $$
     select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
 $$;
+
+-- ===== issue 4: student pages =====
+
+-- E-signatures of a student: EsType 1 the student's own, 2 and 3 the two that PayFeeList asks for when
+-- IsUseESignature is "2"; PicUrl the signed image.
+create table w_esignature (
+    Id serial primary key,
+    StuID varchar(64),
+    EsType int,
+    PicUrl varchar(256),
+    CreateTime timestamp
+);
+
+-- Whether a student must first fill in the fee plan (PayFeeList, IsUseQueryPlanFee "0"): Reture_State 1 while
+-- the student's plan (ORGNUM) is empty.
+create function SP_PostData_wxSCHOOL_PLANselcheck(p_stu varchar)
+returns table (Reture_State int, messageerr varchar) language sql as $$
+    select case when coalesce(ORGNUM, '') = '' then 1 else 0 end,
+           case when coalesce(ORGNUM, '') = '' then '请先补充收费计划' else '' end::varchar
+    from TALVEBEX_CUST_STU where FTABLENAME = p_stu;
+$$;
