@@ -247,3 +247,24 @@ returns table (住宿类别 varchar, 是否助学贷款 varchar, 贷款金额 nu
     select 住宿类别, 是否助学贷款, 贷款金额, 是否缓交学费, 缓交金额, 自愿购买床上用品
     from SCHOOL_PLAN where FTABLENAME = p_stu and FPAYWAY = p_payway;
 $$;
+
+-- ===== issue 4: student pages =====
+
+-- E-signatures of a student: EsType 1 the student's own, 2 and 3 the two that PayFeeList asks for when
+-- IsUseESignature is "2"; PicUrl the signed image.
+create table w_esignature (
+    Id serial primary key,
+    StuID varchar(64),
+    EsType int,
+    PicUrl varchar(256),
+    CreateTime timestamp
+);
+
+-- Whether a student must first fill in the fee plan (PayFeeList, IsUseQueryPlanFee "0"): Reture_State 1 while
+-- the student's plan (ORGNUM) is empty.
+create function SP_PostData_wxSCHOOL_PLANselcheck(p_stu varchar)
+returns table (Reture_State int, messageerr varchar) language sql as $$
+    select case when coalesce(ORGNUM, '') = '' then 1 else 0 end,
+           case when coalesce(ORGNUM, '') = '' then '请先补充收费计划' else '' end::varchar
+    from TALVEBEX_CUST_STU where FTABLENAME = p_stu;
+$$;
