@@ -11,7 +11,7 @@ export MONO_IOMAP=all
 
 install_missing() {
     local need=()
-    for p in mono-devel mono-fastcgi-server4 nginx-light libgdiplus postgresql; do
+    for p in mono-devel mono-fastcgi-server4 nginx-light libgdiplus fonts-wqy-microhei postgresql; do
         dpkg -s "$p" >/dev/null 2>&1 || need+=("$p")
     done
     if [ ${#need[@]} -gt 0 ]; then

@@ -49,7 +49,11 @@ create table TALVEBEX_CUST_STU (
     FFREEITEM11 varchar(64),
     FFREEITEM21 varchar(64),
     FFREEITEM31 varchar(64),
-    FFREEITEM61 varchar(64)
+    FFREEITEM61 varchar(64),
+    -- what the e-signature contracts print
+    出生日期 varchar(32), 学生电话 varchar(32), 监护人姓名 varchar(64), 与学生关系 varchar(16), 家长电话 varchar(32),
+    家庭地址 varchar(256), 合计大写 varchar(64), 合计小写 numeric(12, 2), 项目 varchar(64), 招生老师 varchar(64),
+    课时费 numeric(12, 2), 培训资料费 numeric(12, 2), 其他费用 numeric(12, 2)
 );
 
 -- Purges the pre-registration students; dataState 0 is success.
@@ -60,7 +64,9 @@ $$;
 
 -- The students as the WeChat pages query them.
 create view VIEW_SCHOOLwx_STUQUERY as
-    select FTABLENAME, FCARDNO, MC, FSEX, FCITY, FSTUMC, FAREABANK, FMEMO, QUERUCARDNO, school_id
+    select FTABLENAME, FCARDNO, MC, FSEX, FCITY, FSTUMC, FAREABANK, FMEMO, QUERUCARDNO, school_id,
+           FCARDNO as 身份证号, MC as 姓名, FSEX as 性别, 出生日期, 学生电话, 监护人姓名, 与学生关系, 家长电话, 家庭地址,
+           合计大写, 合计小写, 项目, 招生老师, 课时费, 培训资料费, 其他费用
     from TALVEBEX_CUST_STU;
 
 -- System parameters; SOFTUSEDW is the school's name.
@@ -130,3 +136,49 @@ create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
 returns table (message int) language sql as $$
     select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
 $$;
+
+-- ===== issue 6: receipt, e-signature and notice images =====
+
+-- The fee lines of a receipt (SCHOOL_SKFREE.ID = PARID): item name, type and amount.
+create table SCHOOL_SKFREEENTRY (
+    ID serial primary key,
+    PARID int,
+    ITEMMC varchar(64),
+    FTYPE varchar(32),
+    FMONEY numeric(12, 2)
+);
+
+-- The fee lines of a paid receipt for its images, p_rows lines an image: V119SCBZ numbers the image, the
+-- P_V119/P_V120 columns are what the receipt layouts print (those the schema holds no value for stay null).
+create function SP_FM_SCHOOL_SKFREEEDIT_eBILL(p_id int, p_rows int)
+returns table (V119SCBZ int, P_V119注册号 varchar, P_V119缴费日期 timestamp, P_V119姓名 varchar, P_V119学期年级 varchar,
+    P_V119专业标准 varchar, P_V119专业班级 varchar, P_V119缴费学期 varchar, P_V119收费方式 varchar, P_V119备注 varchar,
+    P_V119收款人 varchar, P_V12缴费方式 varchar, P_V120注册号 varchar, P_V120身份证号 varchar, P_V120性别 varchar,
+    P_V120家长电话 varchar, P_V120学号 varchar, P_V120学制层次 varchar, P_V120单位名称 varchar, P_V120招生老师姓名 varchar,
+    P_V120招生老师电话 varchar, P_V120缴费类别 varchar, P_V120赠送项目 varchar, P_V120票据抬头 varchar,
+    P_V120票据地址 varchar, P_V120盖章地址 varchar, P_V120制单人 varchar, P_V120应收费项目 varchar, P_V120金额 numeric)
+language sql as $$
+    select ((row_number() over (order by e.ID) - 1) / p_rows + 1)::int,
+           s.ITEMBH, s.FDATE, t.MC, t.FSTUMC, null, t.FCITY, s.MARKETID, s.CREATE_BY, s.FMEMO,
+           null, null, s.ITEMBH, t.FCARDNO, t.FSEX, t.家长电话, null, null, null, t.招生老师,
+           null, e.FTYPE, null, null, null, null, null, e.ITEMMC, e.FMONEY
+    from SCHOOL_SKFREE s
+    join SCHOOL_SKFREEENTRY e on e.PARID = s.ID
+    left join TALVEBEX_CUST_STU t on t.FTABLENAME = s.ITEMBH
+    where s.ID = p_id and coalesce(s.FCHECKERID, '') = ''
+    order by e.ID;
+$$;
+
+-- Admission notices: Phone/My/Notification draws a student's row from CreateTime on.
+create table Notification (
+    ID serial primary key,
+    StuId varchar(64),
+    Term varchar(64),
+    Level varchar(64),
+    Level1 varchar(64),
+    Level2 varchar(64),
+    Name varchar(64),
+    BegTime timestamp,
+    EndTime timestamp,
+    CreateTime timestamp
+);

@@ -109,6 +109,8 @@ public partial class Phone_Esignature_ES1 : System.Web.UI.Page
                 model.Relation = ds1.Tables[0].Rows[0]["与学生关系"].ToString();
                 model.ParentTel = ds1.Tables[0].Rows[0]["家长电话"].ToString();
                 model.Address = ds1.Tables[0].Rows[0]["家庭地址"].ToString();
+                model.DxCountFee = ds1.Tables[0].Rows[0]["合计大写"].ToString();
+                model.XxCountFee = ds1.Tables[0].Rows[0]["合计小写"].ToString();
                 model.BegTime = DateTime.Now.ToString();
             }
             else

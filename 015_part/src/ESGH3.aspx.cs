@@ -2,14 +2,10 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Web.UI;
-using PubConstant;
 using System.Xml.Linq;
 using System.Drawing.Imaging;
 using System.Drawing;
-using DAL;
 using System.Data;
-using PubClass;
-using Other;
 using System.IO;
 using System.Web;
 
@@ -121,7 +117,7 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
 
             //显示学生信息
             {
-                DAL.DAL dal = new DAL.DAL();
+                DAL dal = new DAL();
                 {
                     DataSet ds3 = dal.GetFieldByWhereDs("身份证号,姓名,性别,出生日期,学生电话,监护人姓名,与学生关系,家长电话,家庭地址,合计大写,合计小写,FMEMO", "VIEW_SCHOOLwx_STUQUERY", "Ftablename", StuId);
 

@@ -12,7 +12,6 @@ using System.Data;
 using System.Web;
 using DynamicUpdate;
 using DataAccess;
-using SQLServerDAL;
 
 public partial class Phone_StudentPay_PayBillDownload : System.Web.UI.Page
 {

@@ -6,9 +6,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using System.util;
-using System.util.PubInfo;
-using System.DB;
 
 public partial class Phone_My_StuUpLoad : System.Web.UI.Page
 {

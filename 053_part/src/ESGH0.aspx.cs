@@ -115,6 +115,8 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
                     model.Relation = ds.Tables[0].Rows[0]["与学生关系"].ToString();
                     model.ParentTel = ds.Tables[0].Rows[0]["家长电话"].ToString();
                     model.Address = ds.Tables[0].Rows[0]["家庭地址"].ToString();
+                    model.DxCountFee = ds.Tables[0].Rows[0]["合计大写"].ToString();
+                    model.XxCountFee = ds.Tables[0].Rows[0]["合计小写"].ToString();
                     // This is stored as text in the current culture and parsed back with
                     // Convert.ToDateTime in SaveJpg2, so both must run under the same culture.
                     model.CreateTime = DateTime.Now.ToString();
@@ -144,7 +146,7 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
         }
     }
     /// <summary>
-    /// Loads the template, prepares the colour and font from the layout model, and writes the page
+    /// Loads the template, draws the model's values at their positions, and writes the page
     /// as a JPEG named from type, registration and page.
     /// </summary>
     private void SaveJpg2(ESGH0 model, String strEsType, String strPageNum)
@@ -162,6 +164,21 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
         // FromArgb throws ArgumentException when a component is outside 0–255.
         System.Drawing.SolidBrush brush2 = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
         System.Drawing.Font font2 = new System.Drawing.Font("微软雅黑", 9);
+        g.DrawString(model.Project, font2, brush2, model.ProjectX, model.ProjectY);
+        g.DrawString(model.Name, font2, brush2, model.NameX, model.NameY);
+        g.DrawString(model.Sex, font2, brush2, model.SexX, model.SexY);
+        g.DrawString(model.Birth, font2, brush2, model.BirthX, model.BirthY);
+        g.DrawString(model.IdCard, font2, brush2, model.IdCardX, model.IdCardY);
+        g.DrawString(model.StuTel, font2, brush2, model.StuTelX, model.StuTelY);
+        g.DrawString(model.Custodian, font2, brush2, model.CustodianX, model.CustodianY);
+        g.DrawString(model.Relation, font2, brush2, model.RelationX, model.RelationY);
+        g.DrawString(model.ParentTel, font2, brush2, model.ParentTelX, model.ParentTelY);
+        g.DrawString(model.Address, font2, brush2, model.AddressX, model.AddressY);
+        g.DrawString(model.DxCountFee, font2, brush2, model.DxCountFeeX, model.DxCountFeeY);
+        g.DrawString(model.XxCountFee, font2, brush2, model.XxCountFeeX, model.XxCountFeeY);
+        g.DrawString(createTime.Year.ToString(), font2, brush2, model.CreateTimeYearX, model.CreateTimeYearY);
+        g.DrawString(createTime.Month.ToString().PadLeft(2, '0'), font2, brush2, model.CreateTimeMonthX, model.CreateTimeMonthY);
+        g.DrawString(createTime.Day.ToString().PadLeft(2, '0'), font2, brush2, model.CreateTimeDayX, model.CreateTimeDayY);
 
         // For example, esType "3", StuId "S001" and page "2" give "3-S001-2.jpg".
         String file = String.Format("{0}-{1}-{2}.jpg", strEsType, model.StuId, strPageNum);

@@ -170,6 +170,26 @@ public partial class Phone_Esignature_ESGH2 : System.Web.UI.Page
         Graphics g = Graphics.FromImage(img);
         Brush brush = new SolidBrush(Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
         Font font = new Font("微软雅黑", 9);
+        DateTime ct = Convert.ToDateTime(model.CreateTime);
+        g.DrawString(model.Project, font, brush, model.ProjectX, model.ProjectY);
+        g.DrawString(model.Name, font, brush, model.NameX, model.NameY);
+        g.DrawString(model.Sex, font, brush, model.SexX, model.SexY);
+        g.DrawString(model.Birth, font, brush, model.BirthX, model.BirthY);
+        g.DrawString(model.IdCard, font, brush, model.IdCardX, model.IdCardY);
+        g.DrawString(model.StuTel, font, brush, model.StuTelX, model.StuTelY);
+        g.DrawString(model.Custodian, font, brush, model.CustodianX, model.CustodianY);
+        g.DrawString(model.Relation, font, brush, model.RelationX, model.RelationY);
+        g.DrawString(model.ParentTel, font, brush, model.ParentTelX, model.ParentTelY);
+        g.DrawString(model.Address, font, brush, model.AddressX, model.AddressY);
+        g.DrawString(model.DxCountFee, font, brush, model.DxCountFeeX, model.DxCountFeeY);
+        g.DrawString(model.XxCountFee, font, brush, model.XxCountFeeX, model.XxCountFeeY);
+        g.DrawString(model.ZsTeacher, font, brush, model.ZsTeacherX, model.ZsTeacherY);
+        g.DrawString(model.ClassHourFee, font, brush, model.ClassHourFeeX, model.ClassHourFeeY);
+        g.DrawString(model.DataFee, font, brush, model.DataFeeX, model.DataFeeY);
+        g.DrawString(model.OtherFee, font, brush, model.OtherFeeX, model.OtherFeeY);
+        g.DrawString(ct.Year.ToString(), font, brush, model.CreateTimeYearX, model.CreateTimeYearY);
+        g.DrawString(ct.Month.ToString().PadLeft(2, '0'), font, brush, model.CreateTimeMonthX, model.CreateTimeMonthY);
+        g.DrawString(ct.Day.ToString().PadLeft(2, '0'), font, brush, model.CreateTimeDayX, model.CreateTimeDayY);
 
         img.Save(Server.MapPath("~") + string.Format("/Upload/Img/{0}", fileName), System.Drawing.Imaging.ImageFormat.Jpeg);
         font.Dispose();
