@@ -35,7 +35,7 @@ namespace Tests
         {
             var response = browser.GetAsync("/Phone/Default.aspx?openid=" + Uri.EscapeDataString(openid)).Result;
             if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Found)
-                throw new InvalidOperationException("sign-in as " + openid + " gave " + response.StatusCode);
+                throw new InvalidOperationException("sign-in as " + openid + " gave " + response.StatusCode + ": " + response.Content.ReadAsStringAsync().Result);
             return response;
         }
 
