@@ -38,19 +38,19 @@ public class DORRIVIO_Ccb_cardPay : System.Web.UI.Page
         string goodorderid = Request.QueryString["feiid"];//缴费订单编号，String(32)
         string total_feeTemp = Request.QueryString["total_fee"];//交易金额,BigDecimal
         string dataStr = Request.QueryString["dataStr"];
-        decimal thedeecimaltotal_fee = decimal.Parse(total_feeTemp);
+        decimal thedeecimaltotal_fee = string.IsNullOrEmpty(total_feeTemp) ? 0 : decimal.Parse(total_feeTemp);
 
         decimal fencetemptotal_fee = thedeecimaltotal_fee * 100;
         string total_feeTemp1 = fencetemptotal_fee.ToString();
         decimal fenceSRtotal_fee = decimal.Round(decimal.Parse(total_feeTemp1), 0);
         string total_fee = fenceSRtotal_fee.ToString();
-        string showtotal_fee = decimal.Round(decimal.Parse(total_feeTemp), 2).ToString("0.00");
+        string showtotal_fee = decimal.Round(thedeecimaltotal_fee, 2).ToString("0.00");
 
         CcbBank.CcbCore.LogResult("IsPostBack", "建行支付类");
 
         if (!IsPostBack)
         {
-            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(goodorderid) || string.IsNullOrEmpty(total_fee))
+            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(goodorderid) || string.IsNullOrEmpty(total_feeTemp))
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 CcbBank.CcbCore.LogResult("This page have not get params, cannot be inited, exit...", "建行支付类");

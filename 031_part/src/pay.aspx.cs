@@ -4,7 +4,6 @@ using Utility;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using Custom;
 using CcbBank;
 
 public class DORRIVIO_Ccb_pay : System.Web.UI.Page,System.Web.SessionState.IRequiresSessionState
@@ -28,7 +27,7 @@ public class DORRIVIO_Ccb_pay : System.Web.UI.Page,System.Web.SessionState.IRequ
         string feiId = Request.QueryString["feiid"];
         string total_fee = Request.QueryString["total_fee"];
         string dataStr = Request.QueryString["dataStr"];
-        dataStr = Util.DecodeBase64("utf-8", dataStr);
+        dataStr = Util.DecodeBase64("utf-8", dataStr ?? "");
         decimal dCostvoice;
 
         string total_fee1;

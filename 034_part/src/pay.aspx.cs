@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 using System.Security.Cryptography;
 
 using Utility;
-using utlPlatform;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -53,7 +52,7 @@ public class DORRIVIO_PelmeNia_pay : System.Web.UI.Page, System.Web.SessionState
         #region 安全配置
         string value = ConfigHelper.GetValue("IsSafeModeUse");
         value = !string.IsNullOrWhiteSpace(value) ? value : "1";
-        if (value != "0")
+        if (value == "0")
         {
             //校验权限不通过返回默认
             if (openID != strOpenID)

@@ -6,14 +6,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 
 using ALRITOR.DORRIVIO.business;
-using ALRITOR.DORRIVIO.model;
 using ALRITOR.DORRIVIO.common;
-using RalviLix.Payment.Business;
-using RalviLix.Payment.IBusiness;
 using CalbeZo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ALRITOR.DORRIVIO.bll;
 
 
 public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
@@ -36,7 +32,7 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
         //获取统一支付接口参数
         string dataStr = Request.QueryString["dataStr"];
 
-        decimal total_fees = decimal.Parse(strtotal_fee);
+        decimal total_fees = string.IsNullOrEmpty(strtotal_fee) ? 0 : decimal.Parse(strtotal_fee);
         string usringpay;
         string tosypay;
         ALRITOR.DORRIVIO.business.JsApiPay jsApiPay;
@@ -46,7 +42,7 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
         CalbeZo.IXNEDORCore.LogResult("IsPostBack", "云南农信支付类");
         if (!IsPostBack)//第一次请求页面
         {
-            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(tosypay))//传参数不能为空
+            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(strtotal_fee))//传参数不能为空
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 CalbeZo.IXNEDORCore.LogResult("This page have not get params, cannot be inited, exit...", "云南农信支付类");

@@ -6,7 +6,6 @@ using System.Data;
 using ALRITOR.DORRIVIO.business;
 using System.Data.SqlClient;
 
-using WxPayAPI;
 using sdk_cop;
 using Utility;
 
@@ -40,7 +39,7 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
             string strOrderID = Request.QueryString["feiid"];
             string total_fee = Request.QueryString["total_fee"];
             string dataStr = Request.QueryString["dataStr"];
-            decimal tfee = decimal.Parse(total_fee);
+            decimal tfee = string.IsNullOrEmpty(total_fee) ? 0 : decimal.Parse(total_fee);
 
             decimal temp = tfee * 100;
             string ts =temp.ToString();
@@ -51,7 +50,7 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
             IcbcCore.LogResult("strOpenID:" + strOpenID, orderTypeString);
             IcbcCore.LogResult("strOrderID:" + strOrderID, orderTypeString);
             IcbcCore.LogResult("totalfee:" + total_fee, orderTypeString);
-            if (String.IsNullOrEmpty(strOpenID) || String.IsNullOrEmpty(total_fee_final))
+            if (String.IsNullOrEmpty(strOpenID) || String.IsNullOrEmpty(total_fee))
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 IcbcCore.LogResult("This page have not get params, cannot be inited, exit...", orderTypeString);

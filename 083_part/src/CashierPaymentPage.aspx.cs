@@ -39,7 +39,7 @@ public partial class CashierPaymentPage : System.Web.UI.Page
         string totalFee = Request.QueryString["total_fee"];
         string dataStr = Request.QueryString["dataStr"];
 
-        decimal PriBillMoney = decimal.Parse(totalFee);//应缴金额
+        decimal PriBillMoney = string.IsNullOrEmpty(totalFee) ? 0 : decimal.Parse(totalFee);//应缴金额
         string jine = (PriBillMoney * 100).ToString();//将元转成分
 
         decimal decimalFee, decimalFee2;//最终下单金额变量
@@ -48,14 +48,14 @@ public partial class CashierPaymentPage : System.Web.UI.Page
 
         decimalFee = decimal.Round(decimal.Parse(jine), 0);
         total_fee = decimalFee.ToString();//分行与农商行的接口是保留0不是两位
-        decimalFee2 = decimal.Round(decimal.Parse(totalFee), 2);
+        decimalFee2 = decimal.Round(PriBillMoney, 2);
 
         peltabex_money = decimalFee2.ToString("0.00");
 
         GarleLor.PELTABEXCore.LogResult("IsPostBack", "徐州农商行支付类");
         if (!IsPostBack)
         {
-            if (string.IsNullOrEmpty(this.strOpenID) || string.IsNullOrEmpty(feeid) || string.IsNullOrEmpty(total_fee))
+            if (string.IsNullOrEmpty(this.strOpenID) || string.IsNullOrEmpty(feeid) || string.IsNullOrEmpty(totalFee))
             {
                 this.Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 GarleLor.PELTABEXCore.LogResult("This page have not get params, cannot be inited, exit...", "徐州农商行支付类");

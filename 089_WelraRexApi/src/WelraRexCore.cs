@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using com.welrarex.opensdk;
 using System.IO;
-using java.util;
 using System.Configuration;
-using java.io;
 using com.welrarex.opensdk.util;
 using System.Web;
 

@@ -4,6 +4,8 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Web;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Hosts
 {
@@ -24,6 +26,13 @@ namespace Hosts
             Form = (request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded")
                 ? HttpUtility.ParseQueryString(Body, Encoding.UTF8)
                 : new NameValueCollection();
+        }
+
+        /// <summary>The body as a JSON object, dates left as text (so that it re-serialises to what was signed).</summary>
+        public JObject Json()
+        {
+            using (var reader = new JsonTextReader(new StringReader(Body)) { DateParseHandling = DateParseHandling.None })
+                return JObject.Load(reader);
         }
     }
 }

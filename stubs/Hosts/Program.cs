@@ -43,6 +43,13 @@ namespace Hosts
             return File.ReadAllText(Path.Combine(KeysDir, name)).Trim();
         }
 
+        /// <summary>MD5 of UTF-8 text, as lower-case hex.</summary>
+        public static string Md5(string text)
+        {
+            using (var md5 = System.Security.Cryptography.MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+
         public static bool IsPaid(string order)
         {
             return order != null && PaidOrders.ContainsKey(order);

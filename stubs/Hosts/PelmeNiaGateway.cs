@@ -1,0 +1,31 @@
+// Stand-in for the PelmeNia (天府) pay service (tf_payUrl): confirms a payment and gives the cashier address. The
+// request's sign is MD5 of its non-empty fields but sign/sign_type, sorted as key=value&..., followed by the shared
+// key (stubs/keys/pelmenia.secret); the answer is signed the same way, in lower case.
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace Hosts
+{
+    public static class PelmeNiaGateway
+    {
+        [Route("/pelmenia/pay")]
+        public static Reply Pay(Call call)
+        {
+            JObject request = call.Json();
+            string key = Program.Key("pelmenia.secret");
+            if (Program.Md5(SignText(request) + key) != ((string)request["sign"] ?? "").ToLower())
+                return Reply.Json(new { retCode = "9999", retmsg = "签名错误" });
+            string transactionId = (string)request["transactionId"];
+            var answer = new JObject { ["retCode"] = "0000", ["transactionId"] = transactionId, ["pageUrl"] = Cashier.Url(transactionId) };
+            answer["sign"] = Program.Md5(SignText(answer) + key);
+            answer["sign_type"] = "MD5";
+            return Reply.Json(answer.ToString());
+        }
+
+        private static string SignText(JObject fields)
+        {
+            return string.Join("&", fields.Properties().Where(p => p.Name != "sign" && p.Name != "sign_type" && (string)p.Value != "")
+                .OrderBy(p => p.Name).Select(p => p.Name + "=" + (string)p.Value));
+        }
+    }
+}

@@ -1,0 +1,11 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="DORRIVIO_Ccb_cardPay" %>
+<!DOCTYPE html>
+<html>
+<head><meta charset="utf-8" /><title>建行龙支付</title></head>
+<body>
+<form id="Form1" runat="server">
+<asp:Button ID="submit" runat="server" Text="确认支付" OnClientClick="location.href = payUrl; return false;" />
+</form>
+<script>var payUrl = '<%= HttpUtility.JavaScriptStringEncode(PayApiUrl) %>';</script>
+</body>
+</html>
