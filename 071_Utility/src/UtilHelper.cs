@@ -225,10 +225,8 @@ public class UtilHelper
         string strResult = "";
         //声明一个HttpWebRequest请求  
         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-        // The response and reader are never disposed, so the connection is released only when they
-        // are collected.
-        StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
-        strResult = sr.ReadToEnd();
+        using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
+            strResult = sr.ReadToEnd();
         return strResult;
     }
 
