@@ -225,8 +225,9 @@ public class UtilHelper
         string strResult = "";
         //声明一个HttpWebRequest请求  
         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-        using (StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8")))
-            strResult = sr.ReadToEnd();
+        StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
+        strResult = sr.ReadToEnd();
+        response.Close();
         return strResult;
     }
 

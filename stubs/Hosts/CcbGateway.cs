@@ -1,7 +1,7 @@
 // Stand-in for CCB's aggregate-pay gateway (ccb_interfaceUrl): places an order. Sign_Inf must be the site's
-// SHA256withRSA signature (stubs/keys/ccb_site.pub) of the other non-empty fields as key=value pairs sorted and
+// SHA256withRSA signature (stubs/keys/ccb_merchant.pub) of the other non-empty fields as key=value pairs sorted and
 // joined with & (lists as JSON); the answer gives the cashier address, signed the same way with the bank's key
-// (ccb_bank.key) over all its fields but Svc_Rsp_St.
+// (ccb.key) over all its fields but Svc_Rsp_St.
 using System;
 using System.Linq;
 using Newtonsoft.Json;
@@ -16,7 +16,7 @@ namespace Hosts
         public static Reply PlaceOrder(Call call)
         {
             JObject request = call.Json();
-            if (!Rsa.Verify(Program.Key("ccb_site.pub"), SignText(request), (string)request["Sign_Inf"]))
+            if (!Rsa.Verify(Program.Key("ccb_merchant.pub"), SignText(request), (string)request["Sign_Inf"]))
                 return Reply.Json(new { Svc_Rsp_St = "01", Svc_Rsp_Cd = "SIGN", Rsp_Inf = "验签失败" });
             string order = (string)request["Main_Ordr_No"];
             var answer = new JObject
@@ -26,7 +26,7 @@ namespace Hosts
                 ["Ordr_Tamt"] = request["Ordr_Tamt"],
                 ["Cshdk_Url"] = Cashier.Url(order)
             };
-            answer["Sign_Inf"] = Rsa.Sign(Program.Key("ccb_bank.key"), SignText(answer));
+            answer["Sign_Inf"] = Rsa.Sign(Program.Key("ccb.key"), SignText(answer));
             answer["Svc_Rsp_St"] = "00";
             return Reply.Json(answer.ToString(Formatting.None));
         }
