@@ -10,7 +10,7 @@ namespace ALRITOR.DORRIVIO.business
         /// <summary>
         /// 发起支付的页面
         /// </summary>
-        public Page page { get; set; }
+        private readonly Page page;
 
         public string openid { get; set; }
 
