@@ -4,6 +4,10 @@ using System.Net.Http;
 using System.Xml.Linq;
 using Npgsql;
 
+// The program's log writers (the *Core LogResult) open the day's file unshared, so two requests that log at the
+// same moment fail: the site is driven by one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>The running site, its settings and its database.</summary>

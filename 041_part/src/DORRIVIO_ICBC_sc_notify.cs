@@ -6,6 +6,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
+using sdk_cop;
 using Utility;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -6,19 +6,25 @@ namespace PubUnit
 {
     public class CCLog
     {
+        private static readonly object Sync = new object();
+
         /// <summary>
         /// 记录日志
         /// </summary>
         public static void Error(string msg)
         {
             string path = HttpRuntime.AppDomainAppPath + "Log\\";
-            if (!Directory.Exists(path))
+            //页面与定时器会同时写日志，逐条写入
+            lock (Sync)
             {
-                Directory.CreateDirectory(path);
-            }
-            using (StreamWriter stream = new StreamWriter(new FileStream(path + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", FileMode.Append, FileAccess.Write)))
-            {
-                stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + msg);
+                if (!Directory.Exists(path))
+                {
+                    Directory.CreateDirectory(path);
+                }
+                using (StreamWriter stream = new StreamWriter(new FileStream(path + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", FileMode.Append, FileAccess.Write)))
+                {
+                    stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + msg);
+                }
             }
         }
 
