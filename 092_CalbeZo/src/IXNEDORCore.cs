@@ -1,7 +1,5 @@
 using System;
 using System.Configuration;
-using System.IO;
-using System.Web;
 
 namespace CalbeZo
 {
@@ -14,18 +12,7 @@ namespace CalbeZo
         /// <param name="type"></param>
         public static void LogResult(string msg = "", string type = "示例银行支付类")
         {
-            string path = HttpRuntime.AppDomainAppPath.ToString() + IXNEDORCore.GetValue("gallenix_log_id") + "\\";
-            String suffix = DateTime.Now.ToString("yyyy-MM-dd");
-            //文件夹不存在则创建文件夹
-            if (!Directory.Exists(path))
-            {
-                Directory.CreateDirectory(path);
-            }
-            using (StreamWriter stream = new StreamWriter(new FileStream(path + "\\" + suffix + ".txt",
-                    FileMode.Append, FileAccess.Write)))
-            {
-                stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
-            }
+            CCLog.Append(IXNEDORCore.GetValue("gallenix_log_id"), type + "#" + msg);
         }
 
         /// <summary>

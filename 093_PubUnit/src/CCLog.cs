@@ -13,8 +13,20 @@ namespace PubUnit
         /// </summary>
         public static void Error(string msg)
         {
-            string path = HttpRuntime.AppDomainAppPath + "Log\\";
-            //页面与定时器会同时写日志，逐条写入
+            Append("Log", msg);
+        }
+
+        public static void Error(Exception ex)
+        {
+            Error(ex.ToString());
+        }
+
+        /// <summary>
+        /// 在站点下的日志文件夹中按日期追加一行；页面与定时器会同时写日志，逐条写入
+        /// </summary>
+        internal static void Append(string folder, string text)
+        {
+            string path = HttpRuntime.AppDomainAppPath + folder + "\\";
             lock (Sync)
             {
                 if (!Directory.Exists(path))
@@ -23,14 +35,9 @@ namespace PubUnit
                 }
                 using (StreamWriter stream = new StreamWriter(new FileStream(path + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", FileMode.Append, FileAccess.Write)))
                 {
-                    stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + msg);
+                    stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + text);
                 }
             }
-        }
-
-        public static void Error(Exception ex)
-        {
-            Error(ex.ToString());
         }
     }
 }

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
-using System.IO;
 using System.Linq;
-using System.Web;
 
 namespace CDBankApi
 {
@@ -16,26 +13,7 @@ namespace CDBankApi
         /// <param name="type"></param>
         public static void LogResult(string msg = "", string type = "银行类")
         {
-            string path = HttpRuntime.AppDomainAppPath.ToString() + CdBankCore.GetValue("cd_log_id") + "\\";
-            String suffix = DateTime.Now.ToString("yyyy-MM-dd");
-            //文件夹不存在则创建文件夹
-            if (!Directory.Exists(path))
-            {
-                Directory.CreateDirectory(path);
-            }
-            using (StreamWriter stream = new StreamWriter(new FileStream(path + "\\" + suffix + ".txt",
-                    FileMode.Append, FileAccess.Write)))
-            {
-                stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
-            }
-        }
-
-        /// <summary>
-        /// 获取配置参数
-        /// </summary>
-        public static string GetValue(string key)
-        {
-            return ConfigurationManager.AppSettings[key].ToString().Trim();
+            CCLog.Append(ConfigHelper.GetValue("cd_log_id"), type + "#" + msg);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace TLPayApi
         /// </summary>
         public static string APPKEY
         {
-            get { return TLCore.GetValue("tl_appkey"); }
+            get { return ConfigHelper.GetValue("tl_appkey"); }
         }
     }
 }

@@ -1,7 +1,3 @@
-using System;
-using System.IO;
-using System.Web;
-
 namespace zfb
 {
     /// <summary>
@@ -14,15 +10,7 @@ namespace zfb
         /// </summary>
         public static void LogResult(string sWord)
         {
-            string path = HttpRuntime.AppDomainAppPath.ToString() + ConfigHelper.GetValue("zfb_log_id") + "\\";
-            if (!Directory.Exists(path))
-            {
-                Directory.CreateDirectory(path);
-            }
-            using (StreamWriter stream = new StreamWriter(new FileStream(path + DateTime.Now.ToString("yyyy-MM-dd") + ".txt", FileMode.Append, FileAccess.Write)))
-            {
-                stream.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + sWord);
-            }
+            CCLog.Append(ConfigHelper.GetValue("zfb_log_id"), sWord);
         }
     }
 }
