@@ -7,11 +7,6 @@ namespace ALRITOR.DORRIVIO.business
     /// </summary>
     public class JsApiPay
     {
-        /// <summary>
-        /// 发起支付的页面
-        /// </summary>
-        private readonly Page page;
-
         public string openid { get; set; }
 
         /// <summary>
@@ -24,9 +19,9 @@ namespace ALRITOR.DORRIVIO.business
         /// </summary>
         public string total_Id { get; set; }
 
+        /// <param name="page">发起支付的页面</param>
         public JsApiPay(Page page)
         {
-            this.page = page;
         }
     }
 }
