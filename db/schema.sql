@@ -312,3 +312,84 @@ create table Notification (
     EndTime timestamp,
     CreateTime timestamp
 );
+
+-- ===== Paid fees, receipts, e-invoices, top-ups and refunds as the student pages list them =====
+
+-- A student's paid online fee lines summed by term, fee type and item, for one term or all (p_term '全部' or
+-- empty). FTYPE '代收费' marks an agency charge, any other a school fee.
+create function BYSCHOOL_ITEMBILLSUM(p_stu varchar, p_term varchar)
+returns table (MARKETID varchar, FTYPE varchar, ITEMMC varchar, FMONEY numeric) language sql as $$
+    select s.MARKETID, e.FTYPE, e.ITEMMC, sum(e.FMONEY)
+    from SCHOOL_SKFREE s join SCHOOL_SKFREEENTRY e on e.PARID = s.ID
+    where s.ITEMBH = p_stu and s.CREATE_BY = '网络' and coalesce(s.FCHECKERID, '') = ''
+      and (coalesce(p_term, '') in ('', '全部') or s.MARKETID = p_term)
+    group by s.MARKETID, e.FTYPE, e.ITEMMC
+    order by s.MARKETID, e.FTYPE, e.ITEMMC;
+$$;
+
+-- A student's paid online receipts (p_stu; the first value, the school's, is not compared): p_type 0 all of
+-- them, 1 those with an e-invoice number. p_search names the invoice kind; there is one.
+create function sp_byschool_dzfapiaoface_list(p_school varchar, p_stu varchar, p_type int, p_search int)
+returns table (ID int, MARKETBH varchar, MARKETID varchar, FDATE timestamp, FDEBITTOTAL numeric, FPIAOHAO varchar)
+language sql as $$
+    select ID, MARKETBH, MARKETID, FDATE, FDEBITTOTAL, FPIAOHAO from SCHOOL_SKFREE
+    where ITEMBH = p_stu and CREATE_BY = '网络' and coalesce(FCHECKERID, '') = ''
+      and (p_type = 0 or coalesce(FPIAOHAO, '') <> '')
+    order by FDATE desc, ID desc;
+$$;
+
+-- A student's paid meal-card top-ups, newest first.
+create function SP_PostData_wxSCHOOL_Mealcard_list(p_stu varchar)
+returns table (MARKETBH varchar, FDATE timestamp, FMONEY numeric) language sql as $$
+    select MARKETBH, FDATE, FMONEY from SCHOOL_MEALCARD
+    where ITEMBH = p_stu and coalesce(FCHECKERID, '') = ''
+    order by FDATE desc, ID desc;
+$$;
+
+-- The lines of the paid receipts, one row a line: MM_单据号 the line's id, MM_退费金额 what of it is not yet
+-- asked back. A refund request is a SCHOOL_SKFREE row of its own: CREATE_BY '退费', FMEMO the order it refunds,
+-- REZF_LSH that order's bank serial, FCHECKERID '待审核' until it is approved, its lines the items asked back
+-- with negative amounts.
+create view V_SCHOOL_ENTRYSKMX as
+    select s.ITEMBH as MM_注册号, t.MC as MM_学生姓名, t.FSEX as MM_性别, s.FDATE as MM_发生时间, s.MARKETID as MM_期间,
+           e.ITEMMC as MM_项目名称,
+           case when e.FTYPE = '代收费' then r.left_fee else 0 end as MM_代收费退费金额,
+           case when e.FTYPE = '代收费' then 0 else r.left_fee end as MM_学杂费退费金额,
+           r.left_fee as MM_退费金额, s.FMEMO as MM_其他说明, null::varchar as MM_票面备注, t.FCARDNO as MM_身份证号码,
+           t.FTYPE as MM_学生状态, t.FCITY as MM_分班班级, s.CREATE_BY as MM_结算方式, s.MARKETBH as MM_发票号码,
+           s.CREATE_BY as MM_操作员, s.FDATE as MM_操作时间, e.ID as MM_单据号, t.FSTUMC as SK_FSTUFFMC,
+           null::varchar as MM_学习层次, null::varchar as MM_所在院系, null::varchar as SK_RELATIONMC
+    from SCHOOL_SKFREE s
+    join SCHOOL_SKFREEENTRY e on e.PARID = s.ID
+    left join TALVEBEX_CUST_STU t on t.FTABLENAME = s.ITEMBH
+    cross join lateral (
+        select e.FMONEY + coalesce(sum(re.FMONEY), 0) as left_fee
+        from SCHOOL_SKFREE rs join SCHOOL_SKFREEENTRY re on re.PARID = rs.ID
+        where rs.CREATE_BY = '退费' and rs.FMEMO = s.MARKETBH and re.ITEMMC = e.ITEMMC
+    ) r
+    where coalesce(s.FCHECKERID, '') = '';
+
+-- Asks back the chosen lines (p_feeids, comma-joined line ids) of a student's paid online order whose bank
+-- serial is p_wxorder, each in what is left of it: message 1 and the refund's id, or message 0 and why not.
+create function Proc_CreateRefund(p_stu varchar, p_feeids varchar, p_order varchar, p_wxorder varchar)
+returns table (message int, msg varchar) language sql as $$
+    with lines as (
+        select e.ITEMMC, e.FTYPE, v.MM_退费金额 as FMONEY, s.MARKETID, s.ITEMMC as STUMC
+        from V_SCHOOL_ENTRYSKMX v
+        join SCHOOL_SKFREEENTRY e on e.ID = v.MM_单据号
+        join SCHOOL_SKFREE s on s.ID = e.PARID
+        where v.MM_发票号码 = p_order and v.MM_注册号 = p_stu and v.MM_操作员 = '网络' and s.REZF_LSH = p_wxorder
+          and v.MM_退费金额 > 0 and v.MM_单据号::varchar = any (string_to_array(p_feeids, ','))
+    ), refund as (
+        insert into SCHOOL_SKFREE (MARKETID, ITEMBH, ITEMMC, FDEBITTOTAL, FMEMO, CREATE_BY, FCHECKERID, REZF_LSH)
+        select min(MARKETID), p_stu, min(STUMC), -sum(FMONEY), p_order, '退费', '待审核', p_wxorder from lines
+        having count(*) > 0
+        returning ID
+    ), refund_lines as (
+        insert into SCHOOL_SKFREEENTRY (PARID, ITEMMC, FTYPE, FMONEY)
+        select refund.ID, lines.ITEMMC, lines.FTYPE, -lines.FMONEY from refund, lines
+    )
+    select 1, ('退费申请已提交，退费单号：' || ID)::varchar from refund
+    union all
+    select 0, '此订单没有可退的费用'::varchar where not exists (select 1 from lines);
+$$;
