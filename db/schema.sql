@@ -312,3 +312,141 @@ create table Notification (
     EndTime timestamp,
     CreateTime timestamp
 );
+
+-- ===== Staff and project-fee pages: class queries, attendance, finance counts, leader query, fee plans =====
+
+-- Classes: MC the class name (the students' FCITY), FMASTERNAME the head teacher's name.
+create table TALVEBEX_STOCK_STU (
+    MC varchar(64) primary key,
+    FMASTERNAME varchar(64)
+);
+
+-- The terms the orders of a class's students are in, latest first (the head teacher's term choice).
+create function sp_wx_claslist(p_class varchar)
+returns table (MARKETID varchar) language sql as $$
+    select distinct s.MARKETID from SCHOOL_SKFREE s join TALVEBEX_CUST_STU t on t.FTABLENAME = s.ITEMBH
+    where t.FCITY = p_class order by s.MARKETID desc;
+$$;
+
+-- The current students of one of the head teacher's classes with what each paid in the term (its paid orders,
+-- FCHECKERID cleared), p_size a page:
+-- p_state 0 all, 1 those who paid, 2 those who did not; p_search a part of the name or registration number.
+create function sp_wx_clasquery(p_class varchar, p_term varchar, p_state int, p_search varchar, p_page int,
+                                p_size int, p_master varchar)
+returns table (FTABLENAME varchar, MC varchar, FCARDNO varchar, 已交金额 numeric, 交费状态 varchar) language sql as $$
+    select FTABLENAME, MC, FCARDNO, FPAID, 交费状态 from (
+        select t.FTABLENAME, t.MC, t.FCARDNO, coalesce(p.FPAID, 0) as FPAID,
+               (case when p.FPAID > 0 then '已交' else '未交' end)::varchar as 交费状态,
+               row_number() over (order by t.FTABLENAME) as n
+        from TALVEBEX_CUST_STU t
+        join TALVEBEX_STOCK_STU c on c.MC = t.FCITY and c.FMASTERNAME = p_master
+        left join (select ITEMBH, sum(FDEBITTOTAL) as FPAID from SCHOOL_SKFREE
+                   where MARKETID = p_term and coalesce(FCHECKERID, '') = '' group by ITEMBH) p on p.ITEMBH = t.FTABLENAME
+        where t.FCITY = p_class and t.FTYPE = '新建'
+          and (coalesce(p_search, '') = '' or strpos(t.MC, p_search) > 0 or strpos(t.FTABLENAME, p_search) > 0)
+          and (p_state = 0 or (p_state = 1) = (coalesce(p.FPAID, 0) > 0))
+    ) q where n between (p_page - 1) * p_size + 1 and p_page * p_size order by n;
+$$;
+
+-- Attendance of students that a head teacher (Creator) records: IsAttendance, IsType, LeaveStatus as the
+-- Model.Enum types of those names.
+create table STUDENT_Attendance (
+    ID serial primary key,
+    StudentNo varchar(64),
+    AttendanceDate timestamp,
+    IsAttendance int,
+    IsType int,
+    StartDate timestamp,
+    EndDate timestamp,
+    LeaveStatus int,
+    Creator varchar(64),
+    CreateDate timestamp,
+    Editor varchar(64),
+    EditDate timestamp,
+    Remark varchar(256)
+);
+
+-- Staff punches: the name of the one punching, when, the result, the address it came from and the reason given.
+create table PRP_SYS_KQ (
+    ID serial primary key,
+    操作员姓名 varchar(64),
+    考勤时间 timestamp,
+    考勤结果 varchar(16),
+    IPADDRESS varchar(64),
+    ComputerName varchar(256)
+);
+
+-- A punch of the current staff member p_user: FRESULT 1 when recorded, 0 when no current staff record has that id.
+create function sp_crm_dkhand_app(p_user varchar, p_computer varchar, p_ip varchar)
+returns table (FRESULT int) language sql as $$
+    with punched as (
+        insert into PRP_SYS_KQ (操作员姓名, 考勤时间, 考勤结果, IPADDRESS, ComputerName)
+        select STUFF_NAME, localtimestamp, '正常', p_ip, p_computer from PRP_STUFF_INFO
+        where AUTOID = p_user and FTYPE = '新建'
+        returning ID
+    )
+    select count(*)::int from punched;
+$$;
+
+-- The takings of the paid orders a day between two dates, both included, for the charge office's staff member
+-- p_staff (one charge office a database: it is not compared).
+create function sp_wx_sksum(p_staff varchar, p_beg varchar, p_end varchar)
+returns table (日期 date, 笔数 int, 金额 numeric) language sql as $$
+    select FDATE::date, count(*)::int, sum(FDEBITTOTAL) from SCHOOL_SKFREE
+    where coalesce(FCHECKERID, '') = '' and FDATE >= p_beg::date and FDATE < p_end::date + 1
+    group by FDATE::date order by 1;
+$$;
+
+-- The finance staff's bill queries (QUERYFLAG as BYSCHOOL_SCHOOL_SDZXXXCLASS takes it) and the terms the
+-- leaders choose from.
+create view VIEW_BS_WXQUERY_CW as
+    select * from (values ('按班级', '1'), ('按收费项目', '2')) v (COLUMNALIAS, QUERYFLAG);
+create view VIEW_BS_WXQUERY_LEAD as
+    select MARKETID as COLUMNALIAS from SCHOOL_SKFREE group by MARKETID;
+
+-- What the paid orders of a term took, by class (p_flag '1') or by fee item (p_flag '2'): the students who paid
+-- and the amount. The other arguments are the desktop report's and are not used here.
+create function BYSCHOOL_SCHOOL_SDZXXXCLASS(p_type int, p_flag varchar, p_3 int, p_4 int, p_5 varchar, p_6 varchar,
+    p_7 varchar, p_8 varchar, p_9 varchar, p_10 varchar, p_11 varchar, p_term varchar)
+returns table (项目 varchar, 人数 int, 金额 numeric) language sql as $$
+    select t.FCITY, count(distinct s.ITEMBH)::int, sum(s.FDEBITTOTAL) from SCHOOL_SKFREE s
+    join TALVEBEX_CUST_STU t on t.FTABLENAME = s.ITEMBH
+    where p_flag = '1' and s.MARKETID = p_term and coalesce(s.FCHECKERID, '') = '' group by t.FCITY
+    union all
+    select e.ITEMMC, count(distinct s.ITEMBH)::int, sum(e.FMONEY) from SCHOOL_SKFREE s
+    join SCHOOL_SKFREEENTRY e on e.PARID = s.ID
+    where p_flag = '2' and s.MARKETID = p_term and coalesce(s.FCHECKERID, '') = '' group by e.ITEMMC
+    order by 1;
+$$;
+
+-- The leader's query: the term's takings by class, for the leader p_tel (not compared).
+create function BYSCHOOL_SCHOOL_SDZXXXCLASS_LEAD(p_tel varchar, p_sel varchar)
+returns table (项目 varchar, 人数 int, 金额 numeric) language sql as $$
+    select * from BYSCHOOL_SCHOOL_SDZXXXCLASS(0, '1', 0, 0, '', '', '', '', '', '', '', p_sel);
+$$;
+
+-- A student's plan rows, every way of paying.
+create function sp_byschool_planselect_list(p_stu varchar)
+returns table (FPAYWAY varchar, 住宿类别 varchar, 是否助学贷款 varchar, 贷款金额 numeric, 是否缓交学费 varchar,
+               缓交金额 numeric, 自愿购买床上用品 varchar) language sql as $$
+    select FPAYWAY, 住宿类别, 是否助学贷款, 贷款金额, 是否缓交学费, 缓交金额, 自愿购买床上用品
+    from SCHOOL_PLAN where FTABLENAME = p_stu order by FPAYWAY;
+$$;
+
+-- Refreshes the student's enrolment plan ('迎新报名') from the fields the add-fee pages save (ORGNUM the
+-- accommodation, FFREEITEM11/21 the loan and its amount, FFREEITEM31/10 the deferral and its amount, FFREEITEM9
+-- the bedding); Reture_State 1 and the message while the accommodation, which PayFeeList waits for, is empty.
+create function SP_PostData_wxSCHOOL_PLANxqcheck(p_stu varchar)
+returns table (Reture_State int, messageerr varchar) language sql as $$
+    insert into SCHOOL_PLAN (FTABLENAME, FPAYWAY, 住宿类别, 是否助学贷款, 贷款金额, 是否缓交学费, 缓交金额, 自愿购买床上用品)
+    select FTABLENAME, '迎新报名', ORGNUM, FFREEITEM11,
+           case when FFREEITEM21 ~ '^[0-9]+(\.[0-9]+)?$' then FFREEITEM21::numeric end, FFREEITEM31,
+           case when FFREEITEM10 ~ '^[0-9]+(\.[0-9]+)?$' then FFREEITEM10::numeric end, FFREEITEM9
+    from TALVEBEX_CUST_STU where FTABLENAME = p_stu
+    on conflict (FTABLENAME, FPAYWAY) do update set 住宿类别 = excluded.住宿类别, 是否助学贷款 = excluded.是否助学贷款,
+        贷款金额 = excluded.贷款金额, 是否缓交学费 = excluded.是否缓交学费, 缓交金额 = excluded.缓交金额,
+        自愿购买床上用品 = excluded.自愿购买床上用品;
+    select case when coalesce(ORGNUM, '') = '' then 1 else 0 end,
+           case when coalesce(ORGNUM, '') = '' then '请选择住宿类别' else '' end::varchar
+    from TALVEBEX_CUST_STU where FTABLENAME = p_stu;
+$$;

@@ -2,5 +2,13 @@
 <asp:Content ContentPlaceHolderID="ContentPlaceHolder1" runat="server">
 <h1>收费处统计</h1>
 <p>工号 <%= strMobile %> 姓名 <%= strSTUFF_NAME %></p>
-<p>日期 <input type="date" name="begTime" value="<%= strBegTime %>" /> 至 <input type="date" name="endTime" value="<%= strEndTime %>" /></p>
+<% string beg = Request.Form["begTime"] ?? strBegTime, end = Request.Form["endTime"] ?? strEndTime; %>
+<form action="Default.aspx?oi=<%= HttpUtility.UrlEncode(Request.QueryString["oi"]) %>" method="post">
+<p>日期 <input type="date" name="begTime" value="<%: beg %>" /> 至 <input type="date" name="endTime" value="<%: end %>" /> <button>统计</button></p>
+</form>
+<table>
+<% foreach (System.Data.DataRow r in new DAL().GetFinanceCount(strMobile, beg, end).Rows) { %>
+<tr><td><%: ((DateTime)r["日期"]).ToString("yyyy-MM-dd") %></td><td><%: r["笔数"] %></td><td><%: r["金额"] %></td></tr>
+<% } %>
+</table>
 </asp:Content>
