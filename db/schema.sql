@@ -128,7 +128,7 @@ returns table (响应状态 int, 相应消息 varchar) language sql as $$
            case when exists (select 1 from billed) then '开票成功' else '单据不存在' end::varchar;
 $$;
 
--- ===== issue 3: sign-in and account pages =====
+-- ===== Sign-in and account pages =====
 
 -- Checks a user to be bound: message 1 when a student (p_type '学生') with registration number p_id exists
 -- (Phone/Default hands the school's name as the third value; one school a database, it is not compared).
@@ -137,7 +137,7 @@ returns table (message int) language sql as $$
     select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
 $$;
 
--- ===== issue 9: order polling =====
+-- ===== Order polling =====
 
 -- Online orders still waiting for payment, as the order polls ask the banks about them.
 create view VIEW_BS_BANKSKQUERY as
@@ -152,7 +152,7 @@ create table w_order_pay_query (
     queryNum int
 );
 
--- ===== issue 7: bank payment notifications =====
+-- ===== Bank payment notifications =====
 
 -- Meal-card top-ups. An order placed online waits with FCHECKERID '待支付' until the bank's notice marks it paid:
 -- FMONEY the amount paid, REZF_LSH the bank's serial; its ID is the serial the recharge service is told.
@@ -224,7 +224,7 @@ create table ProrateRecord (
     SchChargeFee numeric(12, 2)
 );
 
--- ===== issue 5: project-fee and staff pages =====
+-- ===== Project-fee and staff pages =====
 
 -- Staff (head teachers, finance staff, leaders): AUTOID is the id bound in w_user.user_id, FTYPE '新建' marks
 -- a current record.
@@ -255,7 +255,7 @@ returns table (住宿类别 varchar, 是否助学贷款 varchar, 贷款金额 nu
     from SCHOOL_PLAN where FTABLENAME = p_stu and FPAYWAY = p_payway;
 $$;
 
--- ===== issue 4: student pages =====
+-- ===== Student pages =====
 
 -- E-signatures of a student: EsType 1 the student's own, 2 and 3 the two that PayFeeList asks for when
 -- IsUseESignature is "2"; PicUrl the signed image.
@@ -276,7 +276,7 @@ returns table (Reture_State int, messageerr varchar) language sql as $$
     from TALVEBEX_CUST_STU where FTABLENAME = p_stu;
 $$;
 
--- ===== issue 6: receipt, e-signature and notice images =====
+-- ===== Receipt, e-signature and notice images =====
 
 -- The fee lines of a paid receipt for its images, p_rows lines an image: V119SCBZ numbers the image, the
 -- P_V119/P_V120 columns are what the receipt layouts print (those the schema holds no value for stay null).

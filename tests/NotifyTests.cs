@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Org.BouncyCastle.Security;
 using Xunit;
 
@@ -76,6 +77,16 @@ namespace Tests
             byte[] bytes = Encoding.UTF8.GetBytes(data);
             signer.BlockUpdate(bytes, 0, bytes.Length);
             return signer.GenerateSignature();
+        }
+
+        /// <summary>Checks a Base64 SHA256withRSA signature with a public key, as a bank checks the site's.</summary>
+        internal static bool RsaVerify(string publicKey, string data, string sign)
+        {
+            var verifier = SignerUtilities.GetSigner("SHA256withRSA");
+            verifier.Init(false, PublicKeyFactory.CreateKey(Convert.FromBase64String(publicKey)));
+            byte[] bytes = Encoding.UTF8.GetBytes(data);
+            verifier.BlockUpdate(bytes, 0, bytes.Length);
+            return verifier.VerifySignature(Convert.FromBase64String(sign));
         }
 
         private static string Md5(string text)
@@ -149,6 +160,11 @@ namespace Tests
             var tampered = CdBankNotice(order, "3000", "CDS" + order);
             tampered["respTxnSsn"] = "OTHER";
             Assert.Equal("fail", PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", tampered));
+            // No signature, or one that is not hex, is refused the same way.
+            tampered.Remove("signAture");
+            Assert.Equal("fail", PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", tampered));
+            tampered["signAture"] = "not-hex";
+            Assert.Equal("fail", PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", tampered));
             AssertWaiting(order);
 
             Assert.Equal("200", PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", CdBankNotice(order, "3000", "CDS" + order)));
@@ -170,18 +186,42 @@ namespace Tests
             Assert.Equal("-|50.00|CDS" + order, TopUpState(order));
         }
 
+        private const string IcbcNotifyPath = "/DORRIVIO/ICBC/sc_notify.aspx";
+
+        /// <summary>ICBC's callback: signed over the notify path, "?" and the fields but sign, sorted by name.</summary>
+        private static Dictionary<string, string> IcbcNotice(string biz)
+        {
+            var notice = new Dictionary<string, string> { { "from", "icbc-api" }, { "api", "/cardbusiness/epayh5/ui/consumption/V1" }, { "app_id", Site.Setting("icbc_appId") },
+                { "charset", "UTF-8" }, { "format", "json" }, { "sign_type", "RSA2" }, { "timestamp", "2024-09-01 08:00:00" }, { "biz_content", biz } };
+            notice["sign"] = Convert.ToBase64String(RsaSign("icbc", "SHA256withRSA", IcbcNotifyPath + "?" + Linked(notice)));
+            return notice;
+        }
+
+        /// <summary>The answer's response_biz_content, after checking the site's signature of it as ICBC does.</summary>
+        private static JToken IcbcAnswer(string answer)
+        {
+            string signed = answer.Substring(1, answer.IndexOf(",\"sign\":\"") - 1);
+            var json = JObject.Parse(answer);
+            Assert.True(RsaVerify(File.ReadAllText(Path.Combine(Site.Root, "../stubs/keys/icbc_merchant.pub")).Trim(), signed, (string)json["sign"]), answer);
+            Assert.Equal("RSA2", (string)json["sign_type"]);
+            return json["response_biz_content"];
+        }
+
         [Fact]
         public void IcbcTopUpNoticeCreditsTheMealCard()
         {
             string order = NewId("IC");
             NewTopUp(order);
-            string biz = JsonConvert.SerializeObject(new { return_code = "0", order_id = order, amount = "2500", serial_no = "ICBC" + order });
-            string sign = Convert.ToBase64String(RsaSign("icbc", "SHA256withRSA", biz));
+            string msgId = NewId("M");
+            var notice = IcbcNotice(JsonConvert.SerializeObject(new { return_code = "0", return_msg = "交易成功", msg_id = msgId, out_trade_no = order, order_id = "ICBC" + order, total_amt = "2500", pay_time = "20240901080000" }));
 
-            Assert.Equal("fail", PostForm("/DORRIVIO/ICBC/sc_notify.aspx", new Dictionary<string, string> { { "biz_content", biz.Replace("2500", "250000") }, { "sign", sign } }));
+            var tampered = new Dictionary<string, string>(notice) { ["biz_content"] = notice["biz_content"].Replace("2500", "250000") };
+            Assert.NotEqual(0, (int)IcbcAnswer(PostForm(IcbcNotifyPath, tampered))["return_code"]);
             Assert.Equal("待支付|-|-", TopUpState(order));
 
-            Assert.Equal("success", PostForm("/DORRIVIO/ICBC/sc_notify.aspx", new Dictionary<string, string> { { "biz_content", biz }, { "sign", sign } }));
+            var answer = IcbcAnswer(PostForm(IcbcNotifyPath, notice));
+            Assert.Equal(0, (int)answer["return_code"]);
+            Assert.Equal(msgId, (string)answer["msg_id"]);
             Assert.Equal("-|25.00|ICBC" + order, TopUpState(order));
         }
 
@@ -210,10 +250,13 @@ namespace Tests
             string order = NewId("TL");
             int id = NewOrder(order, 20m);
             string key = Site.Setting("tl_appkey");
-            var notice = new Dictionary<string, string> { { "trxstatus", "0000" }, { "cusorderid", order }, { "chnltrxid", "TLC" + order }, { "trxamt", "2000" } };
-            string sign = Md5(Linked(new Dictionary<string, string>(notice) { ["key"] = key }) + key);
+            var notice = new Dictionary<string, string> { { "trxstatus", "0000" }, { "cusorderid", order }, { "chnltrxid", "TLC" + order }, { "trxamt", "2000" }, { "signtype", "MD5" } };
+            // 收银宝 signs the non-empty fields and key=<appkey>, sorted by name, as k=v&k=v, nothing appended.
+            string sign = Md5(Linked(new Dictionary<string, string>(notice) { ["key"] = key })).ToUpper();
+            notice["acct"] = "";
 
             Assert.Equal("fail", PostForm("/DORRIVIO/TongLian/notify.aspx", new Dictionary<string, string>(notice) { ["trxamt"] = "1", ["sign"] = sign }));
+            Assert.Equal("error", PostForm("/DORRIVIO/TongLian/notify.aspx", notice));
             AssertWaiting(order);
 
             Assert.Equal("success", PostForm("/DORRIVIO/TongLian/notify.aspx", new Dictionary<string, string>(notice) { ["sign"] = sign }));

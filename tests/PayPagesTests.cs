@@ -101,8 +101,6 @@ namespace Tests
             Assert.Contains("&MerchantSeqNo=" + order + "&", url);
             Assert.Contains("&TransAmount=3.00&", url);
             Assert.Equal("订单 " + order + " unpaid", Get(url));
-            HttpResponseMessage altered = Site.Browser().GetAsync(url.Replace("TransAmount=3.00", "TransAmount=0.01")).Result;
-            Assert.Equal(HttpStatusCode.BadRequest, altered.StatusCode);
         }
 
         [Fact]

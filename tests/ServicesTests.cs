@@ -85,7 +85,7 @@ namespace Tests
             var data = JObject.Parse((string)request["data"]);
             Assert.Equal(Site.Setting("gallevio_merId"), (string)data["gallevio_id"]);
             string merchantKey = File.ReadAllText(Path.Combine(Site.Root, "../stubs/keys/gallevio_merchant.pub")).Trim();
-            Assert.True(GalleVio.RsaUtils.verfySign(merchantKey, (string)request["sign"], (string)request["data"], "SHA256", "UTF-8"));
+            Assert.True(NotifyTests.RsaVerify(merchantKey, (string)request["data"], (string)request["sign"]));
         }
     }
 }

@@ -15,7 +15,7 @@ public class DORRIVIO_Ccb_cardPay : System.Web.UI.Page
 
     protected string strOpenID = string.Empty;
 
-    public static string PayApiUrl { get; set; }
+    public static string PayApiUrl { get { return System.Web.HttpContext.Current.Items["PayApiUrl"] as string; } set { System.Web.HttpContext.Current.Items["PayApiUrl"] = value; } }
 
     protected void Page_Load(object sender, EventArgs e)
     {

@@ -11,7 +11,7 @@ public class DORRIVIO_Ccb_pay : System.Web.UI.Page,System.Web.SessionState.IRequ
     protected Button submit;
     protected HtmlForm Form1;
     protected string strOpenID=string.Empty;
-    public static string PayApiUrl { get; set; }
+    public static string PayApiUrl { get { return System.Web.HttpContext.Current.Items["PayApiUrl"] as string; } set { System.Web.HttpContext.Current.Items["PayApiUrl"] = value; } }
     protected void Page_Load(object sender, EventArgs e)
     {
        strOpenID = Request.QueryString["openid"];

@@ -102,5 +102,5 @@ public class DORRIVIO_GalleVio_pay : System.Web.UI.Page, System.Web.SessionState
         }
     }
 
-    public static string wxJsApiParam { get; set; }
+    public static string wxJsApiParam { get { return System.Web.HttpContext.Current.Items["wxJsApiParam"] as string; } set { System.Web.HttpContext.Current.Items["wxJsApiParam"] = value; } }
 }

@@ -33,7 +33,7 @@ public class DORRIVIO_PelmeNia_pay : System.Web.UI.Page, System.Web.SessionState
     /// <summary>
     /// 支付页面URL
     /// </summary>
-    public static string PayApiUrl { get; set; }
+    public static string PayApiUrl { get { return System.Web.HttpContext.Current.Items["PayApiUrl"] as string; } set { System.Web.HttpContext.Current.Items["PayApiUrl"] = value; } }
 
     #endregion
 

@@ -20,8 +20,8 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
     protected string strOpenID = string.Empty;
     public static string wxJsApiParam
     {
-        get;
-        set;
+        get { return System.Web.HttpContext.Current.Items["wxJsApiParam"] as string; }
+        set { System.Web.HttpContext.Current.Items["wxJsApiParam"] = value; }
     }
     protected void Page_Load(object sender, EventArgs e)
     {

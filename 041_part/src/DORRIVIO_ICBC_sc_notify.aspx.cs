@@ -1,29 +1,49 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
 {
     /// <summary>
-    /// 工行充值异步通知：biz_content 以工行公钥验签（SHA256WithRSA），支付成功则按订单充值
+    /// 工行充值异步通知（API开放平台回调）：验签串为通知路径 + "?" + 除 sign 外按名排序的非空字段（k=v&amp;k=v），以工行网关公钥验签（SHA256WithRSA）；
+    /// biz_content 中 return_code 0 为支付成功，total_amt 为分，out_trade_no 为商户订单号，order_id 为工行订单号。应答为商户私钥签名的 response_biz_content
     /// </summary>
     protected void Page_Load(object sender, EventArgs e)
     {
+        SortedDictionary<string, string> fields = new SortedDictionary<string, string>(StringComparer.Ordinal);
+        foreach (string key in Request.Form.AllKeys)
+        {
+            if (key != "sign" && !string.IsNullOrEmpty(Request.Form[key]))
+                fields[key] = Request.Form[key];
+        }
+        string strSignData = Request.Path + "?" + string.Join("&", fields.Select(f => f.Key + "=" + f.Value));
         string strBizContent = Request.Form["biz_content"];
         string strSign = Request.Form["sign"];
-        IcbcCore.LogResult("异步通知biz_content:" + strBizContent, "工行充值类");
+        IcbcCore.LogResult("异步通知验签串:" + strSignData, "工行充值类");
         if (string.IsNullOrWhiteSpace(strBizContent) || string.IsNullOrWhiteSpace(strSign)
-            || !GalleVio.RsaUtils.verfySign(IcbcCore.GetValue("icbc_public_key"), strSign, strBizContent, "SHA256", "UTF-8"))
+            || !GalleVio.RsaUtils.verfySign(IcbcCore.GetValue("icbc_public_key"), strSign, strSignData, "SHA256", "UTF-8"))
         {
             IcbcCore.LogResult("验签失败", "工行充值类");
-            Response.Write("fail");
+            WriteAnswer(-1, "icbc sign not pass", "");
             return;
         }
         JObject biz = JObject.Parse(strBizContent);
-        // return_code 0 为支付成功；amount 为分，order_id 为商户订单号，serial_no 为工行流水号
         if ((string)biz["return_code"] == "0")
         {
-            AddMoney((string)biz["amount"], (string)biz["order_id"], (string)biz["serial_no"], "工行充值类");
+            AddMoney((string)biz["total_amt"], (string)biz["out_trade_no"], (string)biz["order_id"], "工行充值类");
         }
-        Response.Write("success");
+        WriteAnswer(0, "success", (string)biz["msg_id"]);
+    }
+
+    /// <summary>
+    /// 应答：{"response_biz_content":{…},"sign_type":"RSA2","sign":…}，签名串为 "response_biz_content":{…},"sign_type":"RSA2"
+    /// </summary>
+    private void WriteAnswer(int returnCode, string returnMsg, string msgId)
+    {
+        string strSigned = "\"response_biz_content\":" + JsonConvert.SerializeObject(new { return_code = returnCode, return_msg = returnMsg, msg_id = msgId }) + ",\"sign_type\":\"RSA2\"";
+        Response.ContentType = "application/json";
+        Response.Write("{" + strSigned + ",\"sign\":\"" + GalleVio.RsaUtils.sign(IcbcCore.GetValue("icbc_private_key"), strSigned, "SHA256") + "\"}");
     }
 }

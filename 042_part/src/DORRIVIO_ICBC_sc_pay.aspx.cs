@@ -15,8 +15,8 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
 
     public static String wxJsApiParam
     {
-        get;
-        set;
+        get { return System.Web.HttpContext.Current.Items["wxJsApiParam"] as string; }
+        set { System.Web.HttpContext.Current.Items["wxJsApiParam"] = value; }
     }
     protected void Page_Load(object sender,EventArgs e) 
     {

@@ -7,7 +7,7 @@ using Utility;
 
 public partial class DORRIVIO_SBPay_pay : System.Web.UI.Page
 {
-    public static string wxJsApiParam { get; set; }//微信扫呗JS API支付需要的参数
+    public static string wxJsApiParam { get { return System.Web.HttpContext.Current.Items["wxJsApiParam"] as string; } set { System.Web.HttpContext.Current.Items["wxJsApiParam"] = value; } }//微信扫呗JS API支付需要的参数
 
     protected void Page_Load(object sender, EventArgs e)
     {

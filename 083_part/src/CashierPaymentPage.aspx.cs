@@ -15,7 +15,7 @@ public partial class CashierPaymentPage : System.Web.UI.Page
     /// <summary>
     /// 下单地址
     /// </summary>
-    public static string PayApiUrl { get; set; }
+    public static string PayApiUrl { get { return System.Web.HttpContext.Current.Items["PayApiUrl"] as string; } set { System.Web.HttpContext.Current.Items["PayApiUrl"] = value; } }
 
     protected void Page_Load(object sender, EventArgs e)
     {

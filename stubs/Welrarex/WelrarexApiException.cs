@@ -3,11 +3,8 @@ namespace com.welrarex.opensdk.exception
 {
     public class WelrarexApiException : java.lang.Exception
     {
-        public readonly string ErrorCode;
-
         public WelrarexApiException(string errorCode, string errorMsg) : base(errorCode + ":" + errorMsg)
         {
-            ErrorCode = errorCode;
         }
     }
 }

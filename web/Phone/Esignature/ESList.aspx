@@ -6,8 +6,8 @@
 <% string sId = HttpUtility.UrlEncode(StuId); %>
 <ul>
 <li><a href="ES1.aspx?esType=2&amp;p=1&amp;sId=<%= sId %>">ES1</a></li>
-<li><a href="ESGH0.aspx?esType=3&amp;p=1&amp;sId=<%= sId %>">ESGH0</a></li>
-<li><a href="ESGH2.aspx?esType=3&amp;p=1&amp;sId=<%= sId %>">ESGH2</a></li>
+<li><a href="ESGH0.aspx?esType=3&amp;p=0&amp;sId=<%= sId %>">ESGH0</a></li>
+<li><a href="ESGH2.aspx?esType=3&amp;p=2&amp;sId=<%= sId %>">ESGH2</a></li>
 <li><a href="ESGH3.aspx?esType=3&amp;p=1&amp;sId=<%= sId %>">ESGH3</a></li>
 </ul>
 </body>
