@@ -130,13 +130,6 @@ $$;
 
 -- ===== issue 3: sign-in and account pages =====
 
--- Checks a user to be bound: message 1 when a student (p_type '学生') with registration number p_id exists
--- (Phone/Default hands the school's name as the third value; one school a database, it is not compared).
-create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
-returns table (message int) language sql as $$
-    select case when p_type = '学生' and exists (select 1 from TALVEBEX_CUST_STU where FTABLENAME = p_id) then 1 else 0 end;
-$$;
-
 -- ===== issue 9: order polling =====
 
 -- Online orders still waiting for payment, as the order polls ask the banks about them.
@@ -311,4 +304,34 @@ create table Notification (
     BegTime timestamp,
     EndTime timestamp,
     CreateTime timestamp
+);
+
+-- ===== Binding by ID card and mobile, SMS codes =====
+
+-- A staff member's ID card, which Bind/UserBind's form asks for with the mobile (AUTOID).
+alter table PRP_STUFF_INFO add column FCARDNO varchar(64);
+
+-- Checks a user to be bound: message 1 when found, message2 the id bound in w_user (a registration number or a
+-- staff AUTOID), else why not. Phone/Default hands p_type '学生' with a registration number and the school's
+-- name (one school a database, it is not compared); Bind/UserBind hands the user type (1 a student, 2..5
+-- staff) with the ID card and the mobile (a student's own or a parent's).
+create function sp_wxcheck_usr(p_type varchar, p_id varchar, p_school varchar)
+returns table (message int, message2 varchar) language sql as $$
+    with found as (
+        select FTABLENAME as id from TALVEBEX_CUST_STU where p_type = '学生' and FTABLENAME = p_id
+        union all
+        select FTABLENAME from TALVEBEX_CUST_STU where p_type = '1' and FCARDNO = p_id and p_school in (学生电话, 家长电话)
+        union all
+        select AUTOID from PRP_STUFF_INFO where p_type in ('2', '3', '4', '5') and FTYPE = '新建' and FCARDNO = p_id and AUTOID = p_school)
+    select case when exists (select 1 from found) then 1 else 0 end,
+           coalesce((select id from found limit 1), '身份证号或手机号码不正确')::varchar;
+$$;
+
+-- SMS codes sent to a mobile; state_id 0 saved, 1 sent, 3 sending failed.
+create table w_sms_vaild (
+    id serial primary key,
+    mobile_phone varchar(32),
+    send_date timestamp,
+    vaild_code varchar(16),
+    state_id varchar(8)
 );

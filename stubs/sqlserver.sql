@@ -6,7 +6,7 @@ set search_path = dbo, public;
 create function getdate() returns timestamp language sql as 'select localtimestamp';
 create function isnull(anyelement, anyelement) returns anyelement language sql as 'select coalesce($1, $2)';
 create function charindex(text, text) returns int language sql as 'select strpos($2, $1)';
-create function dateadd(text, int, timestamp) returns timestamp language sql as 'select $3 + ($2 || '' '' || $1)::interval';
+create function dateadd(text, bigint, timestamp) returns timestamp language sql as 'select $3 + ($2 || '' '' || $1)::interval';
 create function year(timestamp) returns int language sql as 'select extract(year from $1)::int';
 create function month(timestamp) returns int language sql as 'select extract(month from $1)::int';
 create operator + (leftarg = text, rightarg = text, function = textcat);
