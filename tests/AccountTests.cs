@@ -94,11 +94,11 @@ namespace Tests
                 + "&state=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(second)))).Result));
             Assert.Equal(second + "|" + second + "|1", BoundStudent(teacher));
 
-            // an unknown registration number binds nothing
+            // an unknown registration number binds nothing; with ESignatureUrl empty the alert does not reload the page
             string stranger = NewId("o");
             var unknown = Site.Browser().GetAsync("/Phone/Default.aspx?openid=" + stranger + "&state="
                 + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(NewId("X"))))).Result;
-            Assert.Contains("alert('学生不存在,请重新进入迎新系统网签！');window.location.href='" + Site.Setting("ESignatureUrl") + "'", Body(unknown));
+            Assert.Contains("<script>alert('学生不存在,请重新进入迎新系统网签！');</script>", Body(unknown));
             Assert.Null(BoundStudent(stranger));
         }
 

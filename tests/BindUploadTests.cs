@@ -148,14 +148,5 @@ namespace Tests
             Assert.Contains(Alert("最多上传 " + limit + " 张图片", back), Body(Upload(browser, openid, new byte[] { 1, 2, 3 })));
             Assert.Equal((long)limit, Site.Scalar("select count(*) from w_esignature where StuID = @p0", stu));
         }
-
-        [Fact]
-        public void AnAlertWithNoAddressDoesNotReloadThePage()
-        {
-            // Phone/Default with a QR state naming no student, ESignatureUrl empty
-            string state = Uri.EscapeDataString(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(NewId("X"))));
-            string page = Body(Site.Browser().GetAsync("/Phone/Default.aspx?openid=" + NewId("o") + "&state=" + state).Result);
-            Assert.Contains("<script>alert('学生不存在,请重新进入迎新系统网签！');</script>", page);
-        }
     }
 }
