@@ -312,3 +312,97 @@ create table Notification (
     EndTime timestamp,
     CreateTime timestamp
 );
+
+-- ===== Paying fees and topping up the meal card from the student pages =====
+
+-- What a student owes: one line a fee item (ITEMMC) a term (MARKETID); FTYPE the kind of fee (FeeNameSet),
+-- FMONEY the amount due. A line is paid by the paid orders' SCHOOL_SKFREEENTRY lines of that item and term.
+create table SCHOOL_FEEDUE (
+    ID serial primary key,
+    FTABLENAME varchar(64),
+    MARKETID varchar(32),
+    ITEMMC varchar(64),
+    FTYPE varchar(32),
+    FMONEY numeric(12, 2)
+);
+
+-- A student's lines still owed (FOWE, the amount due less what was paid), of one term and kind of fee; an
+-- empty term or kind means all.
+create function SP_PostData_wxSCHOOL_SKFREEselect(p_stu varchar, p_term varchar, p_feetype varchar)
+returns table (ID int, MARKETID varchar, ITEMMC varchar, FTYPE varchar, FMONEY numeric, FOWE numeric) language sql as $$
+    select * from (
+        select d.ID, d.MARKETID, d.ITEMMC, d.FTYPE, d.FMONEY, d.FMONEY - coalesce((
+            select sum(e.FMONEY) from SCHOOL_SKFREEENTRY e join SCHOOL_SKFREE s on s.ID = e.PARID
+            where s.ITEMBH = d.FTABLENAME and s.MARKETID = d.MARKETID and e.ITEMMC = d.ITEMMC
+              and coalesce(s.FCHECKERID, '') = ''), 0)
+        from SCHOOL_FEEDUE d
+        where d.FTABLENAME = p_stu and (coalesce(p_term, '') = '' or d.MARKETID = p_term)
+          and (coalesce(p_feetype, '') = '' or d.FTYPE = p_feetype)
+    ) owed (ID, MARKETID, ITEMMC, FTYPE, FMONEY, FOWE)
+    where FOWE > 0 order by MARKETID, ID;
+$$;
+
+-- Places a fee order waiting for payment: the lines p_feeids (SCHOOL_FEEDUE ids) at the amounts p_moneys, both
+-- comma-joined, each still owed by the student and of one term. message 1 with the order number and amount,
+-- else 0 and messageerr. The way of paying and FITEMTYPE are not kept.
+create function SP_PostData_wxSCHOOL_SKFREEgetID(p_feetype varchar, p_paytype varchar, p_stu varchar, p_term varchar,
+    p_feeids varchar, p_moneys varchar, p_fitemtype varchar)
+returns table (message int, messageerr varchar, MARKETBH varchar, FDEBITTOTAL numeric) language sql as $$
+    with lines as (
+        select f.ID, f.MARKETID, f.ITEMMC, f.FTYPE, f.FOWE,
+               case when l.amt ~ '^[0-9]+(\.[0-9]{1,2})?$' then l.amt::numeric end as AMT
+        from unnest(string_to_array(p_feeids, ','), string_to_array(p_moneys, ',')) l (fid, amt)
+        left join SP_PostData_wxSCHOOL_SKFREEselect(p_stu, p_term, p_feetype) f on f.ID::text = l.fid
+    ), checked as (
+        select case when count(*) = 0 then '请选择缴费项目'
+                    when count(*) filter (where ID is null or AMT is null or AMT <= 0 or AMT > FOWE) > 0
+                      or count(distinct ID) <> count(*) or count(distinct MARKETID) <> 1 then '缴费项目或金额有误'
+                    else '' end as err
+        from lines
+    ), placed as (
+        insert into SCHOOL_SKFREE (ID, MARKETBH, MARKETID, ITEMBH, ITEMMC, FDEBITTOTAL, FMEMO)
+        select n, 'F' || to_char(localtimestamp, 'YYYYMMDDHH24MISS') || lpad(n::text, 8, '0'), o.term, p_stu,
+               (select MC from TALVEBEX_CUST_STU where FTABLENAME = p_stu), o.total, o.memo
+        from (select max(MARKETID) term, sum(AMT) total, string_agg(distinct FTYPE, ',') memo from lines) o, checked,
+             nextval(pg_get_serial_sequence('school_skfree', 'id')) n
+        where checked.err = ''
+        returning ID, MARKETBH, FDEBITTOTAL
+    ), entries as (
+        insert into SCHOOL_SKFREEENTRY (PARID, ITEMMC, FTYPE, FMONEY)
+        select placed.ID, l.ITEMMC, l.FTYPE, l.AMT from placed, lines l order by l.ID
+    )
+    select 1, ''::varchar, MARKETBH, FDEBITTOTAL from placed
+    union all
+    select 0, err::varchar, null, null from checked where err <> '';
+$$;
+
+-- The same for every line the student still owes in the term, at its full amount.
+create function SP_PostData_wxSCHOOL_SKFREEgetPeridID(p_stu varchar, p_term varchar, p_paytype varchar)
+returns table (message int, messageerr varchar, MARKETBH varchar, FDEBITTOTAL numeric) language sql as $$
+    select g.* from (
+        select string_agg(ID::text, ',' order by ID) ids, string_agg(FOWE::text, ',' order by ID) amts
+        from SP_PostData_wxSCHOOL_SKFREEselect(p_stu, p_term, null) where coalesce(p_term, '') <> ''
+    ) a, SP_PostData_wxSCHOOL_SKFREEgetID(null, p_paytype, p_stu, p_term, a.ids, a.amts, null) g;
+$$;
+
+-- The terms in which a student still owes, and how much.
+create function sp_wx_stu_pay_term(p_stu varchar)
+returns table (MARKETID varchar, FOWE numeric) language sql as $$
+    select MARKETID, sum(FOWE) from SP_PostData_wxSCHOOL_SKFREEselect(p_stu, null, null) group by MARKETID order by MARKETID;
+$$;
+
+-- Places a meal-card top-up of p_money waiting for payment: message 1 with its number and amount, else 0.
+create function SP_PostData_wxSCHOOL_Mealcardrecharge(p_stu varchar, p_money varchar, p_paytype varchar)
+returns table (message int, messageerr varchar, MARKETBH varchar, FMONEY numeric) language sql as $$
+    with amount as (
+        select case when p_money ~ '^[0-9]+(\.[0-9]{1,2})?$' then p_money::numeric end amt
+    ), placed as (
+        insert into SCHOOL_MEALCARD (ID, MARKETBH, ITEMBH, FMONEY)
+        select n, 'C' || to_char(localtimestamp, 'YYYYMMDDHH24MISS') || lpad(n::text, 8, '0'), p_stu, amt
+        from amount, nextval(pg_get_serial_sequence('school_mealcard', 'id')) n where amt > 0
+        returning MARKETBH, FMONEY
+    )
+    select 1, ''::varchar, MARKETBH, FMONEY from placed
+    union all
+    select 0, '请输入充值金额'::varchar, null, null where not exists (select 1 from placed);
+$$;
