@@ -115,5 +115,30 @@ namespace Tests
             Assert.Contains("/images/bill/" + id + "-1.jpg", Page("/Phone/StudentPay/PayBillDownload.aspx?no=" + bill + "&bsKey=" + bsKey));
             Assert.DoesNotContain("name=\"fid\"", Page(url));
         }
+
+        [Fact]
+        public void TermListShowsWhatEachTermOwesAndPaysAWholeTerm()
+        {
+            Owes("2024-1", "学费", 1500);
+            Owes("2024-1", "住宿费", 800);
+            Owes("2024-2", "学费", 1600);
+            // 500 of 2024-1's 学费 paid; an order still waiting pays nothing
+            foreach (var paid in new[] { Tuple.Create("学费", 500, (string)null), Tuple.Create("住宿费", 800, "待支付") })
+            {
+                object order = Site.Scalar("insert into SCHOOL_SKFREE (MARKETBH, MARKETID, ITEMBH, FDEBITTOTAL, FCHECKERID) values (@p0, '2024-1', @p1, @p2, @p3) returning ID",
+                    "M" + Guid.NewGuid().ToString("N").Substring(0, 12), id, paid.Item2, (object)paid.Item3 ?? DBNull.Value);
+                Site.Exec("insert into SCHOOL_SKFREEENTRY (PARID, ITEMMC, FMONEY) values (@p0, @p1, @p2)", order, paid.Item1, paid.Item2);
+            }
+            Assert.Equal(Site.Setting("TermListUrl") + "?oi=" + openid, Location(browser.GetAsync("/Phone/StudentPay/PayFeeList.aspx?oi=" + openid).Result));
+            string url = Site.Setting("TermListUrl") + "?oi=" + openid;
+            string page = Page(url);
+            var terms = Regex.Matches(page, "value=\"([^\"]*)\" /> \\1 待缴 ([0-9.]+)</label><a href=\"PayFeeList.aspx\\?oi=" + openid + "&amp;term=\\1\">").Cast<Match>();
+            Assert.Equal(new[] { "2024-1:1800.00", "2024-2:1600.00" }, terms.Select(m => m.Groups[1].Value + ":" + m.Groups[2].Value));
+
+            string launch = Location(Submit(url, page, "term=2024-2", "bank=XZRcuBank"));
+            string order2 = Regex.Match(launch, "&feiid=([^&]+)&").Groups[1].Value;
+            Assert.Equal("/CashierPaymentPage.aspx?openid=" + openid + "&feiid=" + order2 + "&total_fee=1600.00", launch);
+            Assert.Equal(order2 + "|2024-2|1600.00|待支付|学费:1600.00", LastOrder());
+        }
     }
 }
