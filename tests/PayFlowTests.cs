@@ -140,5 +140,16 @@ namespace Tests
             Assert.Equal("/CashierPaymentPage.aspx?openid=" + openid + "&feiid=" + order2 + "&total_fee=1600.00", launch);
             Assert.Equal(order2 + "|2024-2|1600.00|待支付|学费:1600.00", LastOrder());
         }
+
+        [Fact]
+        public void MealCardTopUpGoesToIcbcAsATopUp()
+        {
+            string url = "/Phone/Recharge/AddMoney.aspx?oi=" + openid;
+            string launch = Location(Submit(url, Page(url), "money=50", "bank=ICBC"));
+            string order = Regex.Match(launch, "&feiid=([^&]+)&").Groups[1].Value;
+            Assert.Equal("/DORRIVIO/ICBC/pay.aspx?openid=" + openid + "&feiid=" + order + "&total_fee=50.00&pt=1&fITEMTYPE=3", launch);
+            Assert.Equal(id + "|50.00|待支付", Site.Scalar("select ITEMBH || '|' || FMONEY || '|' || FCHECKERID from SCHOOL_MEALCARD where MARKETBH = @p0", order));
+            Assert.Contains("\"order_id\":\"" + order + "\",\"total_amt\":\"5000\"", Page(launch));
+        }
     }
 }
