@@ -151,5 +151,41 @@ namespace Tests
             Assert.Equal(id + "|50.00|待支付", Site.Scalar("select ITEMBH || '|' || FMONEY || '|' || FCHECKERID from SCHOOL_MEALCARD where MARKETBH = @p0", order));
             Assert.Contains("\"order_id\":\"" + order + "\",\"total_amt\":\"5000\"", Page(launch));
         }
+
+        [Fact]
+        public void BanksWithAnOrderCallOfTheirOwnGetItsDataTheOthersGoOnWithout()
+        {
+            Owes("2024-1", "学费", 12.5m);
+            string url = "/Phone/StudentPay/PayFeeList.aspx?oi=" + openid + "&term=2024-1";
+            string page = Page(url);
+            foreach (string bank in new[] { "PelmeNia", "SBPay", "WelraRexBank", "GalleVio" })
+            {
+                string launch = Location(Submit(url, page, "bank=" + bank));
+                string order = Regex.Match(launch, "&feiid=([^&]+)&").Groups[1].Value;
+                string data = WebUtility.UrlDecode(Regex.Match(launch, "&dataStr=([^&]*)").Groups[1].Value);
+                string pay = Page(launch);
+                string payUrl = Regex.Match(pay, "var payUrl = '([^']*)'").Groups[1].Value;
+                if (bank == "PelmeNia")
+                    Assert.Equal("http://127.0.0.1:8081/cashier?order=T" + order, payUrl);
+                else if (bank == "SBPay")
+                {
+                    Assert.Equal("prepay_id=SB" + order, (string)Newtonsoft.Json.Linq.JObject.Parse(data)["package"]);
+                    Assert.Contains("WeixinJSBridge.invoke('getBrandWCPayRequest', " + data + ",", pay);
+                }
+                else if (bank == "WelraRexBank")
+                {
+                    Assert.Contains("\"orderNumber\":\"" + order + "\"", data);
+                    Assert.Contains("\"orderAmt\":\"1250\"", data);
+                    Assert.Equal("http://127.0.0.1:8081/cashier?order=" + order, payUrl);
+                }
+                else
+                {
+                    Assert.Equal("", data);
+                    Assert.Contains("下单失败", pay);
+                    continue;
+                }
+                Assert.Contains("支付金额:12.5<", pay);
+            }
+        }
     }
 }

@@ -110,10 +110,55 @@ public class Phone_StudentPay_PayOrder : System.Web.UI.Page, System.Web.SessionS
         CCLog.Error("下单：学生strZcID:" + strZcID + ",订单号:" + feiid + ",金额:" + strTotal + ",支付方式:" + strBank);
 
         string dataStr = string.Empty;
+        try
+        {
+            dataStr = GetDataStr(strBank, feiid, total, strOpenID, strFeeType);
+        }
+        catch (Exception ex)
+        {
+            CCLog.Error(ex);
+        }
         string strPt = pt == "1" ? "1" : "0";
         string url = payPage + "?openid=" + strOi + "&feiid=" + feiid + "&total_fee=" + strTotal
             + (strBank == "ICBC" ? "&pt=" + strPt + "&fITEMTYPE=3" : strBank == "SCICBC" ? "&pt=" + strPt : "")
             + (string.IsNullOrEmpty(dataStr) ? "" : "&dataStr=" + HttpUtility.UrlEncode(dataStr));
         Response.Redirect(url);
+    }
+
+    /// <summary>
+    /// 银行自身下单接口所给的支付数据；无下单接口的银行为空
+    /// </summary>
+    private string GetDataStr(string strBank, string feiid, decimal total, string strOpenID, string strFeeType)
+    {
+        string domainUrl = ConfigHelper.GetValue("DomainUrl");
+        string fen = decimal.Round(total * 100, 0).ToString();
+        if (strBank == "PelmeNia")
+        {
+            Dictionary<string, object> result = new TFWxPayService().Order(total.ToString("0.00"), feiid, strFeeType, strFeeType, Request.UserHostAddress,
+                strOpenID, domainUrl + "DORRIVIO/PelmeNia/notify.aspx", domainUrl + "Phone/Default.aspx", "", "3", "[]");
+            return result["transactionId"].ToString();
+        }
+        if (strBank == "SBPay")
+        {
+            return JsonConvert.SerializeObject(new SBWxPayService().AddOrder(fen, feiid, strFeeType, strOpenID, domainUrl + "DORRIVIO/SBPay/notify.aspx", Request.UserHostAddress));
+        }
+        if (strBank == "WelraRexBank")
+        {
+            WelraRexApi.Body body = new WelraRexApi.Body
+            {
+                version = "1.0",
+                orderNumber = feiid,
+                orderAmt = fen,
+                payAmt = fen,
+                subject = strFeeType,
+                channel = "21",
+                openId = strOpenID,
+                customerIp = Request.UserHostAddress,
+                orderSendTime = DateTime.Now.ToString("yyyyMMdd"),
+                frontEndUrl = domainUrl + "Phone/Default.aspx"
+            };
+            return JsonConvert.SerializeObject(body, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+        }
+        return string.Empty;
     }
 }
