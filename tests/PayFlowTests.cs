@@ -187,5 +187,41 @@ namespace Tests
                 Assert.Contains("支付金额:12.5<", pay);
             }
         }
+
+        [Fact]
+        public void OrderPageRefusesWhatCannotBePaidAndTakesTheChosenPartsOfAFee()
+        {
+            int fee = Owes("2024-1", "学费", 1500);
+            int strangers = Convert.ToInt32(Site.Scalar("insert into SCHOOL_FEEDUE (FTABLENAME, MARKETID, ITEMMC, FTYPE, FMONEY) values ('X' || @p0, '2024-1', '学费', @p1, 1500) returning ID", id, Site.Setting("FeeNameSet")));
+            Site.Exec("update TALVEBEX_CUST_STU set FDELETE = '1' where FTABLENAME = @p0", id);
+            string url = "/Phone/StudentPay/PayFeeList.aspx?oi=" + openid + "&term=2024-1";
+            string page = Page(url);
+            Assert.Contains("<input type=\"checkbox\" name=\"fid\" value=\"" + fee + "\" />", page);
+            Func<HttpResponseMessage, string> alert = r => Regex.Match(r.Content.ReadAsStringAsync().Result, "^<script>alert\\('([^']*)'\\);window.location.href='PayFeeList.aspx\\?oi=" + openid + "&term=2024-1';</script>$").Groups[1].Value;
+            Assert.Equal("请选择缴费项目", alert(Submit(url, page, "bank=CcbBank")));
+            Assert.Equal("缴费项目或金额有误", alert(Submit(url, page, "fid=" + fee, "fmoney" + fee + "=1500.01", "bank=CcbBank")));
+            Assert.Equal("缴费项目或金额有误", alert(Submit(url, page, "fid=" + strangers, "fmoney" + strangers + "=1", "bank=CcbBank")));
+            Assert.Equal(Site.Setting("MsgPay"), alert(Submit(url, page, "fid=" + fee)));
+            Assert.Equal("该支付方式未开通", alert(Submit(url, page, "fid=" + fee, "bank=Alipay")));
+            Assert.Equal("该支付方式不支持此项缴费", alert(Submit(url, page, "fid=" + fee, "bank=TongLian")));
+            Assert.Null(LastOrder());
+
+            // another user's oi: back to the sign-in, no order
+            string other = "o" + Guid.NewGuid().ToString("N");
+            Site.Exec("insert into w_user (user_type, user_id, open_id, user_ids) values (1, @p0, @p1, @p0)", id, other);
+            var foreign = browser.PostAsync("/Phone/StudentPay/PayOrder.aspx?oi=" + other, new FormUrlEncodedContent(new Dictionary<string, string> { { "fid", fee.ToString() }, { "fmoney" + fee, "1500" }, { "bank", "CcbBank" } })).Result;
+            Assert.Equal("/phone/default.aspx", Location(foreign));
+            Assert.Null(LastOrder());
+
+            // an empty top-up amount
+            string addMoney = "/Phone/Recharge/AddMoney.aspx?oi=" + openid;
+            Assert.Contains("alert('请输入充值金额')", Submit(addMoney, Page(addMoney), "bank=ICBC").Content.ReadAsStringAsync().Result);
+            Assert.Equal(0L, Site.Scalar("select count(*) from SCHOOL_MEALCARD where ITEMBH = @p0", id));
+
+            // a part of a line, as the student paying in parts chooses
+            string launch = Location(Submit(url, page, "fid=" + fee, "fmoney" + fee + "=500", "bank=CcbBank"));
+            Assert.EndsWith("&total_fee=500.00", launch);
+            Assert.EndsWith("|2024-1|500.00|待支付|学费:500.00", LastOrder());
+        }
     }
 }
