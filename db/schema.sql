@@ -259,11 +259,11 @@ create table w_esignature (
 );
 
 -- Whether a student must first fill in the fee plan (PayFeeList, IsUseQueryPlanFee "0"): Reture_State 1 while
--- the student's plan (ORGNUM) is empty.
+-- the student's plan is empty (ORGNUM, or FFREEITEM9 as Cyraro's form saves it).
 create function SP_PostData_wxSCHOOL_PLANselcheck(p_stu varchar)
 returns table (Reture_State int, messageerr varchar) language sql as $$
-    select case when coalesce(ORGNUM, '') = '' then 1 else 0 end,
-           case when coalesce(ORGNUM, '') = '' then '请先补充收费计划' else '' end::varchar
+    select case when coalesce(ORGNUM, '') || coalesce(FFREEITEM9, '') = '' then 1 else 0 end,
+           case when coalesce(ORGNUM, '') || coalesce(FFREEITEM9, '') = '' then '请先补充收费计划' else '' end::varchar
     from TALVEBEX_CUST_STU where FTABLENAME = p_stu;
 $$;
 
@@ -356,7 +356,7 @@ create view V_SCHOOL_ENTRYSKMX as
     cross join lateral (
         select e.FMONEY + coalesce(sum(re.FMONEY), 0) as left_fee
         from SCHOOL_SKFREE rs join SCHOOL_SKFREEENTRY re on re.PARID = rs.ID
-        where rs.CREATE_BY = '退费' and rs.FMEMO = s.MARKETBH and re.ITEMMC = e.ITEMMC
+        where rs.CREATE_BY = '退费' and rs.FMEMO = s.MARKETBH and re.ITEMMC = e.ITEMMC and re.FTYPE = e.FTYPE
     ) r
     where coalesce(s.FCHECKERID, '') = '';
 
@@ -573,7 +573,7 @@ returns table (ID int, MARKETID varchar, ITEMMC varchar, FTYPE varchar, FMONEY n
     select * from (
         select d.ID, d.MARKETID, d.ITEMMC, d.FTYPE, d.FMONEY, d.FMONEY - coalesce((
             select sum(e.FMONEY) from SCHOOL_SKFREEENTRY e join SCHOOL_SKFREE s on s.ID = e.PARID
-            where s.ITEMBH = d.FTABLENAME and s.MARKETID = d.MARKETID and e.ITEMMC = d.ITEMMC
+            where s.ITEMBH = d.FTABLENAME and s.MARKETID = d.MARKETID and e.ITEMMC = d.ITEMMC and e.FTYPE = d.FTYPE
               and coalesce(s.FCHECKERID, '') = ''), 0)
         from SCHOOL_FEEDUE d
         where d.FTABLENAME = p_stu and (coalesce(p_term, '') = '' or d.MARKETID = p_term)

@@ -9,8 +9,8 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Binding by ID card and mobile (Bind/UserBind's form, its SMS code) and the picture upload
-    /// (My/StuUpLoad's form).</summary>
+    /// <summary>Binding by ID card and mobile (Bind/UserBind's form, its SMS code), signing at PayFeeList's gate
+    /// (Esignature/Index and ESList's forms) and the picture upload (My/StuUpLoad's form).</summary>
     public class BindUploadTests
     {
         private static string NewId(string prefix)
@@ -67,6 +67,9 @@ namespace Tests
             Assert.Equal(stu, Site.Scalar("select user_id from w_user where user_type = 1 and open_id = @p0", openid));
             Assert.Equal(mobile, Site.Scalar("select user_tel from w_user_query where open_id = @p0", openid));
             Assert.Equal("/Phone/StudentPay/Default.aspx?oi=" + openid, browser.GetAsync(bound.Headers.Location.OriginalString).Result.Headers.Location.OriginalString);
+            // posting the form again goes on without a second binding
+            Assert.Equal("/Phone/Bind/UserBind.aspx?opID=" + openid, Bind(browser, openid, "1", card, mobile, code).Headers.Location.OriginalString);
+            Assert.Equal(1L, Site.Scalar("select count(*) from w_user where open_id = @p0", openid));
         }
 
         [Fact]
@@ -105,26 +108,55 @@ namespace Tests
             return browser.PostAsync("/Phone/My/SaveUpLoad.aspx?oi=" + openid, form).Result;
         }
 
-        [Fact]
-        public void UploadsAPictureThatTheContractStampsAtItsSignature()
+        private static byte[] Png(Color color)
         {
-            var browser = Site.Browser();
-            string openid = NewBoundStudent(browser);
-            string stu = (string)Site.Scalar("select user_id from w_user where open_id = @p0", openid);
-            Assert.Contains("SaveUpLoad.aspx?oi=" + openid, Body(browser.GetAsync("/Phone/My/StuUpLoad.aspx?oi=" + openid).Result));
-            byte[] red;
             using (var bitmap = new Bitmap(40, 40))
             using (var g = Graphics.FromImage(bitmap))
             using (var stream = new MemoryStream())
             {
-                g.Clear(Color.Red);
+                g.Clear(color);
                 bitmap.Save(stream, ImageFormat.Png);
-                red = stream.ToArray();
+                return stream.ToArray();
             }
+        }
 
-            Assert.Contains(Alert("上传成功", "StuUpLoad.aspx?oi=" + openid), Body(Upload(browser, openid, red)));
-            string path = (string)Site.Scalar("select PicUrl from w_esignature where StuID = @p0 and EsType = 3", stu);
-            Assert.True(File.Exists(Path.Combine(Site.Root, path.TrimStart('/'))));
+        /// <summary>Posts a signature form (Esignature/Index or ESList) as its user would: the page's hidden esType
+        /// of the form at <paramref name="form"/>, the picture chosen or none.</summary>
+        private static HttpResponseMessage Sign(HttpClient browser, string pageUrl, int form, byte[] picture)
+        {
+            string page = Body(browser.GetAsync(pageUrl).Result);
+            var forms = System.Text.RegularExpressions.Regex.Matches(page, "action=\"([^\"]*)\">\\s*<p>[^<]*<input type=\"hidden\" name=\"esType\" value=\"(\\d)\"");
+            var content = new MultipartFormDataContent { { new StringContent(forms[form].Groups[2].Value), "esType" } };
+            if (picture != null)
+                content.Add(new ByteArrayContent(picture), "pic", "sign.png");
+            var action = new Uri(new Uri(Site.Url + pageUrl), WebUtility.HtmlDecode(forms[form].Groups[1].Value));
+            return browser.PostAsync(action, content).Result;
+        }
+
+        [Fact]
+        public void SignsAtPayFeeListsGateThenPaysAndTheContractStampsTheListsSignature()
+        {
+            var browser = Site.Browser();
+            string openid = NewBoundStudent(browser);
+            string stu = (string)Site.Scalar("select user_id from w_user where open_id = @p0", openid);
+            Site.Exec("update TALVEBEX_CUST_STU set ORGNUM = '住宿' where FTABLENAME = @p0", stu);
+            string pay = "/Phone/StudentPay/PayFeeList.aspx?oi=" + openid + "&term=2024";
+            string gate = browser.GetAsync(pay).Result.Headers.Location.OriginalString;
+            Assert.StartsWith("/Phone/Esignature/Index.aspx?", gate);
+
+            Assert.Contains(Alert("请选择签名图片", "Index.aspx" + gate.Substring(gate.IndexOf('?'))), Body(Sign(browser, gate, 0, null)));
+            Assert.Contains(Alert("签名成功", pay), Body(Sign(browser, gate, 0, Png(Color.Blue))));
+            Assert.Equal(1L, Site.Scalar("select count(*) from w_esignature where StuID = @p0 and EsType = 1", stu));
+            var paying = browser.GetAsync(pay).Result;
+            Assert.Equal(HttpStatusCode.OK, paying.StatusCode);
+            Assert.Contains("学期：2024", Body(paying));
+
+            // gate 2's list takes the parent's and the contract's signatures; signing again changes the picture only
+            string list = "/Phone/Esignature/ESList.aspx?u=" + Uri.EscapeDataString(pay) + "&sId=" + stu;
+            Assert.Contains(Alert("签名成功", pay), Body(Sign(browser, list, 0, Png(Color.Green))));
+            Sign(browser, list, 1, Png(Color.Green));
+            Sign(browser, list, 1, Png(Color.Red));
+            Assert.Equal("2,3", Site.Scalar("select string_agg(EsType::text, ',' order by EsType) from w_esignature where StuID = @p0 and EsType in (2, 3)", stu));
 
             Site.Browser().GetAsync("/Phone/Esignature/ESGH3.aspx?esType=3&p=9&sId=" + stu).Wait();
             using (var contract = new Bitmap(Path.Combine(Site.Root, "Upload/Img", "3-" + stu + "-9.jpg")))
@@ -132,6 +164,21 @@ namespace Tests
                 Color spot = contract.GetPixel(600, 1030);
                 Assert.True(spot.R > 200 && spot.G < 60 && spot.B < 60, "signature spot is " + spot);
             }
+        }
+
+        [Fact]
+        public void UploadsAPictureThatNoSignatureCheckCounts()
+        {
+            var browser = Site.Browser();
+            string openid = NewBoundStudent(browser);
+            string stu = (string)Site.Scalar("select user_id from w_user where open_id = @p0", openid);
+            Assert.Contains("SaveUpLoad.aspx?oi=" + openid, Body(browser.GetAsync("/Phone/My/StuUpLoad.aspx?oi=" + openid).Result));
+
+            Assert.Contains(Alert("上传成功", "StuUpLoad.aspx?oi=" + openid), Body(Upload(browser, openid, Png(Color.Red))));
+            string path = (string)Site.Scalar("select PicUrl from w_esignature where StuID = @p0 and EsType = 0", stu);
+            Assert.True(File.Exists(Path.Combine(Site.Root, path.TrimStart('/'))));
+            Assert.Equal(1L, Site.Scalar("select count(*) from w_esignature where StuID = @p0", stu));
+            Assert.False(File.Exists(Path.Combine(Site.Root, "Upload/Img", "3-" + stu + ".png")));
         }
 
         [Fact]
@@ -144,7 +191,7 @@ namespace Tests
 
             int limit = int.Parse(Site.Setting("PicLimitNum"));
             for (int i = 0; i < limit; i++)
-                Site.Exec("insert into w_esignature (StuID, EsType, PicUrl, CreateTime) values (@p0, 3, '/Upload/Img/x.png', localtimestamp)", stu);
+                Site.Exec("insert into w_esignature (StuID, EsType, PicUrl, CreateTime) values (@p0, 0, '/Upload/Img/x.png', localtimestamp)", stu);
             Assert.Contains(Alert("最多上传 " + limit + " 张图片", back), Body(Upload(browser, openid, new byte[] { 1, 2, 3 })));
             Assert.Equal((long)limit, Site.Scalar("select count(*) from w_esignature where StuID = @p0", stu));
         }

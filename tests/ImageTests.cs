@@ -134,7 +134,9 @@ namespace Tests
             Assert.Equal(err + "没找到注册号", Location(Site.Browser().GetAsync("/Phone/Esignature/ESGH2.aspx?esType=3&p=1&sId=" + NewId("X")).Result));
             Assert.Equal(err + "注册参数为空", Location(Site.Browser().GetAsync("/Phone/Esignature/ESList.aspx").Result));
             Assert.Contains("<p>没找到注册号</p>", Body(Site.Browser().GetAsync(err + Uri.EscapeDataString("没找到注册号")).Result));
-            Assert.Contains("ESGH3.aspx?esType=3&amp;p=1&amp;sId=" + sId, Body(Site.Browser().GetAsync("/Phone/Esignature/ESList.aspx?sId=" + sId).Result));
+            string list = Body(Site.Browser().GetAsync("/Phone/Esignature/ESList.aspx?sId=" + sId).Result);
+            foreach (string link in new[] { "ESGH0.aspx?esType=3&amp;p=0", "ESGH2.aspx?esType=3&amp;p=2", "ESGH3.aspx?esType=3&amp;p=1" })
+                Assert.Contains(link + "&amp;sId=" + sId, list);
         }
 
         [Fact]

@@ -188,12 +188,13 @@ namespace Tests
 
         private const string IcbcNotifyPath = "/DORRIVIO/ICBC/sc_notify.aspx";
 
-        /// <summary>ICBC's callback: signed over the notify path, "?" and the fields but sign, sorted by name.</summary>
-        private static Dictionary<string, string> IcbcNotice(string biz)
+        /// <summary>ICBC's callback: signed over the notify path, "?" and the fields but sign, sorted by name, with
+        /// SHA256 (sign_type RSA2) or SHA1 (RSA).</summary>
+        private static Dictionary<string, string> IcbcNotice(string biz, string signType = "RSA2")
         {
             var notice = new Dictionary<string, string> { { "from", "icbc-api" }, { "api", "/cardbusiness/epayh5/ui/consumption/V1" }, { "app_id", Site.Setting("icbc_appId") },
-                { "charset", "UTF-8" }, { "format", "json" }, { "sign_type", "RSA2" }, { "timestamp", "2024-09-01 08:00:00" }, { "biz_content", biz } };
-            notice["sign"] = Convert.ToBase64String(RsaSign("icbc", "SHA256withRSA", IcbcNotifyPath + "?" + Linked(notice)));
+                { "charset", "UTF-8" }, { "format", "json" }, { "sign_type", signType }, { "timestamp", "2024-09-01 08:00:00" }, { "biz_content", biz } };
+            notice["sign"] = Convert.ToBase64String(RsaSign("icbc", signType == "RSA" ? "SHA1withRSA" : "SHA256withRSA", IcbcNotifyPath + "?" + Linked(notice)));
             return notice;
         }
 
@@ -208,7 +209,7 @@ namespace Tests
         }
 
         [Fact]
-        public void IcbcTopUpNoticeCreditsTheMealCard()
+        public void IcbcNoticeCreditsATopUpAndMarksAFeeOrderPaid()
         {
             string order = NewId("IC");
             NewTopUp(order);
@@ -223,6 +224,13 @@ namespace Tests
             Assert.Equal(0, (int)answer["return_code"]);
             Assert.Equal(msgId, (string)answer["msg_id"]);
             Assert.Equal("-|25.00|ICBC" + order, TopUpState(order));
+
+            // a fee order sent with the same notify address, in a notice signed with SHA1
+            string fee = NewId("IF");
+            NewOrder(fee, 25m);
+            var feeNotice = IcbcNotice(JsonConvert.SerializeObject(new { return_code = "0", return_msg = "交易成功", msg_id = msgId, out_trade_no = fee, order_id = "ICBC" + fee, total_amt = "2500", pay_time = "20240901080000" }), "RSA");
+            Assert.Equal(0, (int)IcbcAnswer(PostForm(IcbcNotifyPath, feeNotice))["return_code"]);
+            Assert.Equal("-|ICBC" + fee + "|-", OrderState(fee));
         }
 
         [Fact]

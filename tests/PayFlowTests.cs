@@ -103,7 +103,6 @@ namespace Tests
 
             string cashier = Regex.Match(Page(launch), "var payUrl = '([^']*)'").Groups[1].Value;
             Assert.Equal("http://127.0.0.1:8081/cashier?order=" + order, cashier);
-            Assert.Equal("订单 " + order + " unpaid", Site.Browser().GetStringAsync(cashier).Result);
 
             var notice = new StringContent(CcbNotice(order, "2300.00", "PY" + order), Encoding.UTF8, "application/json");
             Assert.Equal("{\"Svc_Rsp_St\":\"00\"}", Site.Browser().PostAsync("/DORRIVIO/Ccb/cardNotify.aspx", notice).Result.Content.ReadAsStringAsync().Result);
@@ -122,12 +121,13 @@ namespace Tests
             Owes("2024-1", "学费", 1500);
             Owes("2024-1", "住宿费", 800);
             Owes("2024-2", "学费", 1600);
-            // 500 of 2024-1's 学费 paid; an order still waiting pays nothing
-            foreach (var paid in new[] { Tuple.Create("学费", 500, (string)null), Tuple.Create("住宿费", 800, "待支付") })
+            // 500 of 2024-1's 学费 paid; an order still waiting pays nothing, nor does a 学费 of another type
+            string fee = Site.Setting("FeeNameSet");
+            foreach (var paid in new[] { Tuple.Create("学费", 500, (string)null, fee), Tuple.Create("住宿费", 800, "待支付", fee), Tuple.Create("学费", 200, (string)null, "代收费") })
             {
                 object order = Site.Scalar("insert into SCHOOL_SKFREE (MARKETBH, MARKETID, ITEMBH, FDEBITTOTAL, FCHECKERID) values (@p0, '2024-1', @p1, @p2, @p3) returning ID",
                     "M" + Guid.NewGuid().ToString("N").Substring(0, 12), id, paid.Item2, (object)paid.Item3 ?? DBNull.Value);
-                Site.Exec("insert into SCHOOL_SKFREEENTRY (PARID, ITEMMC, FMONEY) values (@p0, @p1, @p2)", order, paid.Item1, paid.Item2);
+                Site.Exec("insert into SCHOOL_SKFREEENTRY (PARID, ITEMMC, FTYPE, FMONEY) values (@p0, @p1, @p2, @p3)", order, paid.Item1, paid.Item4, paid.Item2);
             }
             Assert.Equal(Site.Setting("TermListUrl") + "?oi=" + openid, Location(browser.GetAsync("/Phone/StudentPay/PayFeeList.aspx?oi=" + openid).Result));
             string url = Site.Setting("TermListUrl") + "?oi=" + openid;

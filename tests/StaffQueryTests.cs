@@ -142,6 +142,9 @@ namespace Tests
             Assert.Equal(2, Rows(page, "2002-03-0"));
             Assert.Contains("<tr><td>2002-03-03</td><td>2</td><td>350.00</td></tr>", page);
             Assert.Contains("<tr><td>2002-03-04</td><td>1</td><td>40.00</td></tr>", page);
+            // a cleared date is taken as not given
+            page = Post(browser, "/Phone/FinanceCount/Default.aspx?oi=" + openid, "begTime", "", "endTime", "").Content.ReadAsStringAsync().Result;
+            Assert.Contains("name=\"begTime\" value=\"" + DateTime.Now.Year + "-01-01\"", page);
 
             page = Get(browser, "/Phone/FinanceCount/Index.aspx?oi=" + openid + "&sel=1&term=" + term);
             Assert.Contains("<option value=\"1\" selected>按班级</option>", page);
@@ -171,11 +174,11 @@ namespace Tests
             Assert.Contains("action=\"../SavePlan.aspx?oi=" + openid + "\"", Get(browser, plan));
 
             string save = "/Phone/ProjectFee/SavePlan.aspx?oi=" + openid;
-            var refused = Post(browser, save, "school", "Zaltatra", "ORGNUM", "", "FFREEITEM11", "是", "FFREEITEM21", "3000", "FFREEITEM31", "否", "FFREEITEM10", "");
+            var refused = Post(browser, save, "ORGNUM", "", "FFREEITEM11", "是", "FFREEITEM21", "3000", "FFREEITEM31", "否", "FFREEITEM10", "");
             Assert.Contains("alert('请选择住宿类别');window.location.href='" + plan + "'", refused.Content.ReadAsStringAsync().Result);
             Assert.Equal(plan, browser.GetAsync(pay).Result.Headers.Location.OriginalString);
 
-            var saved = Post(browser, save, "school", "Zaltatra", "ORGNUM", "标准间", "FFREEITEM11", "是", "FFREEITEM21", "3000", "FFREEITEM31", "否", "FFREEITEM10", "");
+            var saved = Post(browser, save, "ORGNUM", "标准间", "FFREEITEM11", "是", "FFREEITEM21", "3000", "FFREEITEM31", "否", "FFREEITEM10", "");
             Assert.Equal("/Phone/StudentPay/PayFeeList.aspx?oi=" + openid, saved.Headers.Location.OriginalString);
             Assert.Equal(HttpStatusCode.OK, browser.GetAsync(pay).Result.StatusCode);
             Assert.Equal(HttpStatusCode.Found, Post(browser, save, "FFREEITEM9", "是").StatusCode);   // Cyraro's bedding
@@ -183,6 +186,13 @@ namespace Tests
             string lines = Get(browser, "/Phone/ProjectFee/SY/FeeList.aspx?oi=" + openid);
             Assert.Contains("<tr><td>其他</td><td>住宿类别 单间</td>", lines);
             Assert.Contains("<tr><td>迎新报名</td><td>住宿类别 标准间</td><td>助学贷款 是 3000.00</td><td>缓交学费 否 </td><td>自愿购买床上用品 是</td></tr>", lines);
+
+            // a plan saved by Cyraro's form alone lets the student pay too
+            string other = NewStudent("一班");
+            browser = SignedIn(other, out openid);
+            Site.Exec("insert into w_esignature (StuID, EsType, PicUrl, CreateTime) values (@p0, 1, 'es.jpg', localtimestamp)", other);
+            Assert.Equal(HttpStatusCode.Found, Post(browser, "/Phone/ProjectFee/SavePlan.aspx?oi=" + openid, "FFREEITEM9", "否").StatusCode);
+            Assert.Equal(HttpStatusCode.OK, browser.GetAsync("/Phone/StudentPay/PayFeeList.aspx?term=2024&oi=" + openid).Result.StatusCode);
         }
     }
 }

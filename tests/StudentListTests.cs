@@ -163,18 +163,19 @@ namespace Tests
         public void RefundAsksBackTheChosenLinesOnceAndAnOrderWithNothingLeftIsRefused()
         {
             string id = NewStudent(out string openid, out HttpClient browser);
-            string no = Order(id, "2025", true, "学费 学杂费 1000", "书费 代收费 200");
+            string no = Order(id, "2025", true, "学费 学杂费 1000", "学费 代收费 200");
             string refund = "/Phone/My/" + Href(Page(browser, "/Phone/My/MyPayList.aspx?oi=" + openid), "Refund.aspx\\?par=");
             string page = Page(browser, refund);
-            Assert.Equal(new[] { "2025 书费 200.00", "2025 学费 1000.00" }, Items(page));
-            string book = Regex.Match(page, "value=\"(\\d+)\" /> 2025 书费").Groups[1].Value;
+            Assert.Equal(new[] { "2025 学费 1000.00", "2025 学费 200.00" }, Items(page));
+            string book = Regex.Match(page, "value=\"(\\d+)\" /> 2025 学费 200.00").Groups[1].Value;
             string form = "orderId=" + no + "&wxOrderId=W" + no + "&par=" + Uri.EscapeDataString(Uri.UnescapeDataString(refund.Substring(refund.IndexOf("par=") + 4))) + "&fid=" + book;
 
             string answer = Post(browser, "/Phone/My/AddRefund.aspx?oi=" + openid, form);
             Assert.Contains("alert('退费申请已提交", answer);
             Assert.Contains("window.location.href='" + refund.Substring("/Phone/My/".Length) + "'", answer);
             Assert.Equal("-200.00|待审核|W" + no, Site.Scalar("select FDEBITTOTAL || '|' || FCHECKERID || '|' || REZF_LSH from SCHOOL_SKFREE where CREATE_BY = '退费' and FMEMO = @p0", no));
-            Assert.Equal(new[] { "2025 书费 0.00", "2025 学费 1000.00" }, Items(Page(browser, refund)));
+            // the 学杂费 学费 of the same name is not asked back
+            Assert.Equal(new[] { "2025 学费 0.00", "2025 学费 1000.00" }, Items(Page(browser, refund)));
 
             // the line asked back already, and a waiting order's, leave nothing to refund
             Assert.Contains("alert('此订单没有可退的费用')", Post(browser, "/Phone/My/AddRefund.aspx?oi=" + openid, form));
@@ -196,6 +197,10 @@ namespace Tests
             foreach (string removed in new[] { b, c })
                 Assert.Contains("alert('移除成功！');window.location.href='MyList.aspx?oi=" + openid + "'",
                     Post(browser, "/Phone/My/DelStu.aspx?oi=" + openid, "stu=" + removed));
+            Assert.Equal(a, Site.Scalar("select user_ids from w_user where open_id = @p0", openid));
+            // a student not in the list, or none, removes nothing
+            foreach (string removed in new[] { b, "" })
+                Assert.Contains("alert('移除失败！')", Post(browser, "/Phone/My/DelStu.aspx?oi=" + openid, "stu=" + removed));
             Assert.Equal(a, Site.Scalar("select user_ids from w_user where open_id = @p0", openid));
             Assert.Equal(new[] { a + " 赵六" }, Items(Page(browser, "/Phone/My/MyList.aspx?oi=" + openid)));
 

@@ -113,7 +113,7 @@ namespace Tests
             Assert.Equal(Site.Setting("TermListUrl") + "?oi=" + openid, Location(Get(browser, url)));
 
             url += "&term=2024";
-            Assert.Equal("/Phone/Esignature/Index.aspx?u=" + url + "&oi=" + openid, Location(Get(browser, url)));
+            Assert.Equal("/Phone/Esignature/Index.aspx?u=" + System.Web.HttpUtility.UrlEncode(url) + "&oi=" + openid, Location(Get(browser, url)));
             Site.Exec("insert into w_esignature (StuID, EsType, PicUrl, CreateTime) values (@p0, 1, 'es.jpg', localtimestamp)", id);
             Assert.Equal("/Phone/ProjectFee/" + Site.Setting("AddPlanFeePageUrl") + "?oi=" + openid, Location(Get(browser, url)));
 

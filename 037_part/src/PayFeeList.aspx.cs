@@ -108,7 +108,7 @@ public class Phone_StudentPay_PayFeeList : System.Web.UI.Page, System.Web.Sessio
                     if (!new DAL().IsEsignature(strZcID, iEsType))
                     {
                         string strESignatureUrl = ConfigHelper.GetValue("ESignatureUrl");
-                        strESignatureUrl = string.IsNullOrWhiteSpace(strESignatureUrl) ? "../../Phone/Esignature/Index.aspx?u=" + Request.RawUrl + "&oi=" + strOpenID : strESignatureUrl;
+                        strESignatureUrl = string.IsNullOrWhiteSpace(strESignatureUrl) ? "../../Phone/Esignature/Index.aspx?u=" + HttpUtility.UrlEncode(Request.RawUrl) + "&oi=" + strOpenID : strESignatureUrl;
                         Response.Redirect(strESignatureUrl);
                     }
                 }
@@ -116,7 +116,7 @@ public class Phone_StudentPay_PayFeeList : System.Web.UI.Page, System.Web.Sessio
                 {
                     if (!new DAL().IsEsignature(strZcID)) {
                     string strESList = ConfigHelper.GetValue("ESignatureUrl");
-                    strESList = string.IsNullOrWhiteSpace(strESList) ? "../../Phone/Esignature/ESList.aspx?u=" + Request.RawUrl + "&sId=" + strZcID : strESList;
+                    strESList = string.IsNullOrWhiteSpace(strESList) ? "../../Phone/Esignature/ESList.aspx?u=" + HttpUtility.UrlEncode(Request.RawUrl) + "&sId=" + strZcID : strESList;
                     Response.Redirect(strESList);
                     }
                 }

@@ -22,8 +22,15 @@ public class Phone_My_DelStu : System.Web.UI.Page, System.Web.SessionState.IRequ
         {
             DAL dal = new DAL();
             string strStuID = Request.Form["stu"];
+            string strUserIds = dal.GetFieldByWhere("user_ids", "w_user", "open_id", strOpenID);
+            //不在列表中的学生不移除
+            if (string.IsNullOrEmpty(strStuID) || Array.IndexOf(strUserIds.Split(','), strStuID) < 0)
+            {
+                Tools.WriteAlertAndRedict("移除失败！", strListUrl, this);
+                return;
+            }
             //排在首位的学生后面带逗号，其余的前面带逗号
-            int iType = dal.GetFieldByWhere("user_ids", "w_user", "open_id", strOpenID).StartsWith(strStuID + ",") ? 1 : 2;
+            int iType = strUserIds.StartsWith(strStuID + ",") ? 1 : 2;
             CCLog.Error("移除学生,strOpenID:" + strOpenID + ",strStuID:" + strStuID);
             if (dal.DelStu(strStuID, strOpenID, iType) > 0)
             {

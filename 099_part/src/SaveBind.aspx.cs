@@ -16,6 +16,11 @@ public class Phone_Bind_SaveBind : System.Web.UI.Page
         }
         //绑定后回到UserBind，由它按用户类型跳转
         string strBindUrl = "UserBind.aspx" + Request.Url.Query;
+        //已绑定的用户不再保存
+        if (new DAL().GetFieldByWhere("w_user", "open_id", strOpenID))
+        {
+            Response.Redirect(strBindUrl);
+        }
         string strUserType = Request.Form["userType"];
         string strCardId = Request.Form["cardId"];
         string strMobile = Request.Form["mobile"];

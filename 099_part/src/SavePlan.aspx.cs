@@ -30,7 +30,7 @@ public class Phone_ProjectFee_SavePlan : System.Web.UI.Page
         }
         if (tuple.Item1 == 1)
         {
-            Tools.WriteAlertAndRedict(tuple.Item2, "/Phone/ProjectFee/" + Request.Form["school"] + "/AddFee.aspx?oi=" + HttpUtility.UrlEncode(strOpenID), this);
+            Tools.WriteAlertAndRedict(tuple.Item2, "/Phone/ProjectFee/" + ConfigHelper.GetValue("AddPlanFeePageUrl") + "?oi=" + HttpUtility.UrlEncode(strOpenID), this);
             return;
         }
         Response.Redirect("/Phone/StudentPay/PayFeeList.aspx?oi=" + HttpUtility.UrlEncode(strOpenID));

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.IO;
 using System.Web;
 using PubUnit;
 
@@ -10,8 +9,8 @@ using PubUnit;
 /// </summary>
 public class Phone_My_SaveUpLoad : System.Web.UI.Page
 {
-    //图片类型：ESGH 合同（ES.xml 的 3）签名处盖的图片
-    private const int iEsType = 3;
+    //图片类型：资料图片不算电子签名（签名为 1、2、3）
+    private const int iEsType = 0;
 
     protected void Page_Load(object sender, EventArgs e)
     {
@@ -43,8 +42,6 @@ public class Phone_My_SaveUpLoad : System.Web.UI.Page
             {
                 img.Save(Server.MapPath("~" + strPath), ImageFormat.Png);
             }
-            //最近上传的一张为合同签名处的图片
-            File.Copy(Server.MapPath("~" + strPath), Server.MapPath("~/Upload/Img/" + iEsType + "-" + strStuId + ".png"), true);
             dal.SaveEsignature(strStuId, iEsType, strPath, dt);
         }
         catch (Exception ex)

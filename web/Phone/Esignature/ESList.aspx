@@ -10,5 +10,11 @@
 <li><a href="ESGH2.aspx?esType=3&amp;p=2&amp;sId=<%= sId %>">ESGH2</a></li>
 <li><a href="ESGH3.aspx?esType=3&amp;p=1&amp;sId=<%= sId %>">ESGH3</a></li>
 </ul>
+<form method="post" enctype="multipart/form-data" action="SaveSign.aspx<%= HttpUtility.HtmlAttributeEncode(Request.Url.Query) %>">
+<p>家长签名 <input type="hidden" name="esType" value="2" /><input type="file" name="pic" accept="image/*" /> <button>签名</button></p>
+</form>
+<form method="post" enctype="multipart/form-data" action="SaveSign.aspx<%= HttpUtility.HtmlAttributeEncode(Request.Url.Query) %>">
+<p>合同签名 <input type="hidden" name="esType" value="3" /><input type="file" name="pic" accept="image/*" /> <button>签名</button></p>
+</form>
 </body>
 </html>
