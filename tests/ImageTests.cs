@@ -42,7 +42,7 @@ namespace Tests
                 监护人姓名, 与学生关系, 家长电话, 家庭地址, 合计大写, 合计小写, 项目, 招生老师, 课时费, 培训资料费, 其他费用)
                 values (@p0, '张三', '510100200001011234', '男', '2024级', '本科', '无', '2000-01-01', '13800000001', '张父', '父子',
                 '13900000001', '成都市一环路1号', '壹仟伍佰元整', 1500, '计算机应用', '李老师', 1000, 300, 200)", id);
-            Site.Exec("insert into w_user (user_type, user_id, open_id) values (1, @p0, @p1)", id, openid);
+            Site.Exec("insert into w_user (user_type, user_id, open_id, user_ids) values (1, @p0, @p1, @p0)", id, openid);
             return Tuple.Create(id, openid);
         }
 
@@ -110,17 +110,24 @@ namespace Tests
         {
             var student = NewStudent();
             string sId = student.Item1;
+            var browser = Site.Browser();
+            Site.SignIn(browser, student.Item2);
             var pages = new[] { Tuple.Create("ES1", "2", "ashq1"), Tuple.Create("ESGH0", "3", "gh0"), Tuple.Create("ESGH2", "3", "gh2"), Tuple.Create("ESGH3", "3", "gh3") };
             for (int p = 0; p < pages.Length; p++)
             {
                 string name = pages[p].Item1, esType = pages[p].Item2, file = esType + "-" + sId + "-" + p + ".jpg";
-                string page = Body(Site.Browser().GetAsync("/Phone/Esignature/" + name + ".aspx?esType=" + esType + "&p=" + p + "&sId=" + sId).Result);
+                string page = Body(browser.GetAsync("/Phone/Esignature/" + name + ".aspx?esType=" + esType + "&p=" + p + "&sId=" + sId).Result);
                 Assert.Contains("/Upload/Img/" + file, page);
                 Assert.Equal(0, Ink(Path.Combine(Site.Root, "images/es", pages[p].Item3 + ".png")));
                 string saved = Path.Combine(Site.Root, "Upload/Img", file);
                 Assert.True(Ink(saved) > 0, name + " drew nothing");
-                Assert.Equal(File.ReadAllBytes(saved), Site.Browser().GetAsync("/Phone/Esignature/" + name + ".aspx?t=" + file).Result.Content.ReadAsByteArrayAsync().Result);
+                Assert.Equal(File.ReadAllBytes(saved), browser.GetAsync("/Phone/Esignature/" + name + ".aspx?t=" + file).Result.Content.ReadAsByteArrayAsync().Result);
             }
+            // ES1 for a student of another user, drawn or downloaded: back to the sign-in
+            var other = Site.Browser();
+            Site.SignIn(other, NewStudent().Item2);
+            Assert.Equal("/phone/default.aspx", Location(other.GetAsync("/Phone/Esignature/ES1.aspx?esType=2&p=0&sId=" + sId).Result));
+            Assert.Equal("/phone/default.aspx", Location(other.GetAsync("/Phone/Esignature/ES1.aspx?t=2-" + sId + "-0.jpg").Result));
 
             // ES1 prints the student's fee totals where ES.xml puts them
             XElement layout = XElement.Load(Path.Combine(Site.Root, "XmlSet/ES.xml")).Elements().First(e => (string)e.Element("ID") == "2");
@@ -160,17 +167,25 @@ namespace Tests
             string sId = NewId("S"), later = NewId("S");
             Site.Exec("insert into Notification (StuId, Name, Level2, BegTime, EndTime, CreateTime) values (@p0, '张三', '计算机应用', '2024-09-01', '2024-09-05', now() - interval '1 day')", sId);
             Site.Exec("insert into Notification (StuId, Name, BegTime, EndTime, CreateTime) values (@p0, '李四', now(), now(), now() + interval '1 day')", later);
-            string file = Site.Setting("tzsType") + "-" + sId + ".jpg";
+            string file = Site.Setting("tzsType") + "-" + sId + ".jpg", unknown = NewId("X"), openid = NewId("o");
+            Site.Exec("insert into w_user (user_type, user_id, open_id, user_ids) values (1, @p0, @p1, @p2)", sId, openid, sId + "," + later + "," + unknown);
+            var browser = Site.Browser();
+            Site.SignIn(browser, openid);
 
-            Assert.Contains("/images/tzs/" + file, Body(Site.Browser().GetAsync("/Phone/My/Notification.aspx?sId=" + sId).Result));
+            Assert.Contains("/images/tzs/" + file, Body(browser.GetAsync("/Phone/My/Notification.aspx?sId=" + sId).Result));
             Assert.Equal(0, Ink(Path.Combine(Site.Root, "images/OK示例学院甲录取通知书.jpg")));
             string saved = Path.Combine(Site.Root, "images/tzs", file);
             Assert.True(Ink(saved) > 0);
-            Assert.Equal(File.ReadAllBytes(saved), Site.Browser().GetAsync("/Phone/My/Notification.aspx?t=" + file).Result.Content.ReadAsByteArrayAsync().Result);
+            Assert.Equal(File.ReadAllBytes(saved), browser.GetAsync("/Phone/My/Notification.aspx?t=" + file).Result.Content.ReadAsByteArrayAsync().Result);
+            // the notice of a student of another user, drawn or downloaded: back to the sign-in
+            var other = Site.Browser();
+            Site.SignIn(other, NewStudent().Item2);
+            Assert.Equal("/phone/default.aspx", Location(other.GetAsync("/Phone/My/Notification.aspx?sId=" + sId).Result));
+            Assert.Equal("/phone/default.aspx", Location(other.GetAsync("/Phone/My/Notification.aspx?t=" + file).Result));
 
-            Assert.Equal("/Phone/My/Notification_Err.aspx?info=", Location(Site.Browser().GetAsync("/Phone/My/Notification.aspx?sId=" + later).Result));
+            Assert.Equal("/Phone/My/Notification_Err.aspx?info=", Location(browser.GetAsync("/Phone/My/Notification.aspx?sId=" + later).Result));
             Assert.False(File.Exists(Path.Combine(Site.Root, "images/tzs", Site.Setting("tzsType") + "-" + later + ".jpg")));
-            Assert.Equal("/Phone/My/Notification_Err.aspx?info=没找到注册号", Location(Site.Browser().GetAsync("/Phone/My/Notification.aspx?sId=" + NewId("X")).Result));
+            Assert.Equal("/Phone/My/Notification_Err.aspx?info=没找到注册号", Location(browser.GetAsync("/Phone/My/Notification.aspx?sId=" + unknown).Result));
         }
 
         [Fact]

@@ -87,6 +87,10 @@ namespace Tests
                 Assert.Equal(HttpStatusCode.Found, response.StatusCode);
                 Assert.Equal("/Phone/Default.aspx", response.Headers.Location.OriginalString);
             }
+            // another user's oi: back to the sign-in, with nothing of the student in the answer
+            var foreign = other.GetAsync("/Phone/ProjectFee/Zaltatra/AddFee.aspx?oi=" + openid).Result;
+            Assert.Equal("/phone/default.aspx", foreign.Headers.Location?.OriginalString);
+            Assert.DoesNotContain(Header(student), foreign.Content.ReadAsStringAsync().Result);
         }
 
         [Fact]

@@ -96,6 +96,9 @@ namespace Tests
             page = Get(browser, query + "&state=2");
             Assert.DoesNotContain(paid, page);
             Assert.Contains(unpaid, page);
+            // the head teacher (user type 2) follows a student on to its orders
+            Site.Exec("update w_user set user_type = 2 where open_id = @p0", openid);
+            Assert.Contains("C 学生" + paid, Get(browser, "/Phone/My/MyPayList.aspx?oi=" + openid + "&zcid=" + paid));
             // a class of another head teacher shows nobody
             string other = NewId("班");
             NewStudent(other);

@@ -115,6 +115,9 @@ namespace Tests
 
             NewStudent(out string other, out HttpClient otherBrowser);
             Assert.Empty(Items(Page(otherBrowser, "/Phone/My/MyPayList.aspx?oi=" + other)));
+            // another user's student by zcid: back to the sign-in
+            foreach (string url in new[] { "MyPayList.aspx?oi=" + other + "&zcid=" + id, "MyPayInfo.aspx?oi=" + other + "&zcid=" + id + "&orId=" + second })
+                Assert.Equal("/phone/default.aspx", otherBrowser.GetAsync("/Phone/My/" + url).Result.Headers.Location?.OriginalString);
         }
 
         [Fact]

@@ -237,6 +237,11 @@ namespace Tests
             Assert.Contains("身份证号：510101200002021234 学校：SC02", page);
             Assert.Contains("<input name=\"money\" />", page);
             Assert.Equal(11, Regex.Matches(Banks(page), "<li>").Count);
+            // another user's oi: back to the sign-in, with nothing of the student in the answer
+            NewStudent(out _, out HttpClient otherBrowser);
+            var foreign = otherBrowser.GetAsync("/Phone/Recharge/AddMoney.aspx?oi=" + openid).Result;
+            Assert.Equal("/phone/default.aspx", foreign.Headers.Location?.OriginalString);
+            Assert.DoesNotContain(Header(id), foreign.Content.ReadAsStringAsync().Result);
 
             string history = Page(browser, "/Phone/Recharge/QueryAddMoneyList.aspx?oi=" + openid);
             Assert.Contains(Header(id), history);

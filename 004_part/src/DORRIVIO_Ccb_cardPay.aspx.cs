@@ -25,7 +25,7 @@ public class DORRIVIO_Ccb_cardPay : System.Web.UI.Page
         string action = "/phone/default.aspx";
 
         string safemode = ConfigHelper.GetValue("IsSafeModeUse");
-        safemode = (!string.IsNullOrWhiteSpace(safemode)) ? safemode : "1";
+        safemode = (!string.IsNullOrWhiteSpace(safemode)) ? safemode : "0";
 
         if (safemode == "0")
         {

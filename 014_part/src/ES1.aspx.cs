@@ -17,8 +17,17 @@ public partial class Phone_Esignature_ES1 : System.Web.UI.Page
     {
         ES1 model = new ES1();
         string t = Request.QueryString["t"];
+        //安全模式：注册号须为当前登录用户绑定的学生
+        string strIsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
+        strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "0";
         if (!string.IsNullOrEmpty(t))
         {
+            string tStuId = Path.GetFileNameWithoutExtension(t);
+            tStuId = tStuId.Substring(tStuId.IndexOf('-') + 1);
+            if (strIsSafeModeUse == "0" && !new DAL().IsUsers(tStuId.Substring(0, Math.Max(0, tStuId.LastIndexOf('-'))), Utility.SessionUtil.GetCurrentUser()))
+            {
+                Response.Redirect("/phone/default.aspx");
+            }
             string fileName = Server.MapPath("~") + string.Format("/Upload/Img/{0}", Path.GetFileName(t));
             FileDownload(fileName, t);
 
@@ -41,6 +50,10 @@ public partial class Phone_Esignature_ES1 : System.Web.UI.Page
         if (string.IsNullOrEmpty(StuId))
         {
             Response.Redirect("/Phone/Esignature/Err.aspx?info=注册参数为空");
+        }
+        if (strIsSafeModeUse == "0" && !new DAL().IsUsers(StuId, Utility.SessionUtil.GetCurrentUser()))
+        {
+            Response.Redirect("/phone/default.aspx");
         }
 
         try
@@ -172,6 +185,7 @@ public partial class Phone_Esignature_ES1 : System.Web.UI.Page
         string fileName = Path.GetFileName(string.Format("{0}-{1}-{2}.jpg", strEsType, model.StuId, strPageNum));
         image.Save(Server.MapPath("~") + string.Format("/Upload/Img/{0}", fileName), ImageFormat.Jpeg);
         font2.Dispose();
+        solidBrush4.Dispose();
         g.Dispose();
         image.Dispose();
 

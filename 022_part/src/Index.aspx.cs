@@ -26,7 +26,7 @@ public partial class Phone_Esignature_Index : System.Web.UI.Page
         string defaultUrl = "/phone/default.aspx";
         //根据配置安全模式使用选择是否切换账户
         string isSafe = ConfigHelper.GetValue("IsSafeModeUse");
-        isSafe = !string.IsNullOrWhiteSpace(isSafe) ? isSafe : "1";
+        isSafe = !string.IsNullOrWhiteSpace(isSafe) ? isSafe : "0";
         if (isSafe == "0" && onlyCurUser != strOpenID)
         {
             Response.Redirect(defaultUrl);

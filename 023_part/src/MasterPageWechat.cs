@@ -24,7 +24,7 @@ public partial class MasterPageWechat : System.Web.UI.MasterPage
 
             String wechatHomeUrl = "/phone/default.aspx";
             string isSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-            isSafeModeUse = string.IsNullOrWhiteSpace(isSafeModeUse) ? "1" : isSafeModeUse;
+            isSafeModeUse = string.IsNullOrWhiteSpace(isSafeModeUse) ? "0" : isSafeModeUse;
             if (isSafeModeUse == "0")   //采用安全模式
             {
                 string sessionOpenId = null;
@@ -47,6 +47,7 @@ public partial class MasterPageWechat : System.Web.UI.MasterPage
 
                 if (sessionOpenId != openID)
                 {
+                    Page.Visible = false;   //Mono可能吞掉try内Redirect的中止，页面不再输出
                     Response.Redirect(wechatHomeUrl);
                 }
             }

@@ -42,7 +42,14 @@ public partial class Phone_My_MyPayList : System.Web.UI.Page
         if (!string.IsNullOrWhiteSpace(Request.QueryString["zcid"]))
         {
             strFtablename = Request.QueryString["zcid"];
-
+            //安全模式：注册号须为当前登录用户绑定的学生（班主任除外）
+            string strIsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
+            strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "0";
+            string strSessionOpenID = SessionUtil.GetCurrentUser();
+            if (strIsSafeModeUse == "0" && !new DAL().IsUsers(strFtablename, strSessionOpenID) && new DAL().GetFieldByWhere("user_type", "w_user", "open_id", strSessionOpenID) != "2")
+            {
+                Response.Redirect("/phone/default.aspx");
+            }
         }
         else if (!string.IsNullOrWhiteSpace(strOpenID))
         {

@@ -25,8 +25,16 @@ public partial class Phone_My_Notification : System.Web.UI.Page
     {
         Notification model = new Notification();
         string downPath = Request.QueryString["t"];
+        //安全模式：注册号须为当前登录用户绑定的学生
+        string strIsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
+        strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "0";
         if (!string.IsNullOrEmpty(downPath))
         {
+            string downStuId = Path.GetFileNameWithoutExtension(downPath);
+            if (strIsSafeModeUse == "0" && !new DAL().IsUsers(downStuId.Substring(downStuId.IndexOf('-') + 1), Utility.SessionUtil.GetCurrentUser()))
+            {
+                Response.Redirect("/phone/default.aspx");
+            }
             string pathname = Server.MapPath("~") + string.Format("/images/tzs/{0}", Path.GetFileName(downPath));
             FileDownload(pathname, downPath);
             return;
@@ -37,6 +45,10 @@ public partial class Phone_My_Notification : System.Web.UI.Page
             if (string.IsNullOrEmpty(StuId))
             {
                 Response.Redirect("/Phone/My/Notification_Err.aspx?info=");
+            }
+            if (strIsSafeModeUse == "0" && !new DAL().IsUsers(StuId, Utility.SessionUtil.GetCurrentUser()))
+            {
+                Response.Redirect("/phone/default.aspx");
             }
             try
             {
@@ -173,6 +185,8 @@ public partial class Phone_My_Notification : System.Web.UI.Page
         }
         else
         {
+            g.Dispose();
+            picture.Dispose();
             Response.Redirect("/Phone/My/Notification_Err.aspx?info=");
         }
     }
@@ -222,6 +236,8 @@ public partial class Phone_My_Notification : System.Web.UI.Page
         }
         else
         {
+            g.Dispose();
+            picture.Dispose();
             Response.Redirect("/Phone/My/Notification_Err.aspx?info=");
         }
     }

@@ -18,7 +18,7 @@ public class DORRIVIO_Ccb_pay : System.Web.UI.Page,System.Web.SessionState.IRequ
        string userLoginName =Utility.SessionUtil.GetCurrentUser();
        string loginPageSrc = "/phone/default.aspx";
        string safeModeSwitch = ConfigHelper.GetValue("IsSafeModeUse");
-       safeModeSwitch = (!string.IsNullOrWhiteSpace(safeModeSwitch)) ? safeModeSwitch : "1";
+       safeModeSwitch = (!string.IsNullOrWhiteSpace(safeModeSwitch)) ? safeModeSwitch : "0";
        if (safeModeSwitch == "0" && userLoginName != strOpenID)
        {
            Response.Redirect(loginPageSrc);

@@ -20,7 +20,7 @@ public partial class DORRIVIO_ICBC_pay : System.Web.UI.Page
         string openid1 = Utility.SessionUtil.GetCurrentUser();
         string LoginUrl = "/phone/default.aspx";
         string SafeMode = ConfigHelper.GetValue("IsSafeModeUse");
-        SafeMode= !string.IsNullOrWhiteSpace(SafeMode)?SafeMode:"1";
+        SafeMode= !string.IsNullOrWhiteSpace(SafeMode)?SafeMode:"0";
         if (SafeMode == "0" && openid1!= openid)
         {
             Response.Redirect(LoginUrl);

@@ -31,7 +31,7 @@ public class DORRIVIO_GalleVio_pay : System.Web.UI.Page, System.Web.SessionState
 
         String isSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
 
-        isSafeModeUse = !string.IsNullOrWhiteSpace(isSafeModeUse) ? isSafeModeUse : "1";
+        isSafeModeUse = !string.IsNullOrWhiteSpace(isSafeModeUse) ? isSafeModeUse : "0";
 
         if (isSafeModeUse == "0")
         {

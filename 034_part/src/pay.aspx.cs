@@ -51,7 +51,7 @@ public class DORRIVIO_PelmeNia_pay : System.Web.UI.Page, System.Web.SessionState
 
         #region 安全配置
         string value = ConfigHelper.GetValue("IsSafeModeUse");
-        value = !string.IsNullOrWhiteSpace(value) ? value : "1";
+        value = !string.IsNullOrWhiteSpace(value) ? value : "0";
         if (value == "0")
         {
             //校验权限不通过返回默认

@@ -47,7 +47,7 @@ public partial class Phone_StudentPay_PayBillDownload : System.Web.UI.Page
         DAL dal = new DAL();
 
         string IsSafeModeUse = PubUnit.ConfigHelper.GetValue("IsSafeModeUse");
-        IsSafeModeUse = !string.IsNullOrWhiteSpace(IsSafeModeUse) ? IsSafeModeUse : "1";
+        IsSafeModeUse = !string.IsNullOrWhiteSpace(IsSafeModeUse) ? IsSafeModeUse : "0";
 
         if (IsSafeModeUse == "0")
         {

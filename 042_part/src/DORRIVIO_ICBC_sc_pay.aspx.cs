@@ -31,7 +31,7 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
             string userCurrentOpenId = SessionUtil.GetCurrentUser();
             string homeUrl = "/phone/default.aspx";
             string isSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-            isSafeModeUse = !string.IsNullOrWhiteSpace(isSafeModeUse) ? isSafeModeUse : "1";
+            isSafeModeUse = !string.IsNullOrWhiteSpace(isSafeModeUse) ? isSafeModeUse : "0";
             if (isSafeModeUse == "0" && userCurrentOpenId != strOpenID)
             {
                 Response.Redirect(homeUrl);

@@ -58,7 +58,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
 
         string indexUrl = "/phone/default.aspx";
         string IsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-        IsSafeModeUse = !String.IsNullOrWhiteSpace(IsSafeModeUse) ? IsSafeModeUse : "1";
+        IsSafeModeUse = !String.IsNullOrWhiteSpace(IsSafeModeUse) ? IsSafeModeUse : "0";
         //安全模式
         if ("0".Equals(IsSafeModeUse))
         {

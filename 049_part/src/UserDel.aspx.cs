@@ -12,7 +12,7 @@ public partial class Phone_UserDel : System.Web.UI.Page
             string strOpenID_Cook = SessionUtil.GetCurrentUser();
             string strDefltUrl = "/phone/default.aspx";
             string strIsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-            strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "1";
+            strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "0";
 
             if (strIsSafeModeUse == "0")
             {

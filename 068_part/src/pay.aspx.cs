@@ -19,7 +19,7 @@ public partial class DORRIVIO_SBPay_pay : System.Web.UI.Page
         string checkOpenId = SessionUtil.GetCurrentUser();
         string returnUrl = "/phone/default.aspx";
         string ApiCheckConfig = ConfigHelper.GetValue("IsSafeModeUse");
-        ApiCheckConfig = !string.IsNullOrWhiteSpace(ApiCheckConfig) ? ApiCheckConfig : "1";
+        ApiCheckConfig = !string.IsNullOrWhiteSpace(ApiCheckConfig) ? ApiCheckConfig : "0";
         if (ApiCheckConfig == "0" && checkOpenId != strOpenID)
         {
             Response.Redirect(returnUrl);

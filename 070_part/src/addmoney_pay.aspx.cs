@@ -29,7 +29,7 @@ public partial class DORRIVIO_Bank_cd_bank_addmoney_pay : System.Web.UI.Page
         string sessionOpenid = Utility.SessionUtil.GetCurrentUser();
         string relUrl = "/phone/default.aspx";
         string useSafeModel = ConfigHelper.GetValue("IsSafeModeUse");
-        useSafeModel = !string.IsNullOrWhiteSpace(useSafeModel) ? useSafeModel : "1";
+        useSafeModel = !string.IsNullOrWhiteSpace(useSafeModel) ? useSafeModel : "0";
         if (useSafeModel == "0" && sessionOpenid != strOpenID)
         {
             Response.Redirect(relUrl);

@@ -25,7 +25,7 @@ public partial class CashierPaymentPage : System.Web.UI.Page
         string curUrl = "/phone/default.aspx";
 
         string IsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-        IsSafeModeUse = !string.IsNullOrWhiteSpace(IsSafeModeUse) ? IsSafeModeUse : "1";
+        IsSafeModeUse = !string.IsNullOrWhiteSpace(IsSafeModeUse) ? IsSafeModeUse : "0";
         if (IsSafeModeUse == "0")
         {
             if (user != strOpenID)

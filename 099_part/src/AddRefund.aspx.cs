@@ -12,7 +12,7 @@ public class Phone_My_AddRefund : System.Web.UI.Page, System.Web.SessionState.IR
     {
         string strOpenID = Request.QueryString["oi"];
         string strIsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-        strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "1";
+        strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "0";
         if (strIsSafeModeUse == "0" && SessionUtil.GetCurrentUser() != strOpenID)
         {
             Response.Redirect("/phone/default.aspx");

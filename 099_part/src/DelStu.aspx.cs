@@ -11,7 +11,7 @@ public class Phone_My_DelStu : System.Web.UI.Page, System.Web.SessionState.IRequ
     {
         string strOpenID = Request.QueryString["oi"];
         string strIsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
-        strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "1";
+        strIsSafeModeUse = !string.IsNullOrWhiteSpace(strIsSafeModeUse) ? strIsSafeModeUse : "0";
         if (strIsSafeModeUse == "0" && SessionUtil.GetCurrentUser() != strOpenID)
         {
             Response.Redirect("/phone/default.aspx");

@@ -43,7 +43,7 @@ public class Phone_StudentPay_PayOrder : System.Web.UI.Page, System.Web.SessionS
     {
         string strOpenID = Request.QueryString["oi"];
         string safemode = ConfigHelper.GetValue("IsSafeModeUse");
-        safemode = string.IsNullOrWhiteSpace(safemode) ? "1" : safemode;
+        safemode = string.IsNullOrWhiteSpace(safemode) ? "0" : safemode;
         if (safemode == "0" && SessionUtil.GetCurrentUser() != strOpenID)
         {
             Response.Redirect("/phone/default.aspx");
