@@ -58,6 +58,22 @@ namespace Tests
             return Site.Browser().PostAsync(path, content).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>A post made while the database can't take the serial of a paid order that could not be marked
+        /// (w_order_query out of reach): a repeated notice then can't be recorded and must be answered as a failure.</summary>
+        private static string WhileSerialsCantBeKept(Func<string> post)
+        {
+            Site.Exec("alter table w_order_query rename to w_order_query_away");
+            try { return post(); }
+            finally { Site.Exec("alter table w_order_query_away rename to w_order_query"); }
+        }
+
+        /// <summary>How often the e-invoice stand-in has been asked to invoice receipt 0, the id SuccReturn gives for an
+        /// order it did not mark paid.</summary>
+        private static int InvoicesOfNoReceipt()
+        {
+            return JArray.Parse(new HttpClient().GetStringAsync("http://127.0.0.1:8081/test/invoice/asked").Result).Count(id => (int)id == 0);
+        }
+
         private static string PostForm(string path, Dictionary<string, string> form)
         {
             return Post(path, new FormUrlEncodedContent(form));
@@ -169,6 +185,11 @@ namespace Tests
 
             Assert.Equal("200", PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", CdBankNotice(order, "3000", "CDS" + order)));
             AssertPaidAndBilled(order, id, "CDS" + order);
+            Assert.Equal("fail", WhileSerialsCantBeKept(() => PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", CdBankNotice(order, "3000", "CDS2" + order))));
+            // A repeat is acknowledged; the order it could not mark is not invoiced.
+            int bogus = InvoicesOfNoReceipt();
+            Assert.Equal("200", PostForm("/DORRIVIO/Bank/cd_notify_url.aspx", CdBankNotice(order, "3000", "CDS3" + order)));
+            Assert.Equal(bogus, InvoicesOfNoReceipt());
         }
 
         [Fact]
@@ -184,6 +205,7 @@ namespace Tests
 
             Assert.Equal("200", PostForm("/DORRIVIO/Bank/cd_addmoney_notify_url.aspx", CdBankNotice(order, "5000", "CDS" + order)));
             Assert.Equal("-|50.00|CDS" + order, TopUpState(order));
+            Assert.Equal("fail", WhileSerialsCantBeKept(() => PostForm("/DORRIVIO/Bank/cd_addmoney_notify_url.aspx", CdBankNotice(order, "5000", "CDS2" + order))));
         }
 
         private const string IcbcNotifyPath = "/DORRIVIO/ICBC/sc_notify.aspx";
@@ -224,6 +246,7 @@ namespace Tests
             Assert.Equal(0, (int)answer["return_code"]);
             Assert.Equal(msgId, (string)answer["msg_id"]);
             Assert.Equal("-|25.00|ICBC" + order, TopUpState(order));
+            Assert.Equal(-1, (int)IcbcAnswer(WhileSerialsCantBeKept(() => PostForm(IcbcNotifyPath, notice)))["return_code"]);
 
             // a fee order sent with the same notify address, in a notice signed with SHA1
             string fee = NewId("IF");
@@ -250,6 +273,7 @@ namespace Tests
 
             Assert.Equal("{\"return_code\":\"01\",\"return_msg\":\"success\"}", PostJson("/DORRIVIO/SBPay/notify.aspx", notice));
             AssertPaidAndBilled(order, id, "CH" + order);
+            Assert.StartsWith("{\"return_code\":\"02\"", WhileSerialsCantBeKept(() => PostJson("/DORRIVIO/SBPay/notify.aspx", notice)));
         }
 
         [Fact]
@@ -269,6 +293,7 @@ namespace Tests
 
             Assert.Equal("success", PostForm("/DORRIVIO/TongLian/notify.aspx", new Dictionary<string, string>(notice) { ["sign"] = sign }));
             AssertPaidAndBilled(order, id, "TLC" + order);
+            Assert.Equal("fail", WhileSerialsCantBeKept(() => PostForm("/DORRIVIO/TongLian/notify.aspx", new Dictionary<string, string>(notice) { ["sign"] = sign })));
         }
 
         [Fact]
@@ -285,6 +310,10 @@ namespace Tests
 
             Assert.Equal("success", PostForm("/DORRIVIO/PelmeNia/notify.aspx", new Dictionary<string, string>(notice) { ["sign_type"] = "MD5", ["sign"] = sign }));
             AssertPaidAndBilled(order, id, "TFB" + order);
+            Assert.Equal("fail", WhileSerialsCantBeKept(() => PostForm("/DORRIVIO/PelmeNia/notify.aspx", new Dictionary<string, string>(notice) { ["sign"] = sign })));
+            int bogus = InvoicesOfNoReceipt();
+            Assert.Equal("success", PostForm("/DORRIVIO/PelmeNia/notify.aspx", new Dictionary<string, string>(notice) { ["sign"] = sign }));
+            Assert.Equal(bogus, InvoicesOfNoReceipt());
         }
 
         [Fact]
@@ -309,6 +338,7 @@ namespace Tests
             Assert.Equal("RECV_ORD_ID_" + order, PostForm("/DORRIVIO/GalleVio/notify.aspx", notice));
             AssertPaidAndBilled(order, id, "GVT" + order);
             Assert.Equal("15.00", Site.Scalar("select StuPayFee::text from Prorate where OrderCode = @p0", order));
+            Assert.Equal("fail", WhileSerialsCantBeKept(() => PostForm("/DORRIVIO/GalleVio/notify.aspx", notice)));
             // The school keeps the account's amount less its rate; each party's fee is the amount at its rate.
             Assert.Equal("15.00|0.09|14.91|0.03|0.02", Site.Scalar("select AccountAmount || '|' || SchServiceFee || '|' || SchChargeFee || '|' || ByServiceFee || '|' || PartnerServiceFee from ProrateRecord where OrderCode = @p0 and AccountCode = @p1", order, account));
         }

@@ -88,8 +88,8 @@ public partial class DORRIVIO_Bank_cd_addmoney_notify_url : System.Web.UI.Page
                     // 123.45 and "5" gives 0.05.
                     string strWxActualFees = Decimal.Round(decimal.Parse(ActualFees), 2).ToString();
                     CdBankCore.LogResult("strWxActualFees:" + strWxActualFees, "银行类");
-                    // Any exception here, including a failed home-school call, is only logged, and
-                    // the page still answers "200".
+                    // Any exception here, including a failed home-school call, is logged and
+                    // answered "fail", so the bank sends the notice again.
                     try
                     {
                         DAL dal = new DAL();
@@ -143,6 +143,8 @@ public partial class DORRIVIO_Bank_cd_addmoney_notify_url : System.Web.UI.Page
                     catch (Exception ex)
                     {
                         CdBankCore.LogResult("TRADE_FINISHED:" + ex.ToString(), "银行类");
+                        Response.Write("fail");
+                        return;
                     }
                 }
                 else
@@ -152,7 +154,8 @@ public partial class DORRIVIO_Bank_cd_addmoney_notify_url : System.Web.UI.Page
                 }
 
                 // "200" is written for every signed notification, including non-success codes, so
-                // the reply does not show whether the order was updated.
+                // the reply does not show whether the order was updated; only an exception while
+                // recording it answers "fail".
                 Response.Write("200");
             }
             else

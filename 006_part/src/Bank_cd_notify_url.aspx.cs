@@ -134,9 +134,9 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                                 //是否使用电子票
                                 string IsUseElectronicBill = ConfigHelper.GetValue("IsUseElectronicBill");
                                 // Invoicing runs when the setting is "0", after the order update,
-                                // and whatever SuccReturn returned; tp.Item2 is sent as the payer
-                                // ID.
-                                if (IsUseElectronicBill == "0")
+                                // and only when SuccReturn marked the order paid; tp.Item2 is sent
+                                // as the payer ID.
+                                if (IsUseElectronicBill == "0" && tp.Item1 == 1)
                                 {
                                     string interfaceUrl = ConfigHelper.GetValue("interfaceUrl");
                                     string pUrl = interfaceUrl + "/WJJTYS/InvoiceBill";
@@ -149,7 +149,8 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                                     #endregion
                                     // A response that is not JSON, or lacks "code", "msg" or
                                     // "data", throws here and is caught below, so the order update
-                                    // above stays in place and no invoice number is stored.
+                                    // above stays in place, no invoice number is stored and the
+                                    // notice is answered "fail".
                                     JObject jsonMessage = JObject.Parse(ticket);
                                     CdBankCore.LogResult(jsonMessage.ToString(), "银行类");
                                     int code = System.Convert.ToInt32(jsonMessage["code"]);
@@ -177,6 +178,8 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                             catch (Exception exp)
                             {
                                 CdBankCore.LogResult("TRADE_FINISHED:" + exp.ToString(), "银行类");
+                                Response.Write("fail");
+                                return;
                             }
                         }
                         else
@@ -194,7 +197,7 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                 }
                 // "200" is written for every verified notice, whether or not the order was
                 // updated, so the bank gets the same reply for paid, unpaid, unknown-order and
-                // amount-mismatch cases.
+                // amount-mismatch cases; only an exception while recording it answers "fail".
                 Response.Write("200");
                 return;
             }

@@ -131,7 +131,7 @@ public partial class DORRIVIO_SBPay_notify: System.Web.UI.Page
                                 }
                                 //------------------------------------------处理开票------------------------------------
                                 string IsUseEBill = ConfigHelper.GetValue("IsUseElectronicBill");
-                                if (IsUseEBill == "0")
+                                if (IsUseEBill == "0" && Message == "1")
                                 {
                                     string strUrl = ConfigHelper.GetValue("interfaceUrl");
                                     strUrl = strUrl + "/WJJTYS/InvoiceBill";
@@ -161,6 +161,8 @@ public partial class DORRIVIO_SBPay_notify: System.Web.UI.Page
                             catch (Exception ex)
                             {
                                 SBCore.LogResult("TRADE_FINISHED:" + ex.ToString(), "扫呗支付类");
+                                Response.Write(@"{""return_code"":""02"",""return_msg"":""订单处理失败""}");
+                                return;
 
                             }
 

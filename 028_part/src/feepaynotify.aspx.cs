@@ -118,11 +118,11 @@ public partial class DORRIVIO_TongLian_notify : System.Web.UI.Page
                                             }
                                         }
                                     }
-                                    // Invoicing runs even when the order update failed, using
-                                    // whatever bill id SuccReturn returned. A value of "0" turns
+                                    // Invoicing runs only when the order update succeeded, using
+                                    // the bill id SuccReturn returned. A value of "0" turns
                                     // invoicing on.
                                     string strIsUseElectronicBill = ConfigHelper.GetValue("IsUseElectronicBill");
-                                    if (strIsUseElectronicBill == "0")
+                                    if (strIsUseElectronicBill == "0" && succreturn.Item1 == 1)
                                     {
                                         string interfaceurl = ConfigHelper.GetValue("interfaceUrl");
                                         var requesturl = interfaceurl + "/WJJTYS/InvoiceBill";
@@ -158,6 +158,8 @@ public partial class DORRIVIO_TongLian_notify : System.Web.UI.Page
                                 catch (Exception exc)
                                 {
                                     TLCore.LogResult("TRADE_FINISHED:" + exc.ToString(), "通联支付类");
+                                    Response.Write("fail");
+                                    return;
                                 }
 
                             }
@@ -172,7 +174,7 @@ public partial class DORRIVIO_TongLian_notify : System.Web.UI.Page
                         TLCore.LogResult("其它没收到成功通知:不操作:" + strTrxStatus, "通联支付类");
                     }
                     // Any notice with all four fields gets "success" regardless of what happened
-                    // above.
+                    // above, unless recording the payment threw ("fail" above).
                     Response.Write("success");
                     return;
                 }

@@ -210,9 +210,10 @@ using Newtonsoft.Json.Linq;
 
                                             string strIsUseElectronicBill = ConfigHelper.GetValue("IsUseElectronicBill");
                                             // An invoice is requested only when the configured
-                                            // value is exactly "0". Any other value, including a
-                                            // missing setting, skips invoicing.
-                                            if (strIsUseElectronicBill == "0")
+                                            // value is exactly "0" and SuccReturn marked the order
+                                            // paid. Any other value, including a missing setting,
+                                            // skips invoicing.
+                                            if (strIsUseElectronicBill == "0" && result1.Item1 == 1)
                                             {
                                                 //开电子票
                                                 string strUri = ConfigHelper.GetValue("interfaceUrl");
@@ -248,10 +249,11 @@ using Newtonsoft.Json.Linq;
                                         catch (Exception ex)
                                         {
                                             // Any exception in marking the order paid, splitting
-                                            // or invoicing is only logged. The response below
-                                            // still acknowledges the order, so anything left
-                                            // incomplete is visible only in this log.
+                                            // or invoicing is logged and answered "fail", so the
+                                            // notice is sent again.
                                             GalleVio.GalleVioCore.LogResult("TRADE_FINISHED:" + ex.ToString(), "汇付天下支付类");
+                                            Response.Write("fail");
+                                            return;
                                         }
 
                                     }
@@ -276,7 +278,8 @@ using Newtonsoft.Json.Linq;
                             GalleVio.GalleVioCore.LogResult("通知类型iNotify_type:" + iNotify_type, "汇付天下支付类");
                         }
                         // This acknowledgement is sent after any verified notice, whatever the
-                        // notify type, trans_stat or amount check result.
+                        // notify type, trans_stat or amount check result, unless recording the
+                        // payment threw ("fail" above).
                         string gallevio_Notiyf = "RECV_ORD_ID_" + strTxnOrderId;
                         Response.Write(gallevio_Notiyf);
                         return;       

@@ -128,9 +128,9 @@ public partial class DORRIVIO_PelmeNia_notify : System.Web.UI.Page
 
                                 //启用电子票据时开票
                                 string IsUseElectronicBill = ConfigHelper.GetValue("IsUseElectronicBill");    //是否有电子票据的地区
-                                // "0" here selects invoicing; the invoice request runs whatever
-                                // SuccReturn returned, using Item2 as the bill id.
-                                if (IsUseElectronicBill == "0")
+                                // "0" here selects invoicing; the invoice is requested only for an
+                                // order SuccReturn marked paid, using Item2 as the bill id.
+                                if (IsUseElectronicBill == "0" && SuccReturn.Item1 == 1)
                                 {
                                     string interfaceUrl = ConfigHelper.GetValue("interfaceUrl");//接口传输地址
                                     interfaceUrl += @"/WJJTYS/InvoiceBill";
@@ -139,8 +139,8 @@ public partial class DORRIVIO_PelmeNia_notify : System.Web.UI.Page
                                     string responseString = UtilHelper.GetPostStr(interfaceUrl, UtilHelper.ToJson(UtilHelper.GetPostData(appKey, pBillId)));//传JSON串参数
                                     // JObject.Parse throws on a non-JSON reply, and missing "msg"
                                     // or "data" fields cause a null reference; the catch below
-                                    // only logs these, leaving the payment recorded without an
-                                    // invoice.
+                                    // logs these and answers "fail", so the bank sends the notice
+                                    // again.
                                     Newtonsoft.Json.Linq.JObject jObject = Newtonsoft.Json.Linq.JObject.Parse(responseString);
 
                                     PelmeNia.TFCore.LogResult(jObject.ToString(), "天府支付类");
@@ -166,6 +166,8 @@ public partial class DORRIVIO_PelmeNia_notify : System.Web.UI.Page
                             catch (Exception ex)
                             {
                                 PelmeNia.TFCore.LogResult("TRADE_FINISHED:" + ex.ToString(), "天府支付类");
+                                Response.Write("fail");
+                                return;
                             }
 
 
@@ -181,8 +183,9 @@ public partial class DORRIVIO_PelmeNia_notify : System.Web.UI.Page
                         PelmeNia.TFCore.LogResult("其它没收到成功通知:不操作:" + strTrade_state, "天府支付类");
                     }
                     // "success" is written for every verified notification, including amount
-                    // mismatches, unknown orders, non-zero trade_state and exceptions inside the
-                    // try, so the bank stops resending even when the order was not updated.
+                    // mismatches, unknown orders and non-zero trade_state, so the bank stops
+                    // resending even when the order was not updated; an exception inside the try
+                    // answers "fail" above.
                     Response.Write("success");
                 }
                 else

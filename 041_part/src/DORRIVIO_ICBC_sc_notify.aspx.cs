@@ -7,6 +7,11 @@ using Newtonsoft.Json.Linq;
 public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
 {
     /// <summary>
+    /// 记录支付时出错：应答失败，工行重发通知
+    /// </summary>
+    private bool blnFailed;
+
+    /// <summary>
     /// 工行缴费、充值异步通知（API开放平台回调）：验签串为通知路径 + "?" + 除 sign 外按名排序的非空字段（k=v&amp;k=v），以工行网关公钥验签（sign_type RSA 为 SHA1WithRSA，RSA2 为 SHA256WithRSA）；
     /// biz_content 中 return_code 0 为支付成功，total_amt 为分，out_trade_no 为商户订单号（缴费订单或充值单），order_id 为工行订单号。应答为商户私钥签名的 response_biz_content
     /// </summary>
@@ -38,7 +43,10 @@ public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
             else
                 AddMoney((string)biz["total_amt"], (string)biz["out_trade_no"], (string)biz["order_id"], "工行充值类");
         }
-        WriteAnswer(0, "success", (string)biz["msg_id"]);
+        if (blnFailed)
+            WriteAnswer(-1, "fail", (string)biz["msg_id"]);
+        else
+            WriteAnswer(0, "success", (string)biz["msg_id"]);
     }
 
     /// <summary>
@@ -59,6 +67,7 @@ public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
         catch (Exception xe)
         {
             IcbcCore.LogResult("TRADE_FINISHED:" + xe.Message, ptName);
+            blnFailed = true;
         }
     }
 

@@ -77,9 +77,10 @@ public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
         }
         catch (Exception xe)
         {
-            // Every failure, including the forwarding call or bad JSON from it, is only logged
-            // here.
+            // Every failure, including the forwarding call or bad JSON from it, is logged here
+            // and answered as a failure, so ICBC sends the notice again.
             IcbcCore.LogResult("TRADE_FINISHED:" + xe.Message, ptName);
+            blnFailed = true;
         }
 
     }

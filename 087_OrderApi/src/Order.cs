@@ -59,7 +59,7 @@ namespace OrderApi
                             }
                         
                     }
-                    if (ConfigHelper.GetValue("IsUseElectronicBill") == "0")
+                    if (ConfigHelper.GetValue("IsUseElectronicBill") == "0" && tuple.Item1 == 1)
                     {
                         string url = ConfigHelper.GetValue("interfaceUrl") + "/WJJTYS/InvoiceBill";
                         string appKey = ConfigHelper.GetValue("appKey");
@@ -171,7 +171,7 @@ namespace OrderApi
 
                                         if (!string.IsNullOrWhiteSpace(strChannel_trade_no))
                                         {
-                                            int saveReturn=dal.SaveOrder(strTerminal_trace, strChannel_trade_no, strTotal_fee);
+                                            int saveReturn=dal.SaveOrder(strTerminal_trace, strChannel_trade_no, (decimal.Parse(strTotal_fee) / 100).ToString("0.00"));
                                             if (saveReturn > 0)
                                             {
                                                 OrderCore.LogResult("订单支付日志，写入成功:" + saveReturn.ToString(), strLogName);
@@ -185,7 +185,7 @@ namespace OrderApi
                                        
 
                                     }
-                                    if (ConfigHelper.GetValue("IsUseElectronicBill") == "0")
+                                    if (ConfigHelper.GetValue("IsUseElectronicBill") == "0" && tuple.Item1 == 1)
                                     {
                                         string url = ConfigHelper.GetValue("interfaceUrl") + "/WJJTYS/InvoiceBill";
                                         string appKey = ConfigHelper.GetValue("appKey");

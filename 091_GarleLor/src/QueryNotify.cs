@@ -68,6 +68,7 @@ namespace GarleLor
                                     OrderValue.TryGetValue("TransStatus", out code);
                                     OrderValue.TryGetValue("MerchantOrigSeqNo", out transaction_id);
                                     OrderValue.TryGetValue("OutTradeNo", out transaction_no);
+                                    OrderValue.TryGetValue("TransAmount", out total_fee);//元，与下单金额同
                                     if (code == "00")
                                     {
                                         //数据库的原价
@@ -84,7 +85,7 @@ namespace GarleLor
                                             decimal dOldPrice = (decimal.Parse(strOldPrice)) * 100;
                                             dOldPrice = decimal.Round(decimal.Parse(dOldPrice.ToString()), 0);
 
-                                            if (dOldPrice.ToString() != total_fee)
+                                            if (dOldPrice.ToString() == decimal.Round(decimal.Parse(total_fee) * 100, 0).ToString())
                                             {
                                                 Tuple<int, int> tSuccess = new DAL().SuccReturn_repair(transaction_id, transaction_no);
                                                 PELTABEXCore.LogResult("主动查询支付TRADE_FINISHED执行用户支付trade_no:" + transaction_no + ",out_trade_no:" + transaction_id + ",message:" + tSuccess.Item1.ToString() + ",billid:" + tSuccess.Item2.ToString(), "示例银行支付类");
@@ -108,7 +109,7 @@ namespace GarleLor
                                                 }
 
                                                 //如果开票开启
-                                                if (ConfigHelper.GetValue("IsUseElectronicBill") == "0")
+                                                if (ConfigHelper.GetValue("IsUseElectronicBill") == "0" && tSuccess.Item1 == 1)
                                                 {
                                                     string strUrl = ConfigHelper.GetValue("interfaceUrl") + "/WJJTYS/InvoiceBill";
                                                     string strAppKey = ConfigHelper.GetValue("appKey");
@@ -176,6 +177,8 @@ namespace GarleLor
             }
             catch (Exception ex)
             {
+                errorcode = "-1";
+                errormsg = ex.Message;
                 PELTABEXCore.LogResult("主动查询调用中异常:" + ex.Message, "示例银行支付类");
             }
             PELTABEXCore.LogResult("结束查询时间:" + DateTime.Now.ToString(), "示例银行支付类");
