@@ -52,6 +52,8 @@ namespace Tests
             string page = Open("/DORRIVIO/Ccb/pay.aspx", "&total_fee=0.01&dataStr=" + WebUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(cashier))));
             Assert.Contains("支付金额:0.01<", page);
             Assert.Equal(cashier, PayUrl(page));
+            // another bank's cashier is not CCB's
+            Assert.Contains("下单失败", Open("/DORRIVIO/Ccb/pay.aspx", "&total_fee=0.01&dataStr=" + WebUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(Site.Setting("xzrcu_interfaceUrl"))))));
         }
 
         [Fact]
@@ -74,6 +76,7 @@ namespace Tests
             string page = Open(path, "&total_fee=12.34&dataStr=" + WebUtility.UrlEncode(param));
             Assert.Contains("支付金额:12.34<", page);
             Assert.Contains("WeixinJSBridge.invoke('getBrandWCPayRequest', " + param + ",", page);
+            Assert.DoesNotContain(param, Open(path, ""));
         }
 
         [Fact]
@@ -83,6 +86,9 @@ namespace Tests
             string page = Open("/DORRIVIO/WelraRex/welrarex_pay.aspx", "&total_fee=8&dataStr=" + WebUtility.UrlEncode(body));
             Assert.Contains("支付金额:8<", page);
             Assert.Equal("http://127.0.0.1:8081/cashier?order=" + order, PayUrl(page));
+            // the gateway refuses an order already paid: its code and message are shown
+            new HttpClient().PostAsync("http://127.0.0.1:8081/test/paid?order=" + order, null).Result.EnsureSuccessStatusCode();
+            Assert.Contains("下单失败:ORDERPAID订单已支付<", Open("/DORRIVIO/WelraRex/welrarex_pay.aspx", "&total_fee=8&dataStr=" + WebUtility.UrlEncode(body)));
         }
 
         [Fact]
@@ -91,6 +97,7 @@ namespace Tests
             string page = Open("/DORRIVIO/PelmeNia/pay.aspx", "&total_fee=5&dataStr=T" + order);
             Assert.Contains("支付金额:5<", page);
             Assert.Equal("http://127.0.0.1:8081/cashier?order=T" + order, PayUrl(page));
+            Assert.Equal("", PayUrl(Open("/DORRIVIO/PelmeNia/pay.aspx", "")));
         }
 
         [Fact]
@@ -101,18 +108,23 @@ namespace Tests
             Assert.Contains("&MerchantSeqNo=" + order + "&", url);
             Assert.Contains("&TransAmount=3.00&", url);
             Assert.Equal("订单 " + order + " unpaid", Get(url));
+            // an address with a query of its own stays one value
+            string back = Site.Url + "/Phone/Default.aspx?openid=" + openid + "&term=2024-1";
+            Assert.Equal(back, System.Web.HttpUtility.ParseQueryString(GarleLor.PELTABEXUtil.GetWxParamFilter(new System.Collections.Generic.Dictionary<string, string> { { "ReturnUrl", back }, { "TransAmount", "3.00" } }))["ReturnUrl"]);
         }
 
         [Fact]
         public void AlipayFormIsSignedForTheGateway()
         {
-            string form = Open("/DORRIVIO/common/default.aspx", "&total_fee=12.5");
+            // the amount is the order's, whatever the address says
+            Site.Exec("insert into SCHOOL_SKFREE (MARKETBH, FDEBITTOTAL) values (@p0, 12.5)", order);
+            string form = Open("/DORRIVIO/common/default.aspx", "&total_fee=0.01");
             Assert.Equal(Site.Setting("zfb_gateway"), Regex.Match(form, "action='([^']*)'").Groups[1].Value);
             var fields = new StringBuilder();
             foreach (Match field in Regex.Matches(form, "name='([^']*)' value='([^']*)'"))
                 fields.Append("&" + field.Groups[1].Value + "=" + WebUtility.UrlEncode(WebUtility.HtmlDecode(field.Groups[2].Value)));
             Assert.Contains("&out_trade_no=" + order + "&", fields.ToString());
-            Assert.Contains("&total_fee=12.5&", fields.ToString());
+            Assert.Contains("&total_fee=12.50&", fields.ToString());
             Assert.Equal("订单 " + order + " unpaid", Get(Site.Setting("zfb_gateway") + "?" + fields.ToString().Substring(1)));
         }
 

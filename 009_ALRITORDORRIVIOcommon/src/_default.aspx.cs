@@ -15,7 +15,7 @@ namespace ALRITOR.DORRIVIO.common
         protected void Page_Load(object sender, EventArgs e)
         {
             string openid = Request.QueryString["openid"];
-            string total = Request.QueryString["total_fee"];
+            string total = new DAL().GetFieldByWhere("FDEBITTOTAL", "SCHOOL_SKFREE", "MARKETBH", Request.QueryString["feiid"]);//金额取订单所存，不取页面所传
             decimal fee = decimal.Parse(total);
             string lfee = (fee * 1).ToString();
             lfee = decimal.Round(decimal.Parse(lfee), 2).ToString();

@@ -51,7 +51,7 @@ public class DORRIVIO_Ccb_pay : System.Web.UI.Page,System.Web.SessionState.IRequ
             }
             try
             {
-                if (!string.IsNullOrWhiteSpace(dataStr))//下单
+                if (!string.IsNullOrWhiteSpace(dataStr) && dataStr.StartsWith(CcbCore.GetValue("ccb_cashierUrl"), StringComparison.Ordinal))//下单，只去建行收银台
                 {
                     PayApiUrl = dataStr;
                     Response.Write("<span style='color:#00CD00;font-size:20px'>支付金额:" + (double.Parse(tf) / double.Parse("100")).ToString() + "</span>");

@@ -146,6 +146,7 @@ public partial class DORRIVIO_ICBC_pay : System.Web.UI.Page
         catch(Exception ex)
         {
             IcbcCore.LogResult("下单返回报文ex:" + ex.Message, typeName);
+            Response.Write("<span style='color:#FF0000;font-size:20px'>下单失败，请返回重试</span>");
         }
     }
 }

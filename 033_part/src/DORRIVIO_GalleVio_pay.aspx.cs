@@ -50,7 +50,8 @@ public class DORRIVIO_GalleVio_pay : System.Web.UI.Page, System.Web.SessionState
         //前台传的签名串
         string dataStr = Request.QueryString["dataStr"];
    
-        decimal RealTotal_fee = string.IsNullOrEmpty(total_fee) ? 0 : Decimal.Parse(total_fee);
+        decimal RealTotal_fee;
+        bool isFee = Decimal.TryParse(total_fee, out RealTotal_fee);
         string total, Total;
         #region 此方案传总价，元转换成分
         decimal Total_fee = RealTotal_fee * 100;//toal用于显示
@@ -69,7 +70,7 @@ public class DORRIVIO_GalleVio_pay : System.Web.UI.Page, System.Web.SessionState
         if (!IsPostBack)
         {
 
-            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(total_fee))
+            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(total_fee) || !isFee)
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
 

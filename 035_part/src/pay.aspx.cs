@@ -32,7 +32,8 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
         //获取统一支付接口参数
         string dataStr = Request.QueryString["dataStr"];
 
-        decimal total_fees = string.IsNullOrEmpty(strtotal_fee) ? 0 : decimal.Parse(strtotal_fee);
+        decimal total_fees;
+        bool isFee = decimal.TryParse(strtotal_fee, out total_fees);
         string usringpay;
         string tosypay;
         ALRITOR.DORRIVIO.business.JsApiPay jsApiPay;
@@ -42,7 +43,7 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
         CalbeZo.IXNEDORCore.LogResult("IsPostBack", "云南农信支付类");
         if (!IsPostBack)//第一次请求页面
         {
-            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(strtotal_fee))//传参数不能为空
+            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(strtotal_fee) || !isFee)//传参数不能为空
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 CalbeZo.IXNEDORCore.LogResult("This page have not get params, cannot be inited, exit...", "云南农信支付类");

@@ -39,7 +39,8 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
             string strOrderID = Request.QueryString["feiid"];
             string total_fee = Request.QueryString["total_fee"];
             string dataStr = Request.QueryString["dataStr"];
-            decimal tfee = string.IsNullOrEmpty(total_fee) ? 0 : decimal.Parse(total_fee);
+            decimal tfee;
+            bool isFee = decimal.TryParse(total_fee, out tfee);
 
             decimal temp = tfee * 100;
             string ts =temp.ToString();
@@ -50,7 +51,7 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
             IcbcCore.LogResult("strOpenID:" + strOpenID, orderTypeString);
             IcbcCore.LogResult("strOrderID:" + strOrderID, orderTypeString);
             IcbcCore.LogResult("totalfee:" + total_fee, orderTypeString);
-            if (String.IsNullOrEmpty(strOpenID) || String.IsNullOrEmpty(total_fee))
+            if (String.IsNullOrEmpty(strOpenID) || String.IsNullOrEmpty(total_fee) || !isFee)
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 IcbcCore.LogResult("This page have not get params, cannot be inited, exit...", orderTypeString);

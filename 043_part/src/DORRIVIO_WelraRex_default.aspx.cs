@@ -118,6 +118,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
                 }
                 else
                 {
+                    Response.Write("<span style='color:#FF0000;font-size:20px'>下单失败:" + strRespCode + strRespMsg + "</span>");
                     submit.Visible = false;
                 }
             }

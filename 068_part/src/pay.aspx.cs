@@ -29,7 +29,8 @@ public partial class DORRIVIO_SBPay_pay : System.Web.UI.Page
         string total_feeStr = Request.QueryString["total_fee"];
         string respDataJSAPI = Request.QueryString["dataStr"];
 
-        decimal total_fee = string.IsNullOrEmpty(total_feeStr) ? 0 : decimal.Parse(total_feeStr);
+        decimal total_fee;
+        bool isFee = decimal.TryParse(total_feeStr, out total_fee);
 
         string strtotal_fee = "";
         JsApiPay jsApiPay;
@@ -40,7 +41,7 @@ public partial class DORRIVIO_SBPay_pay : System.Web.UI.Page
         SBCore.LogResult("IsPostBack", "扫呗支付类");
         if (!IsPostBack)
         {
-            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(total_feeStr))
+            if (string.IsNullOrEmpty(strOpenID) || string.IsNullOrEmpty(total_feeStr) || !isFee)
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 SBCore.LogResult("This page have not get params, cannot be inited, exit...", "扫呗支付类");

@@ -39,7 +39,8 @@ public partial class CashierPaymentPage : System.Web.UI.Page
         string totalFee = Request.QueryString["total_fee"];
         string dataStr = Request.QueryString["dataStr"];
 
-        decimal PriBillMoney = string.IsNullOrEmpty(totalFee) ? 0 : decimal.Parse(totalFee);//应缴金额
+        decimal PriBillMoney;//应缴金额
+        bool isFee = decimal.TryParse(totalFee, out PriBillMoney);
         string jine = (PriBillMoney * 100).ToString();//将元转成分
 
         decimal decimalFee, decimalFee2;//最终下单金额变量
@@ -55,7 +56,7 @@ public partial class CashierPaymentPage : System.Web.UI.Page
         GarleLor.PELTABEXCore.LogResult("IsPostBack", "徐州农商行支付类");
         if (!IsPostBack)
         {
-            if (string.IsNullOrEmpty(this.strOpenID) || string.IsNullOrEmpty(feeid) || string.IsNullOrEmpty(totalFee))
+            if (string.IsNullOrEmpty(this.strOpenID) || string.IsNullOrEmpty(feeid) || string.IsNullOrEmpty(totalFee) || !isFee)
             {
                 this.Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 GarleLor.PELTABEXCore.LogResult("This page have not get params, cannot be inited, exit...", "徐州农商行支付类");

@@ -29,11 +29,11 @@ namespace WelraRexApi
             WelrarexRequest request = new WelrarexRequest(strBodyData);
             //返回结果
             var bodys = sdk.call(GetValue("welrarex_method"), request, GetValue("welrarex_version")).getBody();
-            // Each ToString throws NullReferenceException if the reply lacks that key, so a reply
-            // without cashierPayHtml fails the whole call rather than returning an empty page.
+            // A refusal carries only the code and message: the cashier page is then empty, and the
+            // caller tells the two apart by the code.
             var respCode = bodys.get("respCode").ToString();
             var respMsg = bodys.get("respMsg").ToString();
-            var cashierPayHtml = bodys.get("cashierPayHtml").ToString();
+            var cashierPayHtml = Convert.ToString(bodys.get("cashierPayHtml"));
 
 
             // Order of the tuple is code, message, cashier HTML; callers read Item1 to Item3 by

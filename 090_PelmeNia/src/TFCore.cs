@@ -53,7 +53,7 @@ namespace PelmeNia
         /// </summary>
         public static string GetValue(string key)
         {
-            return System.Configuration.ConfigurationManager.AppSettings[key].ToString().Trim();
+            return (System.Configuration.ConfigurationManager.AppSettings[key] ?? "").Trim();
         }
     }
 }

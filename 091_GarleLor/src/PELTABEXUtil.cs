@@ -109,7 +109,7 @@ namespace GarleLor
             return builder.ToString().ToUpper();
         }
         /// <summary>
-        /// 获取自定义参数格式：key=value&key=value
+        /// 获取自定义参数格式：key=value&key=value（value经URL编码）
         /// </summary>
         /// <param name="dic"></param>
         /// <returns></returns>
@@ -121,7 +121,7 @@ namespace GarleLor
             {
                 if (!string.IsNullOrWhiteSpace(item.Value))
                 {
-                    sb.Append(item.Key + "=" + item.Value + "&");
+                    sb.Append(item.Key + "=" + Uri.EscapeDataString(item.Value) + "&");
                 }
             }
             return sb.ToString().Substring(0, sb.ToString().Length - 1);
