@@ -37,6 +37,15 @@ namespace Tests
         }
 
         [Fact]
+        public void UtilHelperPostsReadTheReplyAndFreeTheConnection()
+        {
+            // a reply left open keeps its connection, and the third post to the host waits for one
+            string url = Site.Setting("interfaceUrl") + "/WJJTYS/InvoiceBill", body = "{\"m_appKey\":\"k\",\"m_id\":7}";
+            for (int i = 0; i < 3; i++)
+                Assert.Contains("FP00000007", UtilHelper.GetPost(url, body));
+        }
+
+        [Fact]
         public void TestPageSendsTheTemplateMessage()
         {
             var browser = Site.Browser();

@@ -170,7 +170,7 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
         string zhangjindu = Server.MapPath("~/images/es/gh_yz.png");
         if (File.Exists(zhangjindu))
         {
-            Image.FromFile(zhangjindu);
+            Image.FromFile(zhangjindu).Dispose();
         }
 
         DateTime CreateTime = Convert.ToDateTime(model.CreateTime);
@@ -191,6 +191,7 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
         {
             Image img3qq = Image.FromFile(file);
             grPhoto.DrawImage(img3qq, new Rectangle(565, 1004, 75, 50));
+            img3qq.Dispose();
         }
 
         string strName = string.Format("{0}-{1}-{2}.jpg", strEsType, model.StuId, strPNum);
@@ -204,6 +205,7 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
             CCLog.Error("文件名无效");
         }
         drawFont.Dispose();
+        drawBrush.Dispose();
         grPhoto.Dispose();
         imgPhoto.Dispose();
     }
@@ -216,6 +218,7 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
     private void FileDownload(string fileName, string downName)
     {
         FileInfo fi = new FileInfo(fileName);
+        if (!fi.Exists) { Response.StatusCode = 404; Response.End(); }
         Response.Clear();
         Response.ClearHeaders();
         Response.Buffer = false;

@@ -432,6 +432,7 @@ public partial class Phone_StudentPay_PayBillDownload : System.Web.UI.Page
             font7.Dispose();
             sg.Dispose();
             sourceImage.Dispose();
+            sourceImage3.Dispose();
         }
     }
 

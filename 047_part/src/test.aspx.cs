@@ -101,7 +101,7 @@ public partial class Phone_Test : System.Web.UI.Page
             }
             else
             {
-                GetErCodeMsg(errCode.ToString());
+                CCLog.Error(GetErCodeMsg(errCode.ToString()));
             }
 
 

@@ -1022,9 +1022,9 @@ order by send_date desc";
     /// <returns></returns>
     public int DelStu(string strStuID, string strOpenID, int iType)
     {
-        string strFlag = iType == 1 ? strStuID + "," : "," + strStuID;
+        string strFlag = "," + strStuID + ",";
 
-        string strUpdSQL = "update w_user set user_ids = replace(user_ids,?, '') where open_id = ?";
+        string strUpdSQL = "update w_user set user_ids = trim(',' from replace(','+user_ids+',',?, ',')) where open_id = ?";
         return du.ExecSQL(strUpdSQL, new object[] { strFlag, strOpenID });
 
     }

@@ -196,6 +196,7 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
             CCLog.Error("图片文件名无效");
         }
         font2.Dispose();
+        brush2.Dispose();
         g.Dispose();
         image.Dispose();
     }
@@ -205,6 +206,7 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
     private void FileDownload(string fileName, string downName)
     {
         FileInfo fi = new System.IO.FileInfo(fileName);
+        if (!fi.Exists) { Response.StatusCode = 404; Response.End(); }
         Response.Clear();
         Response.ClearHeaders();
         // With buffering off, the file is streamed rather than held in memory.
@@ -212,7 +214,6 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
         Response.ContentType = "application/octet-stream";
         // The name is URL-encoded as UTF-8 so that non-ASCII names survive in the header.
         Response.AppendHeader("Content-Disposition", "attachment;filename=" + HttpUtility.UrlEncode(downName, System.Text.Encoding.UTF8));
-        // FileInfo.Length throws FileNotFoundException when the requested file does not exist.
         Response.AppendHeader("Content-Length", fi.Length.ToString());
         Response.WriteFile(fi.FullName);
         Response.Flush();

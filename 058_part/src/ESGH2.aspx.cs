@@ -193,12 +193,14 @@ public partial class Phone_Esignature_ESGH2 : System.Web.UI.Page
 
         img.Save(Server.MapPath("~") + string.Format("/Upload/Img/{0}", fileName), System.Drawing.Imaging.ImageFormat.Jpeg);
         font.Dispose();
+        brush.Dispose();
         g.Dispose();
         img.Dispose();
     }
     private void FileDownload(string fileName, string downName)
     {
         FileInfo file = new FileInfo(fileName);
+        if (!file.Exists) { Response.StatusCode = 404; Response.End(); }
         Response.Clear();
         Response.ClearHeaders();
         Response.Buffer = false;

@@ -60,9 +60,9 @@ public class UtilHelper
         }
         else
         {
-            // A non-integral quotient always prints with a decimal point, so this branch rounds
-            // up.
-            if (pageIndex.ToString().IndexOf('.') != -1)
+            // A non-integral quotient always prints with a decimal point in the invariant culture,
+            // so this branch rounds up.
+            if (pageIndex.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf('.') != -1)
             {
                 return (int)pageIndex + 1;
             }
@@ -86,7 +86,7 @@ public class UtilHelper
         }
         else
         {
-            if (pageIndex.ToString().IndexOf('.') != -1)
+            if (pageIndex.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf('.') != -1)
             {
                 return (int)pageIndex + 2;
             }
@@ -301,7 +301,9 @@ public class UtilHelper
         {
             enc = "UTF-8";//默认为UTF-8
         }
-        return new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(enc)).ReadToEnd();
+        string strResult = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(enc)).ReadToEnd();
+        response.Close();
+        return strResult;
     }
 
 

@@ -25,7 +25,7 @@ namespace Utility
         /// <param name="filePath"></param>
         /// <returns></returns>
         [DllImport("kernel32.dll")]
-        static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
+        static extern int WritePrivateProfileString(string section, string key, string val, string filePath);
 
         /// <summary>
         /// 内部使用方法
@@ -170,8 +170,8 @@ namespace Utility
             if (!string.IsNullOrEmpty(str))
             {
                 // type 1 keeps the text before the first comma, type 2 the text after it; with
-                // type 1 and no comma, Substring(0, -1) throws.
-                if (type == 1) { str = str.Substring(0, str.IndexOf(",")); }
+                // no comma both keep the whole value.
+                if (type == 1) { str = str.Split(',')[0]; }
                 else if (type == 2) { str = str.Substring(str.IndexOf(",") + 1); }
             }
             return str;
