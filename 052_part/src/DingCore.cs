@@ -6,6 +6,7 @@ using System.Web;
 
     public class DingCore
     {
+        private static readonly object Sync = new object();
 
         /// <summary>
         /// 记录日志
@@ -24,6 +25,7 @@ using System.Web;
             }
             // Append mode makes all calls on one day share a file, named by date, e.g.
             // 2024-05-01.txt.
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(path + @"\" + strFileName + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + sWord);

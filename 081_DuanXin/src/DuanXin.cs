@@ -26,20 +26,20 @@ namespace DuanXin
 
             System.Net.HttpWebRequest Request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(Url);
 
-            System.Net.HttpWebResponse Response = (System.Net.HttpWebResponse)Request.GetResponse();
-
+            using (System.Net.HttpWebResponse Response = (System.Net.HttpWebResponse)Request.GetResponse())
             // The reply is read as GB2312, the same encoding used for the content.
-            StreamReader Reader = new StreamReader(Response.GetResponseStream(), Encoding.GetEncoding("gb2312"));
-
-            string resu = Reader.ReadToEnd();
-
-            if (int.Parse(resu) >= 0)
+            using (StreamReader Reader = new StreamReader(Response.GetResponseStream(), Encoding.GetEncoding("gb2312")))
             {
-                return true;
-            }
-            else
-            {
-                return false;
+                string resu = Reader.ReadToEnd();
+
+                if (int.Parse(resu) >= 0)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
             }
         }
     }

@@ -14,6 +14,7 @@ namespace GalleVio
     /// </summary>
     public class GalleVioCore
     {
+        private static readonly object Sync = new object();
 
         public static void LogResult1(String sWord)
         {
@@ -41,6 +42,7 @@ namespace GalleVio
 
             // FileMode.Append creates the file on the first write of the day, so no separate
             // existence check is needed.
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(logPath + "\\" + date + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
@@ -55,6 +57,7 @@ namespace GalleVio
             {
                 Directory.CreateDirectory(logPath);
             }
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(logPath + "\\" + date + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);

@@ -7,6 +7,7 @@ namespace OrderApi
 {
   public  class OrderCore
     {
+        private static readonly object Sync = new object();
       /// <summary>
       /// 记录日志
       /// </summary>
@@ -31,6 +32,7 @@ namespace OrderApi
             {
                 System.IO.Directory.CreateDirectory(dirpath);
             }
+            lock (Sync)
             using (System.IO.StreamWriter sw = new System.IO.StreamWriter(new System.IO.FileStream(dirpath + '\\' + datepath + ".txt",
                 System.IO.FileMode.Append,
                 System.IO.FileAccess.Write
@@ -50,6 +52,7 @@ namespace OrderApi
             {
                 System.IO.Directory.CreateDirectory(dirpath);
             }
+            lock (Sync)
             using (System.IO.StreamWriter sw = new System.IO.StreamWriter(new System.IO.FileStream(dirpath + '\\' + datepath + ".txt",
                 System.IO.FileMode.Append,
                 System.IO.FileAccess.Write

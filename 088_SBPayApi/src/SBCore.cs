@@ -12,6 +12,7 @@ namespace SBPayApi
 {
     public class SBCore
     {
+        private static readonly object Sync = new object();
         /// <summary>
         /// Writes one new file per call, named to the second, overwriting any file from the same
         /// second; the directory is not created here, so a missing folder throws.
@@ -25,7 +26,7 @@ namespace SBPayApi
 
         /// <summary>
         /// Appends to one file per day, so all calls on the same date share a file; concurrent
-        /// requests writing at once can fail on the shared file lock.
+        /// requests write it one at a time.
         /// </summary>
         public static void LogResult(string msg = "", string type = "扫呗支付类")
         {
@@ -42,6 +43,7 @@ namespace SBPayApi
             //文件的路径
             string path = str + "\\" + time + ".txt";
 
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(path, FileMode.Append, FileAccess.Write)))
             {
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
@@ -64,6 +66,7 @@ namespace SBPayApi
             //文件的路径
             string path = str + "\\" + time + ".txt";
 
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(path, FileMode.Append, FileAccess.Write)))
             {
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);

@@ -13,6 +13,7 @@ namespace WelraRexApi
     /// </summary>
     public class WelraRexCore
     {
+        private static readonly object Sync = new object();
         /// <summary>
         /// 向四川农信POST字符串
         /// </summary>
@@ -76,7 +77,8 @@ namespace WelraRexApi
                 Directory.CreateDirectory(root_path);
             }
             // FileMode.Append creates the file when absent; concurrent requests writing the same
-            // day's file can collide, since no lock is taken.
+            // day's file take turns under the lock.
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(root_path + "\\" + fileName + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 // Entries have the form time#type#message; a '#' inside the message makes
@@ -103,6 +105,7 @@ namespace WelraRexApi
             {
                 Directory.CreateDirectory(root_path);
             }
+            lock (Sync)
             using (StreamWriter sw = new StreamWriter(new FileStream(root_path + "\\" + fileName + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);

@@ -8,6 +8,7 @@ namespace PelmeNia
 {
     public class TFCore
     {
+        private static readonly object Sync = new object();
         public TFCore()
         { }
 
@@ -28,6 +29,7 @@ namespace PelmeNia
             {
                 Directory.CreateDirectory(path);
             }
+            lock (Sync)
             using (StreamWriter w = new StreamWriter(new FileStream(path + "\\" + date + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 w.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);
@@ -42,6 +44,7 @@ namespace PelmeNia
             {
                 Directory.CreateDirectory(path);
             }
+            lock (Sync)
             using (StreamWriter w = new StreamWriter(new FileStream(path + "\\" + date + ".txt", FileMode.Append, FileAccess.Write)))
             {
                 w.WriteLine(System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "#" + type + "#" + msg);

@@ -8,6 +8,7 @@ namespace GarleLor
 {
     public class PELTABEXCore
     {
+        private static readonly object Sync = new object();
         public static void LogResult1(string sWord)
         {
             string strFileDir = HttpRuntime.AppDomainAppPath.ToString() + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
@@ -30,6 +31,7 @@ namespace GarleLor
             {
                 Directory.CreateDirectory(path);
             }
+            lock (Sync)
             using (StreamWriter stream = new StreamWriter(new FileStream(path + "\\" + suffix + ".txt",
                     FileMode.Append, FileAccess.Write)))
             {
@@ -50,6 +52,7 @@ namespace GarleLor
             {
                 Directory.CreateDirectory(path);
             }
+            lock (Sync)
             using (StreamWriter stream = new StreamWriter(new FileStream(path + "\\" + suffix + ".txt",
                     FileMode.Append, FileAccess.Write)))
             {

@@ -91,17 +91,17 @@ namespace com.welrarex.opensdk.util
 			}
 			finally
 			{
-				if (response != null)
+				try
 				{
-					try
+					if (response != null)
 					{
 						EntityUtils.consume(response.getEntity());
-						httpClient.close();
 					}
-					catch (IOException ex2)
-					{
-						Throwable.instancehelper_printStackTrace(ex2);
-					}
+					httpClient.close();
+				}
+				catch (IOException ex2)
+				{
+					Throwable.instancehelper_printStackTrace(ex2);
 				}
 			}
 		}
@@ -212,6 +212,7 @@ namespace com.welrarex.opensdk.util
 		public static void setMAX_TIMEOUT(int mAX_TIMEOUT)
 		{
 			HttpUtil.MAX_TIMEOUT = mAX_TIMEOUT;
+			HttpUtil.requestConfig = RequestConfig.custom().setConnectTimeout(mAX_TIMEOUT).setSocketTimeout(mAX_TIMEOUT).setConnectionRequestTimeout(mAX_TIMEOUT).setStaleConnectionCheckEnabled(true).build();
 		}
 
 		public static int getMAX_TOTAL()
@@ -222,6 +223,8 @@ namespace com.welrarex.opensdk.util
 		public static void setMAX_TOTAL(int mAX_TOTAL)
 		{
 			HttpUtil.MAX_TOTAL = mAX_TOTAL;
+			HttpUtil.connMgr.setMaxTotal(mAX_TOTAL);
+			HttpUtil.connMgr.setDefaultMaxPerRoute(mAX_TOTAL);
 		}
 
 		public static void setProxy(string proxyIp, string proxyPort)
