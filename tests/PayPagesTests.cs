@@ -100,6 +100,24 @@ namespace Tests
             Assert.Equal("", PayUrl(Open("/DORRIVIO/PelmeNia/pay.aspx", "")));
         }
 
+        [Theory]
+        [InlineData("/DORRIVIO/PelmeNia/pay.aspx")]
+        [InlineData("/DORRIVIO/SBPay/pay.aspx")]
+        [InlineData("/DORRIVIO/GalleVio/pay.aspx")]
+        public void UsersOpeningAPageAtTheSameMomentAllGetIt(string path)
+        {
+            // Each request logs as it goes (the bank's *Core); two at once must not fail on the day's log file.
+            ServicePointManager.FindServicePoint(new Uri(Site.Url)).ConnectionLimit = 20;
+            var users = new HttpClient[20];
+            for (int i = 0; i < users.Length; i++)
+                Site.SignIn(users[i] = Site.Browser(), openid + i);
+            var answers = new System.Threading.Tasks.Task<HttpResponseMessage>[users.Length];
+            for (int i = 0; i < users.Length; i++)
+                answers[i] = users[i].GetAsync(path + "?openid=" + openid + i + "&feiid=" + order + "&total_fee=5");
+            foreach (var answer in answers)
+                Assert.Equal(HttpStatusCode.OK, answer.Result.StatusCode);
+        }
+
         [Fact]
         public void XuzhouCashierAddressIsSignedForTheOrder()
         {

@@ -4,8 +4,8 @@ using System.Net.Http;
 using System.Xml.Linq;
 using Npgsql;
 
-// The program's log writers (the *Core LogResult) open the day's file unshared, so two requests that log at the
-// same moment fail: the site is driven by one test at a time.
+// Tests read back what the stand-in hosts recorded (invoices asked, messages sent): the site is driven by one
+// test at a time.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests

@@ -199,7 +199,7 @@ public partial class Phone_Esignature_ES1 : System.Web.UI.Page
     private void FileDownload(string fileName, string downName)
     {
         FileInfo fileInfo = new FileInfo(fileName);
-
+        if (!fileInfo.Exists) { Response.StatusCode = 404; Response.End(); }
 
         Response.Clear();
         Response.ClearHeaders();

@@ -10,7 +10,7 @@ public class Phone_ProjectFee_SavePlan : System.Web.UI.Page
     protected void Page_Load(object sender, EventArgs e)
     {
         string strOpenID = Request.QueryString["oi"];
-        if (ConfigHelper.GetValue("IsSafeModeUse") == "0" && Utility.SessionUtil.GetCurrentUser() != strOpenID)
+        if (ConfigHelper.GetValue("IsSafeModeUse") is "" or "0" && Utility.SessionUtil.GetCurrentUser() != strOpenID)
         {
             Response.Redirect("/phone/default.aspx");
         }

@@ -14,7 +14,7 @@ public class Phone_Esignature_SaveSign : System.Web.UI.Page
         //Index 带 oi，ESList 带 sId
         string strOpenID = Request.QueryString["oi"];
         string strStuId = Request.QueryString["sId"];
-        if (strStuId == null && ConfigHelper.GetValue("IsSafeModeUse") == "0" && Utility.SessionUtil.GetCurrentUser() != strOpenID)
+        if (strStuId == null && ConfigHelper.GetValue("IsSafeModeUse") is "" or "0" && Utility.SessionUtil.GetCurrentUser() != strOpenID)
         {
             Response.Redirect("/phone/default.aspx");
         }
