@@ -253,7 +253,7 @@ public partial class Phone_Default : System.Web.UI.Page, System.Web.SessionState
         HttpWebRequest request = WebRequest.Create(action) as HttpWebRequest;
         request.Method = "GET";
         request.Timeout = 20000;
-        HttpWebResponse response = request.GetResponse() as HttpWebResponse;
+        using HttpWebResponse response = request.GetResponse() as HttpWebResponse;
         Stream responseStream = response.GetResponseStream();
         var contentType = response.ContentType;
         if (contentType.IndexOf("json") >= 0 || contentType.IndexOf("text") >= 0)

@@ -224,7 +224,7 @@ public class UtilHelper
         stream.Close();
         string strResult = "";
         //声明一个HttpWebRequest请求  
-        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+        using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
         StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
         strResult = sr.ReadToEnd();
         response.Close();
@@ -281,6 +281,7 @@ public class UtilHelper
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(strAction);
         request.Method = "POST";
         request.ContentType = "application/json";
+        request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
         string strJson = strPostData;
         // StreamWriter writes UTF-8 without a byte-order mark, while the Content-Type gives no
         // charset.
@@ -291,12 +292,11 @@ public class UtilHelper
 
         }
 
-        HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+        using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
         //在这里对接收到的页面内容进行处理
         string enc = response.ContentEncoding;
-        // ContentEncoding holds the Content-Encoding header (such as gzip), not a charset; only
-        // when it is empty is UTF-8 used, otherwise Encoding.GetEncoding receives that header
-        // value.
+        // ContentEncoding holds the Content-Encoding header (such as gzip), not a charset; a gzip or
+        // deflate body is unpacked above and the header emptied, so UTF-8 is used.
         if (enc == null || enc.Length < 1)
         {
             enc = "UTF-8";//默认为UTF-8

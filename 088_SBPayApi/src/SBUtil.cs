@@ -22,8 +22,7 @@ namespace SBPayApi
                 string result = string.Empty;
                 HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
                 webRequest.Method = "POST";
-                // Eight seconds covers the whole request; a timeout surfaces as a WebException and
-                // so as the returned message text.
+                // Eight seconds covers the whole request; a timeout surfaces as a WebException.
                 webRequest.Timeout = 8000;
                 webRequest.ContentType = "application/json";
                 byte[] bs = System.Text.Encoding.UTF8.GetBytes(jsonStr);
@@ -43,12 +42,10 @@ namespace SBPayApi
                 responseStream.Close();
                 return result;
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                // Network and HTTP errors come back as the exception message instead of a body, so
-                // callers cannot tell an error from a response by type; other exception types
-                // still propagate.
-                return ex.Message;
+                // Network and HTTP errors reach the caller as they are, never as a reply body.
+                throw;
             }
         }
         /// <summary>

@@ -19,13 +19,14 @@ namespace PelmeNia
             HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(strUrl);
             webrequest.Method = "POST";
             webrequest.ContentType = "application/json";
+            webrequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             string sendcontent = strPostData;
             using (StreamWriter sw = new StreamWriter(webrequest.GetRequestStream()))
             {
                 sw.Write(sendcontent);
                 sw.Close();
             }
-            HttpWebResponse webreponse = (HttpWebResponse)webrequest.GetResponse();
+            using HttpWebResponse webreponse = (HttpWebResponse)webrequest.GetResponse();
             string encoding = webreponse.ContentEncoding;
             if (encoding == null || encoding.Length < 1)
                 encoding = "UTF-8"; //默认编码

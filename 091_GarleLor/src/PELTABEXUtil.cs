@@ -42,9 +42,9 @@ namespace GarleLor
 
                 return respString;
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                return ex.Message;
+                throw;
             }
         }
 
@@ -59,8 +59,8 @@ namespace GarleLor
             HttpWebRequest webRequest = WebRequest.Create(url) as HttpWebRequest;
             webRequest.Method = "get";
             webRequest.ContentType = "text/html;charset=UTF-8";
-            Stream resStream = (webRequest.GetResponse() as HttpWebResponse).GetResponseStream();
-            StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
+            using Stream resStream = (webRequest.GetResponse() as HttpWebResponse).GetResponseStream();
+            using StreamReader sr = new StreamReader(resStream, Encoding.UTF8);
             respString = sr.ReadToEnd();
             resStream.Close();
             sr.Close();

@@ -46,7 +46,7 @@ namespace com.welrarex.opensdk.util
 			if (HttpUtil.getIsProxy())
 			{
 				HttpHost proxy = HttpUtil.setProxyHttpClient(HttpUtil.proxyIp, HttpUtil.proxyPort);
-				RequestConfig requestConfig = RequestConfig.custom().setProxy(proxy).build();
+				RequestConfig requestConfig = RequestConfig.custom().setProxy(proxy).setConnectTimeout(HttpUtil.MAX_TIMEOUT).setSocketTimeout(HttpUtil.MAX_TIMEOUT).setConnectionRequestTimeout(HttpUtil.MAX_TIMEOUT).build();
 				httpClient = HttpClients.custom().setSSLSocketFactory(HttpUtil.createSSLConnSocketFactory()).setConnectionManager(HttpUtil.connMgr).setDefaultRequestConfig(requestConfig).setConnectionManagerShared(true).build();
 				httpPost.setConfig(requestConfig);
 			}
