@@ -98,7 +98,7 @@ public class DORRIVIO_Ccb_cardNotify : System.Web.UI.Page, System.Web.SessionSta
                 return;
             }
 
-            object Sign_Inf = string.Empty, Ordr_Stcd = string.Empty, Main_Ordr_No = string.Empty, Py_Rvrs_No = string.Empty, Ordr_Amt = string.Empty, Txnamt = string.Empty;
+            object Sign_Inf = string.Empty, Ordr_Stcd = string.Empty, Main_Ordr_No = string.Empty, Py_Trn_No = string.Empty, Ordr_Amt = string.Empty, Txnamt = string.Empty;
             // All six fields must be present; if any is missing, nothing is verified and the reply
             // stays "01".
             if (rsp.ContainsKey("Sign_Inf") && rsp.ContainsKey("Ordr_Stcd") && rsp.ContainsKey("Main_Ordr_No") && rsp.ContainsKey("Py_Trn_No") && rsp.ContainsKey("Ordr_Amt") && rsp.ContainsKey("Txnamt"))
@@ -106,7 +106,7 @@ public class DORRIVIO_Ccb_cardNotify : System.Web.UI.Page, System.Web.SessionSta
                 rsp.TryGetValue("Sign_Inf", out Sign_Inf);
                 rsp.TryGetValue("Ordr_Stcd", out Ordr_Stcd);
                 rsp.TryGetValue("Main_Ordr_No", out Main_Ordr_No);
-                rsp.TryGetValue("Py_Trn_No", out Py_Rvrs_No);
+                rsp.TryGetValue("Py_Trn_No", out Py_Trn_No);
                 rsp.TryGetValue("Ordr_Amt", out Ordr_Amt);
                 rsp.TryGetValue("Txnamt", out Txnamt);
 
@@ -114,30 +114,30 @@ public class DORRIVIO_Ccb_cardNotify : System.Web.UI.Page, System.Web.SessionSta
                 // 对通知报文重新签名前去除报文里的签名Sign_Inf(签名中不应该包含签名本身)
                 rsp.Remove("Sign_Inf");
 
-                string caifutongSign = Convert.ToString(Sign_Inf);
+                string strSign_Inf = Convert.ToString(Sign_Inf);
                 // The signed text is built from every remaining field, so any field the bank sends
                 // must stay in the dictionary for verification to match.
-                string caifutongPlainStr = CcbBank.CcbUtil.BuildParamStr(rsp);
-                CcbBank.CcbCore.LogResult("异步通知验签字符串:" + caifutongPlainStr, resultDesc);
+                string strPlainStr = CcbBank.CcbUtil.BuildParamStr(rsp);
+                CcbBank.CcbCore.LogResult("异步通知验签字符串:" + strPlainStr, resultDesc);
 
                 //对返回结果验证签名，拼接异步返回报文公钥
-                bool isValid = CcbBank.CcbUtil.verifySHA256(caifutongPlainStr, caifutongSign, CcbBank.CcbCore.GetValue("ccb_pub_key"), "UTF-8");
+                bool isValid = CcbBank.CcbUtil.verifySHA256(strPlainStr, strSign_Inf, CcbBank.CcbCore.GetValue("ccb_pub_key"), "UTF-8");
                 CcbBank.CcbCore.LogResult("异步通知验签isValid:" + isValid, resultDesc);
                 if (isValid)
                 {
                     string strOrdr_Stcd = Convert.ToString(Ordr_Stcd);
                     string strMain_Ordr_No = Convert.ToString(Main_Ordr_No);
-                    string strPy_Rvrs_No = Convert.ToString(Py_Rvrs_No);
+                    string strPy_Trn_No = Convert.ToString(Py_Trn_No);
                     Convert.ToDecimal(Ordr_Amt);
                     // The amount passed to the order service is taken from Txnamt.
-                    decimal dOrdr_Amt = Convert.ToDecimal(Txnamt);
+                    decimal dTxnamt = Convert.ToDecimal(Txnamt);
                     // Only a status containing "2" marks the order as paid; other statuses are
                     // logged and left unprocessed.
                     if (strOrdr_Stcd.Contains("2"))//2成功
                     {
                         //调用内部方法
                         OrderApi.Order o = new OrderApi.Order();
-                        o.GetNotify(strMain_Ordr_No, strPy_Rvrs_No, dOrdr_Amt, "异步通知");
+                        o.GetNotify(strMain_Ordr_No, strPy_Trn_No, dTxnamt, "异步通知");
                     }
                     else
                     {
