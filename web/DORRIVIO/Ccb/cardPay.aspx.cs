@@ -21,7 +21,7 @@ public class DORRIVIO_Ccb_cardPay : System.Web.UI.Page
     {
         strOpenID = Request.QueryString["openid"];
 
-        string oppenId = SessionUtil.GetCurrentUser();
+        string sessionOpenId = SessionUtil.GetCurrentUser();
         string action = "/phone/default.aspx";
 
         string safemode = ConfigHelper.GetValue("IsSafeModeUse");
@@ -29,7 +29,7 @@ public class DORRIVIO_Ccb_cardPay : System.Web.UI.Page
 
         if (safemode == "0")
         {
-            if (oppenId != strOpenID)
+            if (sessionOpenId != strOpenID)
             {
                 Response.Redirect(action);
             }
@@ -38,13 +38,13 @@ public class DORRIVIO_Ccb_cardPay : System.Web.UI.Page
         string goodorderid = Request.QueryString["feiid"];//缴费订单编号，String(32)
         string total_feeTemp = Request.QueryString["total_fee"];//交易金额,BigDecimal
         string dataStr = Request.QueryString["dataStr"];
-        decimal thedeecimaltotal_fee = string.IsNullOrEmpty(total_feeTemp) ? 0 : decimal.Parse(total_feeTemp);
+        decimal decimalTotal_fee = string.IsNullOrEmpty(total_feeTemp) ? 0 : decimal.Parse(total_feeTemp);
 
-        decimal fencetemptotal_fee = thedeecimaltotal_fee * 100;
-        string total_feeTemp1 = fencetemptotal_fee.ToString();
-        decimal fenceSRtotal_fee = decimal.Round(decimal.Parse(total_feeTemp1), 0);
-        string total_fee = fenceSRtotal_fee.ToString();
-        string showtotal_fee = decimal.Round(thedeecimaltotal_fee, 2).ToString("0.00");
+        decimal fenTotal_fee = decimalTotal_fee * 100;
+        string total_feeTemp1 = fenTotal_fee.ToString();
+        decimal roundedFenTotal_fee = decimal.Round(decimal.Parse(total_feeTemp1), 0);
+        string total_fee = roundedFenTotal_fee.ToString();
+        string showtotal_fee = decimal.Round(decimalTotal_fee, 2).ToString("0.00");
 
         CcbBank.CcbCore.LogResult("IsPostBack", "建行支付类");
 
