@@ -81,9 +81,8 @@ public partial class DORRIVIO_Bank_cd_addmoney_notify_url : System.Web.UI.Page
                     // writing "200".
                     decimal bigsettleAmt = decimal.Parse(strSettleAmt);
                     decimal div = bigsettleAmt / 100;
-                    string re = div.ToString();
 
-                    string ActualFees = re;
+                    string ActualFees = div.ToString();
                     // Rounds to two places for the stored amount, e.g. settleAmt "12345" gives
                     // 123.45 and "5" gives 0.05.
                     string strWxActualFees = Decimal.Round(decimal.Parse(ActualFees), 2).ToString();
