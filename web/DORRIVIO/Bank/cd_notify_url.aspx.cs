@@ -90,7 +90,7 @@ public partial class DORRIVIO_Bank_cd_notify_url : System.Web.UI.Page
                     {
                         // decimal.Parse uses the current culture and throws on text that is not a
                         // number; this call sits outside the try block below.
-                        decimal Actual_Fee = decimal.Parse(strActual_Fee.ToString());//获取订单金额
+                        decimal Actual_Fee = decimal.Parse(strActual_Fee);//获取订单金额
                         decimal actualFees = Actual_Fee * 100;
 
                         string sActurefees = actualFees.ToString();
