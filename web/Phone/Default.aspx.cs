@@ -411,14 +411,14 @@ public partial class Phone_Default : System.Web.UI.Page, System.Web.SessionState
     void Goto(string strOpId, string strQRCodeStuId, string strESignatureUrl)
     {
         Utility.SessionUtil.LoginAdd(strOpId);
-        DAL dll = new DAL();
+        DAL dal = new DAL();
         if (!string.IsNullOrWhiteSpace(strQRCodeStuId))
         {
             CCLog.Error("Default，strQRCodeStuId：" + strQRCodeStuId);
             strQRCodeStuId = Util.DecodeBase64("utf-8", strQRCodeStuId);
             string strSchoolName = ConfigHelper.GetValue("SchoolName");
             //学生注册号【带参数扫描】
-            if (dll.CheckUser("学生", strQRCodeStuId, strSchoolName) == 1)//有参数OpenId【注号是否存在】
+            if (dal.CheckUser("学生", strQRCodeStuId, strSchoolName) == 1)//有参数OpenId【注号是否存在】
             {
                 CCLog.Error("有参数：注册号：" + strQRCodeStuId + ",openId：" + strOpId);
                     //通过OpenId获取w_user表数据
@@ -444,10 +444,10 @@ public partial class Phone_Default : System.Web.UI.Page, System.Web.SessionState
                             CCLog.Error("OpenId存在，注册号不相同");
                             
                             //当前网签为其它孩子，则为当前孩子赋值
-                            if (dll.IsUsers(strQRCodeStuId, strOpId))
+                            if (dal.IsUsers(strQRCodeStuId, strOpId))
                             {
                                 CCLog.Error("存在，不是当前注册号，更新为当前注册号");
-                                int iup_id = dll.UpdateStu(strQRCodeStuId, strOpId);
+                                int iup_id = dal.UpdateStu(strQRCodeStuId, strOpId);
                                 if (iup_id > 0)
                                 {
                                     MobileBindState = "1";
@@ -464,7 +464,7 @@ public partial class Phone_Default : System.Web.UI.Page, System.Web.SessionState
                             else
                             {
                                 CCLog.Error("不存在，保存在当前用户下面，且更新为当前用户");
-                                int iSaveStu = dll.SaveUsers(strQRCodeStuId, strOpId);
+                                int iSaveStu = dal.SaveUsers(strQRCodeStuId, strOpId);
                                 if (iSaveStu > 0)
                                 {
                                     MobileBindState = "1";
@@ -484,7 +484,7 @@ public partial class Phone_Default : System.Web.UI.Page, System.Web.SessionState
                         {
                             CCLog.Error("此老师没有权限进入此通道直接更新成学生权限缴费!");
                             //更新个人信息为学生权限
-                            int iSaveTeaToStu = dll.SaveTeacherToStu(strQRCodeStuId, strOpId);
+                            int iSaveTeaToStu = dal.SaveTeacherToStu(strQRCodeStuId, strOpId);
                             if (iSaveTeaToStu > 0)
                             {
                                 MobileBindState = "1";
@@ -505,7 +505,7 @@ public partial class Phone_Default : System.Web.UI.Page, System.Web.SessionState
                     else//当id与open都不存在时，插入记录(一个账户对应多个注册号)//微信绑定
                     {
 
-                        int iRe = dll.SaveWeiXinUser(1, strQRCodeStuId, strOpId);
+                        int iRe = dal.SaveWeiXinUser(1, strQRCodeStuId, strOpId);
                         CCLog.Error("注册号和OPENID两个都不存在，绑定学生iRe:" + iRe);
                         if (iRe > 0)
                         {
