@@ -161,31 +161,31 @@ public partial class Phone_Esignature_ES1 : System.Web.UI.Page
         Graphics g = Graphics.FromImage(image);
 
         DateTime dt1 = Convert.ToDateTime(model.BegTime);
-        SolidBrush solidBrush4 = new SolidBrush(Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
-        Font font2 = new Font("微软雅黑", 9.00f);
+        SolidBrush brush = new SolidBrush(Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
+        Font font = new Font("微软雅黑", 9.00f);
 
-        g.DrawString(model.Name, font2, solidBrush4, float.Parse(model.NameX.ToString()), float.Parse(model.NameY.ToString()));//姓名
-        g.DrawString(model.Sex, font2, solidBrush4, float.Parse(model.SexX.ToString()), float.Parse(model.SexY.ToString()));//性别
-        g.DrawString(model.Birth, font2, solidBrush4, float.Parse(model.BirthX.ToString()), float.Parse(model.BirthY.ToString()));//出生日期
-        g.DrawString(model.IdCard, font2, solidBrush4, float.Parse(model.IdCardX.ToString()), float.Parse(model.IdCardY.ToString()));//身份证号码
-        g.DrawString(model.StuTel, font2, solidBrush4, float.Parse(model.StuTelX.ToString()), float.Parse(model.StuTelY.ToString()));//学生电话
-        g.DrawString(model.Custodian, font2, solidBrush4, float.Parse(model.CustodianX.ToString()), float.Parse(model.CustodianY.ToString()));//监护人姓名
-        g.DrawString(model.Relation, font2, solidBrush4, float.Parse(model.RelationX.ToString()), float.Parse(model.RelationY.ToString()));//监护关系
-        g.DrawString(model.ParentTel, font2, solidBrush4, float.Parse(model.ParentTelX.ToString()), float.Parse(model.ParentTelY.ToString()));//家长电话
-        g.DrawString(model.Address, font2, solidBrush4, float.Parse(model.AddressX.ToString()), float.Parse(model.AddressY.ToString()));//家庭地址
-        g.DrawString(model.DxCountFee, font2, solidBrush4, float.Parse(model.DxCountFeeX.ToString()), float.Parse(model.DxCountFeeY.ToString()));//合计费用(大写金额)
-        g.DrawString(model.XxCountFee, font2, solidBrush4, float.Parse(model.XxCountFeeX.ToString()), float.Parse(model.XxCountFeeY.ToString()));//合计费用(小写金额)
-        g.DrawString(model.HotelFee, font2, solidBrush4, float.Parse(model.HotelFeeX.ToString()), float.Parse(model.HotelFeeY.ToString()));//住宿费
-        g.DrawString(model.FoodFee, font2, solidBrush4, float.Parse(model.FoodFeeX.ToString()), float.Parse(model.FoodFeeY.ToString()));//餐饮费
-        g.DrawString(model.DaiSouFee, font2, solidBrush4, float.Parse(model.DaiSouFeeX.ToString()), float.Parse(model.DaiSouFeeY.ToString()));//代办费
-        g.DrawString(dt1.Year.ToString(), font2, solidBrush4, float.Parse(model.BegTimeYearX.ToString()), float.Parse(model.BegTimeYearY.ToString()));//签字年
-        g.DrawString(dt1.Month.ToString().PadLeft(2, '0'), font2, solidBrush4, float.Parse(model.BegTimeMonthX.ToString()), float.Parse(model.BegTimeMonthY.ToString()));//签字月
-        g.DrawString(dt1.Day.ToString().PadLeft(2, '0'), font2, solidBrush4, float.Parse(model.BegTimeDayX.ToString()), float.Parse(model.BegTimeDayY.ToString()));//签字日
+        g.DrawString(model.Name, font, brush, model.NameX, model.NameY);//姓名
+        g.DrawString(model.Sex, font, brush, model.SexX, model.SexY);//性别
+        g.DrawString(model.Birth, font, brush, model.BirthX, model.BirthY);//出生日期
+        g.DrawString(model.IdCard, font, brush, model.IdCardX, model.IdCardY);//身份证号码
+        g.DrawString(model.StuTel, font, brush, model.StuTelX, model.StuTelY);//学生电话
+        g.DrawString(model.Custodian, font, brush, model.CustodianX, model.CustodianY);//监护人姓名
+        g.DrawString(model.Relation, font, brush, model.RelationX, model.RelationY);//监护关系
+        g.DrawString(model.ParentTel, font, brush, model.ParentTelX, model.ParentTelY);//家长电话
+        g.DrawString(model.Address, font, brush, model.AddressX, model.AddressY);//家庭地址
+        g.DrawString(model.DxCountFee, font, brush, model.DxCountFeeX, model.DxCountFeeY);//合计费用(大写金额)
+        g.DrawString(model.XxCountFee, font, brush, model.XxCountFeeX, model.XxCountFeeY);//合计费用(小写金额)
+        g.DrawString(model.HotelFee, font, brush, model.HotelFeeX, model.HotelFeeY);//住宿费
+        g.DrawString(model.FoodFee, font, brush, model.FoodFeeX, model.FoodFeeY);//餐饮费
+        g.DrawString(model.DaiSouFee, font, brush, model.DaiSouFeeX, model.DaiSouFeeY);//代办费
+        g.DrawString(dt1.Year.ToString(), font, brush, model.BegTimeYearX, model.BegTimeYearY);//签字年
+        g.DrawString(dt1.Month.ToString().PadLeft(2, '0'), font, brush, model.BegTimeMonthX, model.BegTimeMonthY);//签字月
+        g.DrawString(dt1.Day.ToString().PadLeft(2, '0'), font, brush, model.BegTimeDayX, model.BegTimeDayY);//签字日
 
         string fileName = Path.GetFileName(string.Format("{0}-{1}-{2}.jpg", strEsType, model.StuId, strPageNum));
         image.Save(Server.MapPath("~") + string.Format("/Upload/Img/{0}", fileName), ImageFormat.Jpeg);
-        font2.Dispose();
-        solidBrush4.Dispose();
+        font.Dispose();
+        brush.Dispose();
         g.Dispose();
         image.Dispose();
 
