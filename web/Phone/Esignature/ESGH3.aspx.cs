@@ -22,8 +22,8 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
         if (!string.IsNullOrEmpty(filename))
         {
             filename = Path.GetFileName(filename);
-            string str1202 = Server.MapPath("~") + string.Format(@"/Upload/Img/{0}", filename);
-            FileDownload(str1202, filename);
+            string filePath = Server.MapPath("~") + string.Format(@"/Upload/Img/{0}", filename);
+            FileDownload(filePath, filename);
             return;
         }
         EsType = Request.QueryString["esType"];    //用于记录预览、签名、确认的不同位置
@@ -189,9 +189,9 @@ public partial class Phone_Esignature_ESGH3 : System.Web.UI.Page
         string file = Server.MapPath("~/Upload/Img/" + strEsType + "-" + StuId + ".png");
         if (IsInsideFolder(imgFolder, file) && File.Exists(file))
         {
-            Image img3qq = Image.FromFile(file);
-            grPhoto.DrawImage(img3qq, new Rectangle(565, 1004, 75, 50));
-            img3qq.Dispose();
+            Image signImage = Image.FromFile(file);
+            grPhoto.DrawImage(signImage, new Rectangle(565, 1004, 75, 50));
+            signImage.Dispose();
         }
 
         string strName = string.Format("{0}-{1}-{2}.jpg", strEsType, model.StuId, strPNum);
