@@ -67,7 +67,7 @@ public partial class Phone_GalleVioSet: System.Web.UI.Page
         // The count check never fails here because four entries were just added; an empty map
         // would send an empty body.
         string strJsonData2 = (varList2.Count == 0) ? "" : Newtonsoft.Json.JsonConvert.SerializeObject(varList2);
-        GalleVioCore.LogResult("strJsonData商户分账配置报文请求：" + strJsonData2.ToString(), "汇付天下支付类");
+        GalleVioCore.LogResult("strJsonData商户分账配置报文请求：" + strJsonData2, "汇付天下支付类");
 
         string strResult = UtilHelper.GetPostRSA2(url, strProId, strJsonData2);
         GalleVioCore.LogResult("商户分账配置报文返回：" + strResult, "汇付天下支付类");
