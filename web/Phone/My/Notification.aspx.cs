@@ -156,23 +156,23 @@ public partial class Phone_My_Notification : System.Web.UI.Page
             SolidBrush brush = new SolidBrush(Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
             Font fontDetail = new Font("微软雅黑", 13);
             //写编号
-            g.DrawString("ID：" + model.StuId, fontDetail, (Brush)brush, model.StuIdX, model.StuIdY);
+            g.DrawString("ID：" + model.StuId, fontDetail, brush, model.StuIdX, model.StuIdY);
             //写姓名
-            g.DrawString(model.Name, fontDetail, (Brush)brush, model.NameX, model.NameY);
+            g.DrawString(model.Name, fontDetail, brush, model.NameX, model.NameY);
 
-            g.DrawString(model.Level1, fontDetail, (Brush)brush, model.LevelX1, model.LevelY1);
-            g.DrawString(model.Level2, fontDetail, (Brush)brush, model.LevelX2, model.LevelY2);
+            g.DrawString(model.Level1, fontDetail, brush, model.LevelX1, model.LevelY1);
+            g.DrawString(model.Level2, fontDetail, brush, model.LevelX2, model.LevelY2);
 
             //报到时间
             DateTime bt = Convert.ToDateTime(model.BegTime);
-            g.DrawString(bt.Year.ToString(), fontDetail, (Brush)brush, model.BegTimeYearX, model.BegTimeYearY);
-            g.DrawString(bt.Month.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.BegTimeMonthX, model.BegTimeMonthY);
-            g.DrawString(bt.Day.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.BegTimeDayX, model.BegTimeDayY);
+            g.DrawString(bt.Year.ToString(), fontDetail, brush, model.BegTimeYearX, model.BegTimeYearY);
+            g.DrawString(bt.Month.ToString().PadLeft(2, '0'), fontDetail, brush, model.BegTimeMonthX, model.BegTimeMonthY);
+            g.DrawString(bt.Day.ToString().PadLeft(2, '0'), fontDetail, brush, model.BegTimeDayX, model.BegTimeDayY);
 
             //报到截止时间
             DateTime et = Convert.ToDateTime(model.EndTime);
-            g.DrawString(et.Month.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.EndTimeMonthX, model.EndTimeMonthY);
-            g.DrawString(et.Day.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.EndTimeDayX, model.EndTimeDayY);
+            g.DrawString(et.Month.ToString().PadLeft(2, '0'), fontDetail, brush, model.EndTimeMonthX, model.EndTimeMonthY);
+            g.DrawString(et.Day.ToString().PadLeft(2, '0'), fontDetail, brush, model.EndTimeDayX, model.EndTimeDayY);
 
 
 
@@ -203,27 +203,27 @@ public partial class Phone_My_Notification : System.Web.UI.Page
             SolidBrush brush = new SolidBrush(Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
             Font fontDetail = new Font("微软雅黑", 13);
             //写编号
-            g.DrawString(model.StuId, fontDetail, (Brush)brush, model.StuIdX, model.StuIdY);
+            g.DrawString(model.StuId, fontDetail, brush, model.StuIdX, model.StuIdY);
             //写姓名
-            g.DrawString(model.Name, fontDetail, (Brush)brush, model.NameX, model.NameY);
+            g.DrawString(model.Name, fontDetail, brush, model.NameX, model.NameY);
 
-            g.DrawString(model.Level2, fontDetail, (Brush)brush, model.LevelX2, model.LevelY2);
+            g.DrawString(model.Level2, fontDetail, brush, model.LevelX2, model.LevelY2);
 
             //报到时间
             DateTime bt = Convert.ToDateTime(model.BegTime);
-            g.DrawString(bt.Year.ToString().Substring(bt.Year.ToString().Length - 2), fontDetail, (Brush)brush, model.BegTimeYearX, model.BegTimeYearY);
-            g.DrawString(bt.Month.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.BegTimeMonthX, model.BegTimeMonthY);
-            g.DrawString(bt.Day.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.BegTimeDayX, model.BegTimeDayY);
+            g.DrawString(bt.Year.ToString().Substring(bt.Year.ToString().Length - 2), fontDetail, brush, model.BegTimeYearX, model.BegTimeYearY);
+            g.DrawString(bt.Month.ToString().PadLeft(2, '0'), fontDetail, brush, model.BegTimeMonthX, model.BegTimeMonthY);
+            g.DrawString(bt.Day.ToString().PadLeft(2, '0'), fontDetail, brush, model.BegTimeDayX, model.BegTimeDayY);
 
             //报到截止时间
             DateTime et = Convert.ToDateTime(model.EndTime);
-            g.DrawString(et.Month.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.EndTimeMonthX, model.EndTimeMonthY);
-            g.DrawString(et.Day.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.EndTimeDayX, model.EndTimeDayY);
+            g.DrawString(et.Month.ToString().PadLeft(2, '0'), fontDetail, brush, model.EndTimeMonthX, model.EndTimeMonthY);
+            g.DrawString(et.Day.ToString().PadLeft(2, '0'), fontDetail, brush, model.EndTimeDayX, model.EndTimeDayY);
 
             //创建时间
-            g.DrawString(ct.Year.ToString(), fontDetail, (Brush)brush, model.CreateTimeYearX, model.CreateTimeYearY);
-            g.DrawString(ct.Month.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.CreateTimeMonthX, model.CreateTimeMonthY);
-            g.DrawString(ct.Day.ToString().PadLeft(2, '0'), fontDetail, (Brush)brush, model.CreateTimeDayX, model.CreateTimeDayY);
+            g.DrawString(ct.Year.ToString(), fontDetail, brush, model.CreateTimeYearX, model.CreateTimeYearY);
+            g.DrawString(ct.Month.ToString().PadLeft(2, '0'), fontDetail, brush, model.CreateTimeMonthX, model.CreateTimeMonthY);
+            g.DrawString(ct.Day.ToString().PadLeft(2, '0'), fontDetail, brush, model.CreateTimeDayX, model.CreateTimeDayY);
 
 
 
