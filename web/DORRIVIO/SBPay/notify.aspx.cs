@@ -106,9 +106,9 @@ public partial class DORRIVIO_SBPay_notify: System.Web.UI.Page
                                 //校验通过，应该根据 out_trade_no 查询订单和detail表，
                                 //已经存在则更新，不存在则报错,然后返回给客户端付款成功，值得注意的是要已经查询询过了一次，如果上次处理成功过了，要判定交易成功
                                 string Message;
-                                var backRefundMerchTxnOrderId = new DAL().SuccReturn(out_trade_no, transaction_id);
-                                Message = backRefundMerchTxnOrderId.Item1.ToString();
-                                SBCore.LogResult("TRADE_FINISHED执行用户支付trade_no:" + transaction_id + ",out_trade_no:" + out_trade_no + ",message:" + Message + ",billid:" + backRefundMerchTxnOrderId.Item2.ToString(), "扫呗支付类");
+                                var succReturn = new DAL().SuccReturn(out_trade_no, transaction_id);
+                                Message = succReturn.Item1.ToString();
+                                SBCore.LogResult("TRADE_FINISHED执行用户支付trade_no:" + transaction_id + ",out_trade_no:" + out_trade_no + ",message:" + Message + ",billid:" + succReturn.Item2.ToString(), "扫呗支付类");
                                 if (Message != "1")
                                 {
                                     //或者是更新订单状态不成功，或者保存detail，有一个不成功，就说明状态不对
@@ -136,8 +136,8 @@ public partial class DORRIVIO_SBPay_notify: System.Web.UI.Page
                                     string strUrl = ConfigHelper.GetValue("interfaceUrl");
                                     strUrl = strUrl + "/WJJTYS/InvoiceBill";
                                     string appKey = ConfigHelper.GetValue("appKey");
-                                    int nBackRefundId = backRefundMerchTxnOrderId.Item2;
-                                    var results = Newtonsoft.Json.Linq.JObject.Parse(UtilHelper.GetPostStr(strUrl, UtilHelper.ToJson(UtilHelper.GetPostData(appKey, nBackRefundId))));
+                                    int nBillId = succReturn.Item2;
+                                    var results = Newtonsoft.Json.Linq.JObject.Parse(UtilHelper.GetPostStr(strUrl, UtilHelper.ToJson(UtilHelper.GetPostData(appKey, nBillId))));
                                     SBCore.LogResult(results.ToString(), "扫呗支付类");
 
                                     int nStatus = Convert.ToInt32(results["code"]);//0是开票成功
@@ -147,7 +147,7 @@ public partial class DORRIVIO_SBPay_notify: System.Web.UI.Page
                                         string strBillCode = results["data"]["pBillNo"].ToString() + "," + results["data"]["pBillCode"].ToString();
                                         SBCore.LogResult("strBillCode:" + strBillCode, "扫呗支付类");
                                         
-                                        var backResult = new DAL().UpdateBillSuccReturn(backRefundMerchTxnOrderId.Item2.ToString(), strBillCode);
+                                        var backResult = new DAL().UpdateBillSuccReturn(succReturn.Item2.ToString(), strBillCode);
                                         SBCore.LogResult("开票成功响应状态:" + backResult.Item1.ToString() + ",相应消息:" + backResult.Item2.ToString(), "扫呗支付类");
 
                                     }
