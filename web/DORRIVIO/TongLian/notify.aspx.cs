@@ -141,9 +141,9 @@ public partial class DORRIVIO_TongLian_notify : System.Web.UI.Page
                                         if (statuscode == 0)
                                         {
                                             //发票ID
-                                            string billid = jobjResult["data"]["pBillNo"].ToString() + "," + jobjResult["data"]["pBillCode"].ToString();
-                                            TLCore.LogResult("strBillCode:" + billid, "通联支付类");
-                                            Tuple<int, string> UpdateBillSuccReturn = new DAL().UpdateBillSuccReturn(succreturn.Item2.ToString(), billid);
+                                            string strBillCode = jobjResult["data"]["pBillNo"].ToString() + "," + jobjResult["data"]["pBillCode"].ToString();
+                                            TLCore.LogResult("strBillCode:" + strBillCode, "通联支付类");
+                                            Tuple<int, string> UpdateBillSuccReturn = new DAL().UpdateBillSuccReturn(succreturn.Item2.ToString(), strBillCode);
 
                                             TLCore.LogResult("开票成功响应状态:" + UpdateBillSuccReturn.Item1.ToString() + ",相应消息:" + UpdateBillSuccReturn.Item2.ToString() + "", "通联支付类");
                                         }
