@@ -70,14 +70,14 @@ public partial class DORRIVIO_PelmeNia_notify : System.Web.UI.Page
                     string strRespTxnSsn = Convert.ToString(objTransaction_id);//交易流水号
                     // Convert.ToDecimal throws on a non-numeric total_fee or discount; nothing
                     // here catches it, so the page errors instead of replying.
-                    Decimal holdNumberPrice = Convert.ToDecimal(objTotal_fee);   //支付金额
-                    Decimal strSettleAmt = Convert.ToDecimal(objDiscount);       //优惠金额
+                    Decimal totalFee = Convert.ToDecimal(objTotal_fee);   //支付金额
+                    Decimal discount = Convert.ToDecimal(objDiscount);       //优惠金额
 
-                    string strSettleAmtRep = (holdNumberPrice + strSettleAmt).ToString();//订单总金额
+                    string strSettleAmtRep = (totalFee + discount).ToString();//订单总金额
                     // Paid amount plus discount is the order total, compared in cents as a rounded
                     // integer string, e.g. 12.34 + 0.66 gives "1300". Both sides must be formatted
                     // the same way for the string comparison to hold.
-                    string strReMoney = (decimal.Round((holdNumberPrice + strSettleAmt) * 100, 0)).ToString();
+                    string strReMoney = (decimal.Round((totalFee + discount) * 100, 0)).ToString();
                     PelmeNia.TFCore.LogResult("返回金额核对用strReMoney:" + strReMoney, "天府支付类");
                     if (strTrade_state == "0")//成功
                     {
