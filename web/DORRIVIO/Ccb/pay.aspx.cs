@@ -28,14 +28,14 @@ public class DORRIVIO_Ccb_pay : System.Web.UI.Page,System.Web.SessionState.IRequ
         string total_fee = Request.QueryString["total_fee"];
         string dataStr = Request.QueryString["dataStr"];
         dataStr = Util.DecodeBase64("utf-8", dataStr ?? "");
-        decimal dCostvoice;
+        decimal dTotalFee;
 
         string total_fee1;
         string tf = string.Empty;
-        if (decimal.TryParse(total_fee, out dCostvoice))
+        if (decimal.TryParse(total_fee, out dTotalFee))
         {
-            decimal Testfee = dCostvoice * (new decimal(100));
-            total_fee1 = Testfee.ToString();
+            decimal feeInFen = dTotalFee * (new decimal(100));
+            total_fee1 = feeInFen.ToString();
             tf = decimal.Round(decimal.Parse(total_fee1), 0).ToString();
         }
 
