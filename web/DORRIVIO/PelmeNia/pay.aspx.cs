@@ -71,15 +71,15 @@ public class DORRIVIO_PelmeNia_pay : System.Web.UI.Page, System.Web.SessionState
         //得到总金额
         string total_fee = Request.QueryString["total_fee"];
         //得到支付数据
-        string datess = Request.QueryString["dataStr"];
+        string dataStr = Request.QueryString["dataStr"];
 
         //转换为decimal类型
-        decimal mon1;
+        decimal dTotalFee;
         string price, total_fees = string.Empty;
-        if (decimal.TryParse(total_fee, out mon1))
+        if (decimal.TryParse(total_fee, out dTotalFee))
         {
             //得到总金额（以分为单位），用于调取API
-            price = (mon1 * new decimal(100)).ToString();
+            price = (dTotalFee * new decimal(100)).ToString();
             total_fees = decimal.Round(decimal.Parse(price), 0).ToString();
         }
         #endregion
@@ -92,7 +92,7 @@ public class DORRIVIO_PelmeNia_pay : System.Web.UI.Page, System.Web.SessionState
 
         if (!IsPostBack)
         {
-            if (string.IsNullOrEmpty(datess) || string.IsNullOrEmpty(fei_id) || string.IsNullOrEmpty(total_fees))
+            if (string.IsNullOrEmpty(dataStr) || string.IsNullOrEmpty(fei_id) || string.IsNullOrEmpty(total_fees))
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>" + "页面传参出错,请返回重试" + "</span>");
                 TFCore.LogResult("This page have not get params, cannot be inited, exit...", "天府支付类");
@@ -104,7 +104,7 @@ public class DORRIVIO_PelmeNia_pay : System.Web.UI.Page, System.Web.SessionState
             {
                 //调用支付服务下单
                 TFWxPayService service = new TFWxPayService();
-                Dictionary<string, object> result = service.Pay(datess, strOpenID);
+                Dictionary<string, object> result = service.Pay(dataStr, strOpenID);
                 string strResult = JsonConvert.SerializeObject(result);
                 TFCore.LogResult("GetPelmeNiaPay:请求收银台返回数据" + strResult, "天府支付类");
                 string codeUrl = result["pageUrl"].ToString();
