@@ -34,12 +34,12 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
 
         decimal total_fees;
         bool isFee = decimal.TryParse(strtotal_fee, out total_fees);
-        string usringpay;
-        string tosypay;
+        string feeInFenText;
+        string roundedFen;
         ALRITOR.DORRIVIO.business.JsApiPay jsApiPay;
-        decimal golds = total_fees * 100;
-        usringpay = golds.ToString();
-        tosypay = decimal.Round(decimal.Parse(usringpay), 0).ToString();
+        decimal feeInFen = total_fees * 100;
+        feeInFenText = feeInFen.ToString();
+        roundedFen = decimal.Round(decimal.Parse(feeInFenText), 0).ToString();
         CalbeZo.IXNEDORCore.LogResult("IsPostBack", "云南农信支付类");
         if (!IsPostBack)//第一次请求页面
         {
@@ -54,7 +54,7 @@ public class DORRIVIO_GalleNix_pay : System.Web.UI.Page
 
             jsApiPay = new ALRITOR.DORRIVIO.business.JsApiPay(this);
             jsApiPay.openid = strOpenID;
-            jsApiPay.total_fee = int.Parse(tosypay);//全局参数转币
+            jsApiPay.total_fee = int.Parse(roundedFen);//全局参数转币
             jsApiPay.total_Id = strOrderid;
 
 
