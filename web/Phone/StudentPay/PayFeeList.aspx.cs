@@ -128,9 +128,9 @@ public class Phone_StudentPay_PayFeeList : System.Web.UI.Page, System.Web.Sessio
                     Tuple<int,string> tuple = new DAL().IsAddPayable(strZcID);
                     if (tuple.Item1 == 1)
                     {
-                         string strNnsetPlanPageUrl = ConfigHelper.GetValue("AddPlanFeePageUrl");
-                         strNnsetPlanPageUrl = "../../Phone/ProjectFee/" + strNnsetPlanPageUrl + "?oi=" + strOpenID;
-                         Response.Redirect(strNnsetPlanPageUrl);
+                         string strAddPlanFeePageUrl = ConfigHelper.GetValue("AddPlanFeePageUrl");
+                         strAddPlanFeePageUrl = "../../Phone/ProjectFee/" + strAddPlanFeePageUrl + "?oi=" + strOpenID;
+                         Response.Redirect(strAddPlanFeePageUrl);
                     }
                 }
 
