@@ -22,19 +22,19 @@ public class Phone_Recharge_QueryAddMoneyList : Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        string ofStr = Request.QueryString["oi"];      
+        string strOpenID = Request.QueryString["oi"];      
         
-        CCLog.Error("strStudentName:" + ofStr);
+        CCLog.Error("strStudentName:" + strOpenID);
 
         if (!string.IsNullOrWhiteSpace(Request.QueryString["zcid"]) && !string.IsNullOrWhiteSpace(Request.QueryString["term"]))
         {
             strFtablename = Request.QueryString["zcid"];
             strTerm = Request.QueryString["term"];
         }
-        else if(!string.IsNullOrWhiteSpace(ofStr))
+        else if(!string.IsNullOrWhiteSpace(strOpenID))
         {
             DAL dalSearch = new DAL();
-            strFtablename = dalSearch.GetFieldByWhere("user_id", "w_user", "open_id", ofStr);
+            strFtablename = dalSearch.GetFieldByWhere("user_id", "w_user", "open_id", strOpenID);
             strTerm = "全部";
         }
 
