@@ -29,7 +29,7 @@ public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
         //实际总支付金额
         string strWxPayMoney1 = retureTotol_fee.ToString();
 
-        // Round-trips through a string and rounds to two places, so "1234.5" cents gives "12.35"
+        // Round-trips through a string and rounds to two places, so "1234.56" cents gives "12.35"
         // (banker's rounding on exact halves: 12.345 becomes 12.34).
         string strWxActualFees = decimal.Round(decimal.Parse(strWxPayMoney1), 2).ToString();
         IcbcCore.LogResult("strWxActualFees:" + strWxActualFees, ptName);
@@ -63,10 +63,10 @@ public partial class DORRIVIO_ICBC_sc_notify : System.Web.UI.Page
             // marking the order failed.
             if (iJXTFlag == "0")
             {
-                string loginUrl = ConfigHelper.GetValue("jj_interfaceUrl");
-                loginUrl += "/JXT/Recharge";
+                string interfaceUrl = ConfigHelper.GetValue("jj_interfaceUrl");
+                interfaceUrl += "/JXT/Recharge";
                 string appKey = ConfigHelper.GetValue("jj_appKey");
-                JObject jobj = JObject.Parse(UtilHelper.GetPostStr(loginUrl, UtilHelper.ToJson(UtilHelper.GetPostAddMoneyData(appKey, strRetureLSH))));
+                JObject jobj = JObject.Parse(UtilHelper.GetPostStr(interfaceUrl, UtilHelper.ToJson(UtilHelper.GetPostAddMoneyData(appKey, strRetureLSH))));
                 IcbcCore.LogResult("充值回调返回：" + jobj.ToString(), ptName);
 
             }
