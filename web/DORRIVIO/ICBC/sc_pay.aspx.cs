@@ -65,7 +65,7 @@ public partial class DORRIVIO_ICBC_sc_pay : System.Web.UI.Page
             try
             {
                 IcbcCore.LogResult("respDataJSAPI微信支付参数:" + dataStr.ToString(), orderTypeString); 
-                wxJsApiParam = dataStr.ToString();
+                wxJsApiParam = dataStr;
                 Response.Write("<span style='color:#00CD00;font-size:20px'>支付金额:" + (double.Parse(jsApiPay.total_fee.ToString()) / double.Parse("100")).ToString() + "</span>");
             }
             catch (Exception ex)
