@@ -54,7 +54,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
 
         //获取页面传过来的openid
         strOpenID = Request.QueryString["openid"];
-        string sessionCode = SessionUtil.GetCurrentUser();
+        string userCurrentOpenId = SessionUtil.GetCurrentUser();
 
         string indexUrl = "/phone/default.aspx";
         string IsSafeModeUse = ConfigHelper.GetValue("IsSafeModeUse");
@@ -62,7 +62,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
         //安全模式
         if ("0".Equals(IsSafeModeUse))
         {
-            if (sessionCode != strOpenID)
+            if (userCurrentOpenId != strOpenID)
             {
                 Response.Redirect(indexUrl);
             }
@@ -72,7 +72,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
         string feiId = Request.QueryString["feiid"];
         //获取金额
         string total_fee = Request.QueryString["total_fee"];
-        string strTemp = Request.QueryString["dataStr"];
+        string dataStr = Request.QueryString["dataStr"];
 
         //接收金额单位为（元） 
         decimal totalPoints;
@@ -91,7 +91,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
 
         if (!IsPostBack)
         {
-            if (string.IsNullOrEmpty(strTemp) || string.IsNullOrEmpty(feiId) || string.IsNullOrEmpty(paydetailvalue))
+            if (string.IsNullOrEmpty(dataStr) || string.IsNullOrEmpty(feiId) || string.IsNullOrEmpty(paydetailvalue))
             {
                 Response.Write("<span style='color:#FF0000;font-size:20px'>页面传参出错,请返回重试</span>");
                 //记录日志
@@ -102,7 +102,7 @@ public class DORRIVIO_WelraRex_welrarex_pay : System.Web.UI.Page
             try
             {
                 // 四川农信支付下单请求 返回Tuple<响应码,响应描述,四川农信生成的下单URL>
-                Tuple<string, string, string> respDataTuple = WelraRexApi.WelraRexCore.GetPostPayData(strTemp, APPID, APPSECRET, OPENEPUBK, APPDPRIK, OPENVPUBK, APPSPRIK);
+                Tuple<string, string, string> respDataTuple = WelraRexApi.WelraRexCore.GetPostPayData(dataStr, APPID, APPSECRET, OPENEPUBK, APPDPRIK, OPENVPUBK, APPSPRIK);
 
                 string strRespCode = respDataTuple.Item1;
                 string strRespMsg = respDataTuple.Item2;
