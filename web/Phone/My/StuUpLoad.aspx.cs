@@ -60,11 +60,11 @@ public partial class Phone_My_StuUpLoad : System.Web.UI.Page
         try
         {
             bool appOpen = false;
-            WeChatJsSdk.SdkCore.JSSDK gotSign = new WeChatJsSdk.SdkCore.JSSDK(strAppId, strAppSecret, appOpen);
-            var sign1 = gotSign.GetSignPackage(WeChatJsSdk.SdkCore.JsApiEnum.chooseImage);
+            WeChatJsSdk.SdkCore.JSSDK jssdk = new WeChatJsSdk.SdkCore.JSSDK(strAppId, strAppSecret, appOpen);
+            var signPackage = jssdk.GetSignPackage(WeChatJsSdk.SdkCore.JsApiEnum.chooseImage);
 
             System.Web.Script.Serialization.JavaScriptSerializer jsonSerializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-            strConfig = jsonSerializer.Serialize(sign1);
+            strConfig = jsonSerializer.Serialize(signPackage);
             CCLog.Error("strConfig" + strConfig);
         }
         catch (Exception ex)
