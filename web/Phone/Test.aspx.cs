@@ -15,8 +15,8 @@ public partial class Phone_Test : System.Web.UI.Page
     }
     protected void Button1_Click(object sender, EventArgs e)
     {
-        string AId = ConfigHelper.GetValue("APPID");
-        string APpsCET = ConfigHelper.GetValue("APPSECRET");
+        string appId = ConfigHelper.GetValue("APPID");
+        string appSecret = ConfigHelper.GetValue("APPSECRET");
         string MubanId = ConfigHelper.GetValue("MubanId");
 
         // The short template code from configuration is wrapped as the request body for the
@@ -24,11 +24,11 @@ public partial class Phone_Test : System.Web.UI.Page
         JObject MsgJO = new JObject(new JProperty("template_id_short", MubanId));
         // Both the app id and the secret must be non-blank, otherwise only an error is logged and
         // nothing is requested.
-        if (!string.IsNullOrWhiteSpace(AId) && !string.IsNullOrWhiteSpace(APpsCET))
+        if (!string.IsNullOrWhiteSpace(appId) && !string.IsNullOrWhiteSpace(appSecret))
         {
             // Credentials are set globally before the template lookup and the send, which both run
             // under them.
-            WeiXin.ConfigGlobalCredential(AId, APpsCET);
+            WeiXin.ConfigGlobalCredential(appId, appSecret);
             string strMsgTemp = WeiXin.GetMsgTemplateID(MsgJO);   //获取微信消息模板消息ID  
             JObject getJo = JObject.Parse(strMsgTemp);
             // Only errcode 0 goes on to send; any other code ends the click with no message and no
@@ -80,9 +80,9 @@ public partial class Phone_Test : System.Web.UI.Page
     /// <summary>
     /// Resolves a short template code to a full template id, reading the settings-file cache first.
     /// </summary>
-    private string GetWxMsgTemp(string publicId, string apId, string spset)
+    private string GetWxMsgTemp(string publicId, string appId, string appSecret)
     {
-        WeiXin.ConfigGlobalCredential(apId, spset);
+        WeiXin.ConfigGlobalCredential(appId, appSecret);
         // Template ids are cached per short id under section WxTemp in this settings file, so the
         // service is only asked when the cache has no value.
         string WxMuBanId = XmlHelper.Read("WxTemp", publicId, @"XmlSet\WxTempIdCfg.ini");
@@ -119,11 +119,9 @@ public partial class Phone_Test : System.Web.UI.Page
     /// </summary>
     private string GetErCodeMsg(string errCode)
     {
-        string Msg = errCode;
-
         // Codes not listed fall through to the default text, which keeps the raw code so it can
         // still be looked up.
-        switch (Msg)
+        switch (errCode)
         {
             case "-1":
                 return "系统繁忙";
