@@ -122,9 +122,9 @@ public class Phone_Bind_UserBind : System.Web.UI.Page
         try
         {
             string xmlName = Server.MapPath("~/XmlSet/UiConfig.xml");
-            UiPageModel cxxs = UiPageData.GetPageUiData(xmlName);
-            this.CardId = cxxs.CardId;
-            this.Mobile = cxxs.Mobile;
+            UiPageModel uiModel = UiPageData.GetPageUiData(xmlName);
+            this.CardId = uiModel.CardId;
+            this.Mobile = uiModel.Mobile;
         }
         catch (Exception ex)
         {
