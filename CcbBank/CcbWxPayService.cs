@@ -37,8 +37,7 @@ namespace CcbBank
             DateTime dtNow = DateTime.Now;
             // The same DateTime gives both the millisecond timestamp and Clrg_Dt. Reading the
             // clock twice could put them on different days around midnight.
-            string strIttpartyTms = dtNow.ToString("yyyyMMddHHmmssfff");
-            parameters.Add("Ittparty_Tms", strIttpartyTms);
+            parameters.Add("Ittparty_Tms", dtNow.ToString("yyyyMMddHHmmssfff"));
             // The journal and sub-order numbers are made by adding "01" and "02" to the order
             // number. OrderQuery and CloseOrder also use out_trade_no + "01".
             parameters.Add("Ittparty_Jrnl_No", out_trade_no + "01");
@@ -68,9 +67,9 @@ namespace CcbBank
                 // Rows that share a gallevio_id are totalled into one split entry. For example, rows
                 // (A, "10.00"), (B, "5"), (A, "2.50") give A=12.50 and B=5. Convert.ToDecimal uses
                 // the current culture and throws on text it cannot parse.
-                IEnumerable<c<string, decimal>> teamInfo = (from tb in lsDetails
+                IEnumerable<GroupTotal<string, decimal>> teamInfo = (from tb in lsDetails
                                                             group tb by tb.gallevio_id into g
-                                                            select new c<string, decimal>(g.Key, g.Sum(a => Convert.ToDecimal(a.div_amt))));
+                                                            select new GroupTotal<string, decimal>(g.Key, g.Sum(a => Convert.ToDecimal(a.div_amt))));
 
                 // Seq_No counts from 1 in the order the groups are enumerated, which is the order
                 // each gallevio_id first appears in strParmArr.
@@ -106,8 +105,7 @@ namespace CcbBank
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add("Ittparty_Stm_Id", CcbCore.GetValue("ccb_ittparty_stm_id"));
             parameters.Add("Py_Chnl_Cd", CcbCore.GetValue("ccb_py_chnl_cd"));
-            string strIttpartyTms = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            parameters.Add("Ittparty_Tms", strIttpartyTms);
+            parameters.Add("Ittparty_Tms", DateTime.Now.ToString("yyyyMMddHHmmssfff"));
             parameters.Add("Ittparty_Jrnl_No", strOut_trade_no + "01");
             parameters.Add("Mkt_Id", CcbCore.GetValue("ccb_mkt_Id"));
             parameters.Add("Main_Ordr_No", strOut_trade_no);
@@ -128,8 +126,7 @@ namespace CcbBank
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add("Ittparty_Stm_Id", CcbCore.GetValue("ccb_ittparty_stm_id"));
             parameters.Add("Py_Chnl_Cd", CcbCore.GetValue("ccb_py_chnl_cd"));
-            string strIttpartyTms = DateTime.Now.ToString("yyyyMMddHHmmssfff");
-            parameters.Add("Ittparty_Tms", strIttpartyTms);
+            parameters.Add("Ittparty_Tms", DateTime.Now.ToString("yyyyMMddHHmmssfff"));
             parameters.Add("Ittparty_Jrnl_No", strOut_trade_no + "01");
             parameters.Add("Mkt_Id", CcbCore.GetValue("ccb_mkt_Id"));
             parameters.Add("Main_Ordr_No", strOut_trade_no);
