@@ -427,17 +427,17 @@ order by send_date desc";
     /// <summary>
     /// 加载期间
     /// </summary>
-    /// <param name="GetFieldName"></param>
+    /// <param name="strZcID"></param>
     /// <returns></returns>
-    public DataSet GetTermSelect(string GetFieldName)
+    public DataSet GetTermSelect(string strZcID)
     {
         string strSQL = "exec sp_wx_stu_pay_term ?";
-        return du.GetData("sp_wx_stu_pay_term", strSQL, GetFieldName);
+        return du.GetData("sp_wx_stu_pay_term", strSQL, strZcID);
     }
-    public DataSet GetTermDataList(string GetFieldName)
+    public DataSet GetTermDataList(string strZcID)
     {
         string strSQL = "sp_wx_stu_pay_termlist ?";
-        return du.GetData("sp_wx_stu_pay_term", strSQL, GetFieldName);
+        return du.GetData("sp_wx_stu_pay_term", strSQL, strZcID);
     }
 
     /// <summary>
@@ -493,7 +493,7 @@ order by send_date desc";
     public Tuple<int, int, string, string> SuccReturn(string strFeeID, string strRezf_lsh)
     {
         int iState = 0;
-        int strBillID = 0;
+        int iBillID = 0;
         string strStuID = string.Empty;
         string strOpenId = string.Empty;
         try
@@ -504,17 +504,17 @@ order by send_date desc";
             if (ds != null && ds.Tables[0].Rows.Count > 0)
             {
                 iState = Convert.ToInt32(ds.Tables[0].Rows[0]["message"]);//返回参数会和之前多一个
-                strBillID = Convert.ToInt32(ds.Tables[0].Rows[0]["billid"]);//返回参数会和之前多一个
+                iBillID = Convert.ToInt32(ds.Tables[0].Rows[0]["billid"]);//返回参数会和之前多一个
                 strStuID = Convert.ToString(ds.Tables[0].Rows[0]["STUID"]);
                 strOpenId = Convert.ToString(ds.Tables[0].Rows[0]["open_id"]);
-                CCLog.Error("SuccReturn:" + iState.ToString() + "," + strBillID.ToString() + "," + strStuID + "," + strOpenId);
+                CCLog.Error("SuccReturn:" + iState.ToString() + "," + iBillID.ToString() + "," + strStuID + "," + strOpenId);
             }
         }
         catch (Exception ex)
         {
             CCLog.Error(ex);
         }
-        return new Tuple<int, int, string, string>(iState, strBillID, strStuID, strOpenId);
+        return new Tuple<int, int, string, string>(iState, iBillID, strStuID, strOpenId);
     }
 
 
@@ -527,7 +527,7 @@ order by send_date desc";
     public Tuple<int, int> SuccReturn_repair(string strFeeID, string strRezf_lsh)
     {
         int iState = 0;
-        int strBillID = 0;
+        int iBillID = 0;
         try
         {
             string strSQL = "exec SP_PostData_wxSCHOOL_SKFREEsucciD_repair ?,?";
@@ -536,14 +536,14 @@ order by send_date desc";
             if (ds != null && ds.Tables[0].Rows.Count > 0)
             {
                 iState = Convert.ToInt32(ds.Tables[0].Rows[0]["message"]);//返回参数会和之前多一个
-                strBillID = Convert.ToInt32(ds.Tables[0].Rows[0]["billid"]);//返回参数会和之前多一个
+                iBillID = Convert.ToInt32(ds.Tables[0].Rows[0]["billid"]);//返回参数会和之前多一个
             }
         }
         catch (Exception ex)
         {
             CCLog.Error(ex);
         }
-        return new Tuple<int, int>(iState, strBillID);
+        return new Tuple<int, int>(iState, iBillID);
     }
 
     /// <summary>
@@ -816,16 +816,16 @@ order by send_date desc";
     /// 更新个人信息表
     /// </summary>
     /// <param name="strZcID"></param>
-    /// <param name="fFREEITEM11"></param>
+    /// <param name="fFREEITEM9"></param>
     /// <returns></returns>
-    public Tuple<int, string> Pub_UpdatePayable(string strZcID, string fFREEITEM11)
+    public Tuple<int, string> Pub_UpdatePayable(string strZcID, string fFREEITEM9)
     {
         int iState = 0;
         string strMsg = string.Empty;
         try
         {
             string strSql = "update TALVEBEX_CUST_STU set FFREEITEM9=? where ftablename=?";
-            if (du.ExecSQL(strSql, fFREEITEM11, strZcID) > 0)
+            if (du.ExecSQL(strSql, fFREEITEM9, strZcID) > 0)
             {
                 du.ExecProc("SP_PostData_wxSCHOOL_PLANxqcheck", strZcID);
             }
@@ -908,16 +908,16 @@ order by send_date desc";
     /// 个人信息维护伙食补助更新
     /// </summary>
     /// <param name="strZcID"></param>
-    /// <param name="fFREEITEM11"></param>
+    /// <param name="fFREEITEM61"></param>
     /// <returns></returns>
-    public Tuple<int, string> UpdatePayable(string strZcID, string fFREEITEM11)
+    public Tuple<int, string> UpdatePayable(string strZcID, string fFREEITEM61)
     {
         int iState = 0;
         string strMsg = string.Empty;
         try
         {
             string strSql = "update TALVEBEX_CUST_STU set FFREEITEM61=? where ftablename=?";
-            if (du.ExecSQL(strSql, fFREEITEM11, strZcID) > 0)
+            if (du.ExecSQL(strSql, fFREEITEM61, strZcID) > 0)
             {
                 //触发存储过程，刷新应收费用"ORGNUM"为''时，没影响到
                 string strSQL = "exec SP_PostData_wxSCHOOL_PLANxqcheck ?";
