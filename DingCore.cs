@@ -15,7 +15,7 @@ using System.Web;
         {
 
             // The folder comes from the ding_log_id setting, under the application root.
-            string path = HttpRuntime.AppDomainAppPath.ToString() + ConfigHelper.GetValue("ding_log_id") + "\\";
+            string path = HttpRuntime.AppDomainAppPath + ConfigHelper.GetValue("ding_log_id") + "\\";
 
             string strFileName = DateTime.Now.ToString("yyyy-MM-dd");
 

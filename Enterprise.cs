@@ -33,8 +33,7 @@ using DingTalk.Sdk;
                 {
                     // The nested result object is re-parsed as string pairs, so its values must
                     // all be representable as strings.
-                    Dictionary<string, string> record = (Dictionary<string, string>)JsonConvert.DeserializeObject(resultObj["result"].ToString(), typeof(Dictionary<string, string>));
-                    return record;
+                    return (Dictionary<string, string>)JsonConvert.DeserializeObject(resultObj["result"].ToString(), typeof(Dictionary<string, string>));
                 }
                 else
                     throw new NoLogException(resultObj["errmsg"].ToString());
