@@ -153,13 +153,12 @@ public partial class Phone_Esignature_ESGH0 : System.Web.UI.Page
     {
  
         // Image.FromFile keeps the template file locked until the image is disposed.
-        String savePath = Server.MapPath("~/images/es/gh0.png");
+        String templatePath = Server.MapPath("~/images/es/gh0.png");
         System.Drawing.Image
-            image = System.Drawing.Image.FromFile(savePath);
+            image = System.Drawing.Image.FromFile(templatePath);
         System.Drawing.Graphics
             g = System.Drawing.Graphics.FromImage(image);
         DateTime createTime = Convert.ToDateTime(model.CreateTime);
-        DateTime now = DateTime.Now;
 
         // FromArgb throws ArgumentException when a component is outside 0–255.
         System.Drawing.SolidBrush brush2 = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(model.ColorR, model.ColorG, model.ColorB));
