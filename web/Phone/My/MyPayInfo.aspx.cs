@@ -67,8 +67,8 @@ protected string QueryPayTitle = string.Empty;
     {
         try
         {
-            string webConfigPath = Server.MapPath("~/XmlSet/UiConfig.xml");
-            Model.UiPageModel upm = DataAccess.UiPageData.GetPageUiData(webConfigPath);
+            string uiConfigPath = Server.MapPath("~/XmlSet/UiConfig.xml");
+            Model.UiPageModel upm = DataAccess.UiPageData.GetPageUiData(uiConfigPath);
             QueryPayTitle = upm.QueryPayTitle;
             StudentInfo = upm.StudentInfo;
         }
