@@ -35,12 +35,12 @@ public partial class Phone_StudentPay_GetQRCode : System.Web.UI.Page
         string appID = ConfigHelper.GetValue("wpff_appId");
         string Secret = ConfigHelper.GetValue("wpff_appSecret");
         // A blank decryption result leaves the student name empty.
-        string pp = Util.Decrypt(strQRcode, appID, Secret);
-        if (!string.IsNullOrWhiteSpace(pp))
+        string plainText = Util.Decrypt(strQRcode, appID, Secret);
+        if (!string.IsNullOrWhiteSpace(plainText))
         {
             // Only the text before the first hyphen is the lookup key; a value with no hyphen is
             // used whole.
-            string[] s = (pp).Split('-');
+            string[] s = plainText.Split('-');
             if (s != null && s[0] != null)
                 strStudentName = new DAL().GetFieldByWhere("MC", "TALVEBEX_CUST_STU", "Ftablename", s[0]);
         }
