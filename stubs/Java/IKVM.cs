@@ -1,4 +1,4 @@
-// Stand-in for the IKVM runtime pieces that the WelraRex SDK's IKVM-compiled files (086_com) use: the Java
+// Stand-in for the IKVM runtime pieces that the WelraRex SDK's IKVM-compiled files (com/) use: the Java
 // exception mapping, class literals and the attributes the compiler put on its members.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for Apache HttpClient (org.apache.http) as the WelraRex SDK's HttpUtil (086_com) uses it: a POST with
+// Stand-in for Apache HttpClient (org.apache.http) as the WelraRex SDK's HttpUtil (com/) uses it: a POST with
 // its headers, body, time-outs and proxy, sent through HttpWebRequest; TLS and pooling are .NET's own.
 using System.Collections.Generic;
 using System.IO;

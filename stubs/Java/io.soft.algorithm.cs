@@ -1,5 +1,5 @@
 // Stand-in for the crypto library (io.soft.algorithm) the WelraRex SDK uses: an AES key with ECB encryption on
-// .NET's Aes, hex text, and the exception type its InvalidCipherTextException (086_com) extends.
+// .NET's Aes, hex text, and the exception type its InvalidCipherTextException (io/) extends.
 using System;
 using System.Runtime.Serialization;
 using System.Security.Cryptography;

@@ -1,5 +1,5 @@
 // Stand-in for the Java class library types (as IKVM exposes them to .NET) that the WelraRex SDK's HttpUtil
-// (086_com) uses: java.lang, java.io, java.util and javax.net.ssl, each on its .NET counterpart.
+// (com/) uses: java.lang, java.io, java.util and javax.net.ssl, each on its .NET counterpart.
 namespace java.lang
 {
     public class Object

@@ -1,4 +1,4 @@
-// Stand-in for SLF4J (org.slf4j) as the WelraRex SDK's HttpUtil (086_com) uses it: an error line, its {} marks
+// Stand-in for SLF4J (org.slf4j) as the WelraRex SDK's HttpUtil (com/) uses it: an error line, its {} marks
 // filled with the arguments in turn, written to the process's error output.
 using System.Text.RegularExpressions;
 

@@ -1,6 +1,6 @@
 // Stand-in for the WelraRex open-platform SDK (com.welrarex.opensdk): a message is {"header": {appId, requestId,
 // requestTime, version, signData}, "body": the business JSON}, signData being the app's SHA256withRSA signature of
-// the body's compact JSON. It is posted through the SDK's own HttpUtil (086_com) to domainName/method, and the
+// the body's compact JSON. It is posted through the SDK's own HttpUtil (com/) to domainName/method, and the
 // platform's answer and callbacks carry the platform's signature the same way. Bodies travel in clear: of the
 // four keys only the two signing ones are used.
 using System;
