@@ -57,7 +57,7 @@ public partial class DORRIVIO_SBPay_pay : System.Web.UI.Page
             try
             {
                 SBCore.LogResult("respDataJSAPI微信支付参数:" + respDataJSAPI.ToString(), "扫呗支付类");
-                wxJsApiParam = respDataJSAPI.ToString();
+                wxJsApiParam = respDataJSAPI;
                 Response.Write("<span style='color:#00CD00;font-size:20px'>支付金额:" + (double.Parse(jsApiPay.total_fee.ToString()) / double.Parse("100")).ToString() + "</span>");
             }
             catch (Exception)
