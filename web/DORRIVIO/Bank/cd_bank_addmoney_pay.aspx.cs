@@ -66,7 +66,7 @@ public partial class DORRIVIO_Bank_cd_bank_addmoney_pay : System.Web.UI.Page
             try
             {
                 CdBankCore.LogResult("respDataJSAPI支付:" + dataStr.ToString(), "银行类");
-                wxJsApiParam = dataStr.ToString();
+                wxJsApiParam = dataStr;
                 Response.Write("<span style='color:#00CD00;font-size:20px'>" + "支付金额:" + ((double.Parse(jsApiPay.total_fee.ToString()) / double.Parse("100"))).ToString() + "</span>");
                 return;
             }
