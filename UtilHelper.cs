@@ -109,7 +109,7 @@ public class UtilHelper
     /// </summary>
     public static DateTime FromUnixTime(long timeStamp)
     {
-        return new DateTime((timeStamp + 8 * 3600) * 10000000L + UnixTimeShow.Ticks);
+        return new DateTime((timeStamp + 8 * 3600) * TimeSpan.TicksPerSecond + UnixTimeShow.Ticks);
     }
 
     /// <summary>
@@ -118,7 +118,7 @@ public class UtilHelper
     /// </summary>
     public static long FromDateTime(DateTime dateTime)
     {
-        return (dateTime.Ticks - UnixTimeShow.Ticks) / 10000000L - 8 * 3600;
+        return (dateTime.Ticks - UnixTimeShow.Ticks) / TimeSpan.TicksPerSecond - 8 * 3600;
     }
 
     #endregion
@@ -208,9 +208,8 @@ public class UtilHelper
 
         request.ContentType = "application/json;charset=UTF-8";
         //POST的数据格式为json  
-        string strPostdata = jsonPostData;
         //将字符串转换为字节数组  
-        byte[] postdatabyte = Encoding.UTF8.GetBytes(strPostdata);
+        byte[] postdatabyte = Encoding.UTF8.GetBytes(jsonPostData);
         //获取或设置 Content-length HTTP 标头  
         request.ContentLength = postdatabyte.Length;
         //声明一个Stream对象  
@@ -282,12 +281,11 @@ public class UtilHelper
         request.Method = "POST";
         request.ContentType = "application/json";
         request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-        string strJson = strPostData;
         // StreamWriter writes UTF-8 without a byte-order mark, while the Content-Type gives no
         // charset.
         using (StreamWriter sw = new StreamWriter(request.GetRequestStream()))
         {
-            sw.Write(strJson);
+            sw.Write(strPostData);
             sw.Close();
 
         }

@@ -14,7 +14,7 @@ namespace Utility
         /// <summary>
         /// Every file name below is taken relative to the application root.
         /// </summary>
-        private static readonly string path = HttpRuntime.AppDomainAppPath.ToString();
+        private static readonly string path = HttpRuntime.AppDomainAppPath;
 
         /// <summary>
         /// 内部使用写配置文件的方法
