@@ -26,9 +26,9 @@ public partial class Phone_FinanceCount_Default : System.Web.UI.Page
         string strBegTimeIn = ConfigHelper.GetValue("Finance_BegTime");
         strBegTime = string.IsNullOrWhiteSpace(strBegTimeIn) ? strBegTime : strBegTimeIn;
         strEndTime = DateTime.Now.ToString("yyyy-MM-dd");
-        string strStudentName = Request.QueryString["oi"];
-        CCLog.Error("strStudentName:" + strStudentName);
-        strMobile = new DAL().GetFieldByWhere("user_id", "w_user","open_id", strStudentName);
+        string strOpenID = Request.QueryString["oi"];
+        CCLog.Error("strStudentName:" + strOpenID);
+        strMobile = new DAL().GetFieldByWhere("user_id", "w_user","open_id", strOpenID);
         strSTUFF_NAME = new DAL().GetFieldByWhere("STUFF_NAME", "PRP_STUFF_INFO", "FTYPE='新建' and AUTOID", strMobile);
     }
 }
