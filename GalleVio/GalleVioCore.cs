@@ -20,7 +20,7 @@ namespace GalleVio
         {
             // Writes one file per call, named by the second, so two calls in the same second
             // overwrite each other; the directory is not created here.
-            StreamWriter sw = new StreamWriter(HttpRuntime.AppDomainAppPath.ToString() + GetValue("gallevio_log_id") + "\\" + "\\gallevio_pay_log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, Encoding.Default);
+            StreamWriter sw = new StreamWriter(HttpRuntime.AppDomainAppPath + GetValue("gallevio_log_id") + "\\" + "\\gallevio_pay_log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, Encoding.Default);
             sw.Write(sWord);
             sw.Close();
         }
@@ -31,7 +31,7 @@ namespace GalleVio
         /// </summary>
         public static void LogResult(string msg = "", string type = "汇付天下支付类")
         {
-            string logPath = HttpRuntime.AppDomainAppPath.ToString() + GetValue("gallevio_log_id") + "\\";
+            string logPath = HttpRuntime.AppDomainAppPath + GetValue("gallevio_log_id") + "\\";
             string date = DateTime.Now.ToString("yyyy-MM-dd");
 
             //如果日志目录不存在则创建
@@ -51,7 +51,7 @@ namespace GalleVio
 
         public static void LogResultOS(string msg = "", string type = "汇付天下支付类")
         {
-            string logPath = HttpRuntime.AppDomainAppPath.ToString() + GetValue("gallevio_log_id") + "\\";
+            string logPath = HttpRuntime.AppDomainAppPath + GetValue("gallevio_log_id") + "\\";
             string date = "os_" + DateTime.Now.ToString("yyyy-MM-dd");
             if (!Directory.Exists(logPath))
             {
@@ -68,7 +68,7 @@ namespace GalleVio
         {
             // Throws NullReferenceException when the key is absent from appSettings, so every key
             // read must be configured.
-            return ConfigurationManager.AppSettings[key].ToString().Trim();
+            return ConfigurationManager.AppSettings[key].Trim();
         }
 
         /// <summary>

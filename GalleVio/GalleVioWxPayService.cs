@@ -55,7 +55,7 @@ namespace GalleVio
             sParaTemp2.Add("sign_type", "RSA2");
 
             string strSendData = (sParaTemp2.Count != 0) ? JsonConvert.SerializeObject(sParaTemp2) : "";//将sign放入请求报文中
-            GalleVioCore.LogResult("strJsonData报备参数：" + strSendData.ToString());
+            GalleVioCore.LogResult("strJsonData报备参数：" + strSendData);
 
             string bodyRST2 = UtilHelper.GetPostRSA2(strInterfaceUrl, strGalleVioProId, strSendData);
             GalleVioCore.LogResult("报备报文返回：" + bodyRST2);
@@ -165,7 +165,7 @@ namespace GalleVio
             sParaTemp2.Add("product_id", strGalleVioProId);
 
             string strSendData = (sParaTemp2.Count != 0) ? JsonConvert.SerializeObject(sParaTemp2) : "";//将sign放入请求报文中
-            GalleVioCore.LogResult("strJsonData开通支付宝加签后：" + strSendData.ToString());
+            GalleVioCore.LogResult("strJsonData开通支付宝加签后：" + strSendData);
             #endregion
 
             GalleVioCore.LogResult("strInterfaceUrl开通支付宝接口地址：" + strInterfaceUrl);

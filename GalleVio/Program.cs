@@ -11,16 +11,16 @@ namespace GalleVio
 
         static void Main(string[] args)
         {
-            // The exact characters of m are what get signed and verified, so changing the sample
+            // The exact characters of data are what get signed and verified, so changing the sample
             // changes every signature.
-            string m = "{'sys_id' : 'test'}";
-            string n = RsaUtils.sign(RSA_PRIVATE_KEY, m, "SHA256");
-            Console.WriteLine("sign=" + n);
-            // n is replaced with a fixed signature, so the check below tests that value, not the
+            string data = "{'sys_id' : 'test'}";
+            string signature = RsaUtils.sign(RSA_PRIVATE_KEY, data, "SHA256");
+            Console.WriteLine("sign=" + signature);
+            // signature is replaced with a fixed signature, so the check below tests that value, not the
             // one just printed.
-            n = "fMo4wMkNi/pVs18y3W1ZoZ1jZ3qPpzxUFE3iC1A4f0hbW5h+RioyitbwTNL04HFHg1pkvHMKcklmOZjLYp2oI4xQxNXsCHW2G8Mhmk6dO65BXW3oqpcM2PyvYRWy292V1TCc0CIHkuvEdnbj9G7c9a9YbjAGBMd/UUscnV/QEqohFJ0ZqHFeUPz3JvQdIo8S8jMzpKTIBXbS1MxuM0meGgVa104eDKq9hSy3aNRCkQJ+eaKbfVylr5lpupGFhAJfyOFG2gRuPm37uGa3ruLO1giIQlP0BAU6v/tUk1g1tJxNb37bLLXtSIV5xwxYWNiaZnJpkvTFFrLLZHZagS2rxg==";
-            bool o = RsaUtils.verfySign(RSA_PUBLIC_KEY, n, m, "SHA256", "UTF-8");
-            Console.WriteLine("isValid=" + o.ToString());
+            signature = "fMo4wMkNi/pVs18y3W1ZoZ1jZ3qPpzxUFE3iC1A4f0hbW5h+RioyitbwTNL04HFHg1pkvHMKcklmOZjLYp2oI4xQxNXsCHW2G8Mhmk6dO65BXW3oqpcM2PyvYRWy292V1TCc0CIHkuvEdnbj9G7c9a9YbjAGBMd/UUscnV/QEqohFJ0ZqHFeUPz3JvQdIo8S8jMzpKTIBXbS1MxuM0meGgVa104eDKq9hSy3aNRCkQJ+eaKbfVylr5lpupGFhAJfyOFG2gRuPm37uGa3ruLO1giIQlP0BAU6v/tUk1g1tJxNb37bLLXtSIV5xwxYWNiaZnJpkvTFFrLLZHZagS2rxg==";
+            bool isValid = RsaUtils.verfySign(RSA_PUBLIC_KEY, signature, data, "SHA256", "UTF-8");
+            Console.WriteLine("isValid=" + isValid.ToString());
         }
     }
 }

@@ -8,12 +8,12 @@ namespace GalleVio {
 	
 	public static class RSAExtensions {
 		public static void FromPublicKeyJavaString(this RSA rsa, string publicJavaKey) {
-			var ypk = (RsaKeyParameters)PublicKeyFactory.CreateKey(Convert.FromBase64String(publicJavaKey));
+			var publicKeyParam = (RsaKeyParameters)PublicKeyFactory.CreateKey(Convert.FromBase64String(publicJavaKey));
 			// The DER key is rebuilt as RSA XML for FromXmlString; unsigned bytes drop
 			// BigInteger's leading zero sign byte.
 			var xmlPublicKey = string.Format("<RSAKeyValue><Modulus>{0}</Modulus><Exponent>{1}</Exponent></RSAKeyValue>",
-				Convert.ToBase64String(ypk.Modulus.ToByteArrayUnsigned()),
-				Convert.ToBase64String(ypk.Exponent.ToByteArrayUnsigned()));
+				Convert.ToBase64String(publicKeyParam.Modulus.ToByteArrayUnsigned()),
+				Convert.ToBase64String(publicKeyParam.Exponent.ToByteArrayUnsigned()));
 			rsa.FromXmlString(xmlPublicKey);
 		}
 	}
