@@ -120,8 +120,7 @@ namespace OrderApi
 
             DAL dal = new DAL();
 
-             bool bol= dal.IsPayOk(strOrderID);
-            if (!bol)
+            if (!dal.IsPayOk(strOrderID))
             {
                 if (rspDic.Count > 0)
                 {
@@ -157,7 +156,7 @@ namespace OrderApi
                             else
                             {
                                 decimal dActual_Fee = decimal.Parse(strActual_Fee) * 100;
-                                dActual_Fee = decimal.Round(decimal.Parse(dActual_Fee.ToString()), 0);
+                                dActual_Fee = decimal.Round(dActual_Fee, 0);
                                 if (dActual_Fee.ToString() == strTotal_fee)
                                 {
                                     Tuple<int,int> tuple = dal.SuccReturn_repair(strTerminal_trace, strChannel_trade_no);
@@ -272,8 +271,7 @@ namespace OrderApi
 
 
 
-            bool bol = dal.IsPayOk(strOrderID);
-            if (bol)
+            if (dal.IsPayOk(strOrderID))
             {
                 if (rspDic.Count > 0)
                 {
@@ -306,7 +304,7 @@ namespace OrderApi
                             else
                             {
                                 decimal dActualFees = decimal.Parse(strActual_Fee) * 100;
-                                dActualFees = decimal.Round(decimal.Parse(dActualFees.ToString()), 0);
+                                dActualFees = decimal.Round(dActualFees, 0);
                                 decimal dSettleAmt = string.IsNullOrWhiteSpace(refund_fee) ? 0 : decimal.Parse(refund_fee);
                                 OrderCore.LogResultOS("dActualFees：" + dActualFees.ToString() + "，dSettleAmt：" + dSettleAmt.ToString(), strLogName);
                                 if (dActualFees >= dSettleAmt)

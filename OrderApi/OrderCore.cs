@@ -14,7 +14,7 @@ namespace OrderApi
       /// <param name="sWord">日志内容</param>
       public static void LogResult1(string sWord)
         {
-            System.IO.StreamWriter sw = new System.IO.StreamWriter(System.Web.HttpRuntime.AppDomainAppPath.ToString() + GetValue("order_log_id") + "\\" + "\\order_pay_log_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
+            System.IO.StreamWriter sw = new System.IO.StreamWriter(System.Web.HttpRuntime.AppDomainAppPath + GetValue("order_log_id") + "\\" + "\\order_pay_log_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
             sw.Write(sWord);
             sw.Close();
         }
@@ -25,7 +25,7 @@ namespace OrderApi
         public static void LogResult(string msg = "", string type = "订单类")
         {
           
-            var dirpath =System.Web.HttpRuntime.AppDomainAppPath.ToString() + GetValue("order_log_id") + "\\";
+            var dirpath =System.Web.HttpRuntime.AppDomainAppPath + GetValue("order_log_id") + "\\";
             var datepath = DateTime.Now.ToString("yyyy-MM-dd");
            
             if (!System.IO.Directory.Exists(dirpath))
@@ -45,7 +45,7 @@ namespace OrderApi
         public static void LogResultOS(string msg = "", string type = "订单类")
         {
 
-            var dirpath =System.Web.HttpRuntime.AppDomainAppPath.ToString() + GetValue("order_log_id") + "\\";
+            var dirpath =System.Web.HttpRuntime.AppDomainAppPath + GetValue("order_log_id") + "\\";
             var datepath ="os_"+ DateTime.Now.ToString("yyyy-MM-dd");
 
             if (!System.IO.Directory.Exists(dirpath))
@@ -69,7 +69,7 @@ namespace OrderApi
         /// <returns></returns>
         public static string GetValue(string key)
         {
-            return ConfigurationManager.AppSettings[key].ToString().Trim();
+            return ConfigurationManager.AppSettings[key].Trim();
         }
     }
 }
