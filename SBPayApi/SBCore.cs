@@ -19,7 +19,7 @@ namespace SBPayApi
         /// </summary>
         public static void LogResult1(string sWord)
         {
-            StreamWriter StreamWriter = new StreamWriter(HttpRuntime.AppDomainAppPath.ToString() + GetValue("sb_log_id") + "\\" + "\\sb_pay_log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
+            StreamWriter StreamWriter = new StreamWriter(HttpRuntime.AppDomainAppPath + GetValue("sb_log_id") + "\\" + "\\sb_pay_log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
             StreamWriter.Write(sWord);
             StreamWriter.Close();
         }
@@ -32,7 +32,7 @@ namespace SBPayApi
         {
             // The folder name comes from the sb_log_id setting under the application root, created
             // on first use.
-            string str = HttpRuntime.AppDomainAppPath.ToString() + GetValue("sb_log_id") + "\\";
+            string str = HttpRuntime.AppDomainAppPath + GetValue("sb_log_id") + "\\";
             string time = System.DateTime.Now.ToString("yyyy-MM-dd");
 
             if (!Directory.Exists(str))
@@ -55,7 +55,7 @@ namespace SBPayApi
         /// </summary>
         public static void LogResultOS(string msg = "", string type = "扫呗支付类")
         {
-            string str = HttpRuntime.AppDomainAppPath.ToString() + GetValue("sb_log_id") + "\\";
+            string str = HttpRuntime.AppDomainAppPath + GetValue("sb_log_id") + "\\";
             string time = "os_" + System.DateTime.Now.ToString("yyyy-MM-dd");
 
             if (!Directory.Exists(str))
@@ -74,11 +74,11 @@ namespace SBPayApi
         }
         /// <summary>
         /// Throws if the key is absent from appSettings, because the null result is dereferenced
-        /// before trimming.
+        /// by Trim.
         /// </summary>
         static public string GetValue(string key)
         {
-            return ConfigurationManager.AppSettings[key].ToString().Trim();
+            return ConfigurationManager.AppSettings[key].Trim();
         }
     }
 }

@@ -417,17 +417,17 @@ namespace SBPayApi
                 }
                 if (kvp.Key.ToLower() == "rule_list_json")
                 {
-                    if (!string.IsNullOrWhiteSpace(kvp.Value.ToString()))
+                    if (!string.IsNullOrWhiteSpace(kvp.Value))
                     {
                         // The rule list is JSON-serialized as a string, so it gains surrounding
                         // quotes and escaped inner quotes, e.g. [1] becomes "[1]".
-                        ndic.Add(kvp.Key, JsonConvert.SerializeObject(kvp.Value.ToString()));
+                        ndic.Add(kvp.Key, JsonConvert.SerializeObject(kvp.Value));
                     }
                    
                 }
                 else
                 {
-                    ndic.Add(kvp.Key, kvp.Value.ToString());
+                    ndic.Add(kvp.Key, kvp.Value);
                 }
               
             }

@@ -30,7 +30,7 @@ namespace SBPayApi
             // Only the fields added so far go into the signature; terminal_ip, open_id,
             // order_body, notify_url, attach and goods_detail are added after it and sent
             // unsigned. Moving any field above this line changes which fields are signed.
-            String shaSing = SBUtil.Md5Encryption(data, true);
+            String keySign = SBUtil.Md5Encryption(data, true);
             //签名因子
             data.Add("terminal_ip", strIp);
             data.Add("open_id", strOpenID);
@@ -40,7 +40,7 @@ namespace SBPayApi
             data.Add("goods_detail", "");
             // key_sign is added only after the hash is computed, so the signature never covers
             // itself.
-            data.Add("key_sign", shaSing);
+            data.Add("key_sign", keySign);
 
             //调用API接口进行生成订单
             String reqJson = JsonConvert.SerializeObject(data);
@@ -54,7 +54,7 @@ namespace SBPayApi
             Dictionary<string, string> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
                 // map and param are two separate views of the same reply. map is what gets
                 // re-signed for the check, and param is what the caller receives.
                 Dictionary<string, string> map = SBUtil.BuildParamFilter(respMap);
@@ -97,9 +97,9 @@ namespace SBPayApi
             // Query, refund and the allocate calls sign with Md5Encryp, while AddOrder and
             // BatchAllocate use Md5Encryption. The two helpers are not interchangeable, so each
             // endpoint must keep the one it uses here.
-            String shaSing = SBUtil.Md5Encryp(data, true);
+            String keySign = SBUtil.Md5Encryp(data, true);
             // pay_trace and pay_time are added after key_sign, so they are sent but not signed.
-            data.Add("key_sign", shaSing);
+            data.Add("key_sign", keySign);
             data.Add("pay_trace", out_trade_no);
             data.Add("pay_time", strOrderTime);
 
@@ -113,7 +113,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
                 //验证签名
@@ -152,8 +152,8 @@ namespace SBPayApi
             data.Add("terminal_time", strOrderTime);
             data.Add("refund_fee", strActualRefundFees);
             data.Add("out_trade_no", strWxOrderId);
-            String shaSing = SBUtil.Md5Encryp(data, true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5Encryp(data, true);
+            data.Add("key_sign", keySign);
 
 
 
@@ -167,7 +167,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>; ;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderRefundParamFilter(respMap), false);
                 //验证签名
@@ -224,8 +224,8 @@ namespace SBPayApi
             data.Add("trans_type", "0");
             data.Add("attach", "");
             data.Add("notify_url", "");
-            String shaSing = SBUtil.Md5Encryption(data, true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5Encryption(data, true);
+            data.Add("key_sign", keySign);
 
 
             String reqJson = JsonConvert.SerializeObject(data);
@@ -237,7 +237,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
                 //验证签名
@@ -289,8 +289,8 @@ namespace SBPayApi
             // Contract requests are filtered by GenerateContractParamFilter and then signed with
             // Md5EncrypMch. That differs from the order endpoints, yet the reply is still checked
             // with Md5Encryp.
-            String shaSing = SBUtil.Md5EncrypMch(SBUtil.GenerateContractParamFilter(data), true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5EncrypMch(SBUtil.GenerateContractParamFilter(data), true);
+            data.Add("key_sign", keySign);
 
             String reqJson = JsonConvert.SerializeObject(data);
             SBCore.LogResult("分账规则电子协议生成请求报文:" + reqJson, "扫呗支付类");
@@ -301,7 +301,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
                 //验证签名
@@ -335,8 +335,8 @@ namespace SBPayApi
 
             // SignContract reuses the contract filter and the Md5EncrypMch signing of
             // GenerateContract, and its log text reuses the contract-generation wording.
-            String shaSing = SBUtil.Md5EncrypMch(SBUtil.GenerateContractParamFilter(data), true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5EncrypMch(SBUtil.GenerateContractParamFilter(data), true);
+            data.Add("key_sign", keySign);
 
             String reqJson = JsonConvert.SerializeObject(data);
             SBCore.LogResult("分账规则电子协议生成请求报文:" + reqJson, "扫呗支付类");
@@ -347,7 +347,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>; ;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
                 //验证签名
@@ -388,8 +388,8 @@ namespace SBPayApi
             data.Add("attach", "");
             // Every field in this method is added before signing, so the whole request, order_body
             // and attach included, is covered.
-            String shaSing = SBUtil.Md5Encryp(data, true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5Encryp(data, true);
+            data.Add("key_sign", keySign);
 
             String reqJson = JsonConvert.SerializeObject(data);
             SBCore.LogResult("订单查询请求报文:" + reqJson, "扫呗支付类");
@@ -400,7 +400,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
 
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
@@ -437,8 +437,8 @@ namespace SBPayApi
             data.Add("out_trade_no", "11");
             // Unlike OrderQuery, pay_trace and pay_time are added before the hash here, so they
             // are signed.
-            String shaSing = SBUtil.Md5Encryp(data, true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5Encryp(data, true);
+            data.Add("key_sign", keySign);
 
             String reqJson = JsonConvert.SerializeObject(data);
             SBCore.LogResult("订单查询请求报文:" + reqJson, "扫呗支付类");
@@ -449,7 +449,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;                ;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
 
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
@@ -484,8 +484,8 @@ namespace SBPayApi
             data.Add("pay_trace", out_trade_no);
             data.Add("pay_time", strOrderTime);
             data.Add("out_trade_no", "11");
-            String shaSing = SBUtil.Md5Encryp(data, true);
-            data.Add("key_sign", shaSing);
+            String keySign = SBUtil.Md5Encryp(data, true);
+            data.Add("key_sign", keySign);
 
             String reqJson = JsonConvert.SerializeObject(data);
             SBCore.LogResult("订单查询请求报文:" + reqJson, "扫呗支付类");
@@ -496,7 +496,7 @@ namespace SBPayApi
             Dictionary<String, String> respMap = JsonConvert.DeserializeObject(respons, typeof(Dictionary<string, string>)) as Dictionary<String, String>;
             if ("01".Equals(respMap["return_code"]))
             {
-                String mySign = respMap["key_sign"].ToString();
+                String mySign = respMap["key_sign"];
 
                 //签名因子
                 String mySelfSign = SBUtil.Md5Encryp(SBUtil.OrderQuerParamFilter(respMap), false);
