@@ -53,8 +53,7 @@ namespace WelraRexApi
             WelrarexSdk sdk = WelrarexSdk.getInstance(APPID, APPSECRET, OPENEPUBK, APPDPRIK, OPENVPUBK, APPSPRIK);
 
 
-            string retbody = sdk.getCallBackJson(callBackData);
-            return retbody;
+            return sdk.getCallBackJson(callBackData);
         }
 
         /// <summary>
@@ -66,7 +65,7 @@ namespace WelraRexApi
         {
             // AppDomainAppPath already ends with a separator, and a second one is added below as
             // well; Windows accepts the doubled separator.
-            string root_path = HttpRuntime.AppDomainAppPath.ToString() + GetValue("welrarex_log_id") + "\\";
+            string root_path = HttpRuntime.AppDomainAppPath + GetValue("welrarex_log_id") + "\\";
             // One file per local calendar day, for example 2024-03-05.txt, so a line's date and
             // its file always agree.
             string fileName = DateTime.Now.ToString("yyyy-MM-dd");
@@ -94,7 +93,7 @@ namespace WelraRexApi
         /// <param name="type"></param>
         public static void LogResultOS(string msg = "", string type = "四川农信支付类")
         {
-            string root_path = HttpRuntime.AppDomainAppPath.ToString() + GetValue("welrarex_log_id") + "\\";
+            string root_path = HttpRuntime.AppDomainAppPath + GetValue("welrarex_log_id") + "\\";
 
             // The os_ prefix keeps these entries in a separate daily file beside the main log in
             // the same folder.
@@ -119,9 +118,9 @@ namespace WelraRexApi
         /// <returns></returns>
         public static string GetValue(string key)
         {
-            // A missing key makes the indexer return null and ToString throw; values are trimmed,
+            // A missing key makes the indexer return null and Trim throw; values are trimmed,
             // so stray spaces in the config file do no harm.
-            return System.Configuration.ConfigurationManager.AppSettings[key].ToString().Trim();
+            return System.Configuration.ConfigurationManager.AppSettings[key].Trim();
         }
 
         /// <summary>
