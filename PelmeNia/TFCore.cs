@@ -17,13 +17,13 @@ namespace PelmeNia
         /// </summary>
         public static void LogResult1(string sWord)
         {
-            StreamWriter sw = new StreamWriter(System.Web.HttpRuntime.AppDomainAppPath.ToString() + TFCore.GetValue("tf_log_id") + "\\" + "\\tf_pay_log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
+            StreamWriter sw = new StreamWriter(System.Web.HttpRuntime.AppDomainAppPath + TFCore.GetValue("tf_log_id") + "\\" + "\\tf_pay_log_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
             sw.Write(sWord);
             sw.Close();
         }
         public static void LogResult(string msg = "", string type = "天府支付类")
         {
-            string path = System.Web.HttpRuntime.AppDomainAppPath.ToString() + TFCore.GetValue("tf_log_id") + "\\";
+            string path = System.Web.HttpRuntime.AppDomainAppPath + TFCore.GetValue("tf_log_id") + "\\";
             string date = System.DateTime.Now.ToString("yyyy-MM-dd");
             if (!Directory.Exists(path))
             {
@@ -38,7 +38,7 @@ namespace PelmeNia
 
         public static void LogResultOS(string msg = "",string type = "天府支付类")
         {
-            string path = System.Web.HttpRuntime.AppDomainAppPath.ToString() + TFCore.GetValue("tf_log_id") + "\\";
+            string path = System.Web.HttpRuntime.AppDomainAppPath + TFCore.GetValue("tf_log_id") + "\\";
             string date = "os_" + System.DateTime.Now.ToString("yyyy-MM-dd");
             if (!Directory.Exists(path))
             {

@@ -20,10 +20,9 @@ namespace PelmeNia
             webrequest.Method = "POST";
             webrequest.ContentType = "application/json";
             webrequest.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-            string sendcontent = strPostData;
             using (StreamWriter sw = new StreamWriter(webrequest.GetRequestStream()))
             {
-                sw.Write(sendcontent);
+                sw.Write(strPostData);
                 sw.Close();
             }
             using HttpWebResponse webreponse = (HttpWebResponse)webrequest.GetResponse();

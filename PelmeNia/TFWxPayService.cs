@@ -162,9 +162,9 @@ namespace PelmeNia
             //1.二次构造参数
             var paramFilter = TFUtil.BuildParamFilter(param);
             //2.参数排序
-            var noSignStr = TFUtil.MD5Encrypt(TFUtil.BuildParamStr(paramFilter), TFCore.GetValue("tf_appkey"));
+            var strSign = TFUtil.MD5Encrypt(TFUtil.BuildParamStr(paramFilter), TFCore.GetValue("tf_appkey"));
             //3.获得签名
-            paramFilter.Add("sign", noSignStr);
+            paramFilter.Add("sign", strSign);
             //4.增加签名参数
             paramFilter.Add("sign_type", "MD5");  //签名类型
 
@@ -200,9 +200,9 @@ namespace PelmeNia
             //1.二次构造参数
             var paramFilter = TFUtil.BuildParamFilter(param);
             //2.参数排序
-            var noSignStr = TFUtil.MD5Encrypt(TFUtil.BuildParamStr(paramFilter), TFCore.GetValue("tf_appkey"));
+            var strSign = TFUtil.MD5Encrypt(TFUtil.BuildParamStr(paramFilter), TFCore.GetValue("tf_appkey"));
             //3.加签
-            paramFilter.Add("sign", noSignStr);
+            paramFilter.Add("sign", strSign);
             //4.增加签名参数
             paramFilter.Add("sign_type", "MD5");  //签名类型
 
