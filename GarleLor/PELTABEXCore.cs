@@ -11,7 +11,7 @@ namespace GarleLor
         private static readonly object Sync = new object();
         public static void LogResult1(string sWord)
         {
-            string strFileDir = HttpRuntime.AppDomainAppPath.ToString() + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
+            string strFileDir = HttpRuntime.AppDomainAppPath + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
             StreamWriter sw = new StreamWriter(strFileDir + "\\xzrcu_pay_log_" + System.DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt", false, System.Text.Encoding.Default);
             sw.Write(sWord);
             sw.Close();
@@ -24,7 +24,7 @@ namespace GarleLor
         /// <param name="type"></param>
         public static void LogResult(string msg = "", string type = "示例银行支付类")
         {
-            string path = HttpRuntime.AppDomainAppPath.ToString() + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
+            string path = HttpRuntime.AppDomainAppPath + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
             String suffix = DateTime.Now.ToString("yyyy-MM-dd");
             //文件夹不存在则创建文件夹
             if (!Directory.Exists(path))
@@ -45,7 +45,7 @@ namespace GarleLor
         /// <param name="type"></param>
         public static void LogResultOS(string msg = "", string type = "示例银行支付类")
         {
-            string path = HttpRuntime.AppDomainAppPath.ToString() + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
+            string path = HttpRuntime.AppDomainAppPath + PELTABEXCore.GetValue("xzrcu_log_id") + "\\";
             String suffix = "os_" + DateTime.Now.ToString("yyyy-MM-dd");
             //文件夹不存在则创建文件夹
             if (!Directory.Exists(path))
@@ -66,7 +66,7 @@ namespace GarleLor
         /// <returns></returns>
         public static string GetValue(string key)
         {
-            return ConfigurationManager.AppSettings[key].ToString().Trim();
+            return ConfigurationManager.AppSettings[key].Trim();
         }
     }
 }

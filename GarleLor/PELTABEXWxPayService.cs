@@ -103,10 +103,10 @@ namespace GarleLor
             string strEntry = PELTABEXUtil.GetWxParamFilter(dic);
             string strQueryUrl = PELTABEXCore.GetValue("xzrcu_orderQueryInterface") + "?" + strEntry;
             PELTABEXCore.LogResult("订单查询请求报文:" + strQueryUrl, "示例银行支付类");
-            string resultCode = PELTABEXUtil.HttpGet(strQueryUrl);
-            PELTABEXCore.LogResult("订单查询返回报文:" + resultCode, "示例银行支付类");
+            string strReturnJson = PELTABEXUtil.HttpGet(strQueryUrl);
+            PELTABEXCore.LogResult("订单查询返回报文:" + strReturnJson, "示例银行支付类");
 
-            Dictionary<string, string> result = (Dictionary<string, string>)JsonConvert.DeserializeObject(resultCode, typeof(Dictionary<string, string>));
+            Dictionary<string, string> result = (Dictionary<string, string>)JsonConvert.DeserializeObject(strReturnJson, typeof(Dictionary<string, string>));
             if ("SUCCESS".Equals(result["ReturnCode"]))
             {
                 return result;

@@ -83,7 +83,7 @@ namespace GarleLor
                                         else
                                         {
                                             decimal dOldPrice = (decimal.Parse(strOldPrice)) * 100;
-                                            dOldPrice = decimal.Round(decimal.Parse(dOldPrice.ToString()), 0);
+                                            dOldPrice = decimal.Round(dOldPrice, 0);
 
                                             if (dOldPrice.ToString() == decimal.Round(decimal.Parse(total_fee) * 100, 0).ToString())
                                             {
