@@ -22,7 +22,7 @@ namespace CalbeZo
         /// <returns></returns>
         public static string GetValue(string key)
         {
-            return ConfigurationManager.AppSettings[key].ToString().Trim();
+            return ConfigurationManager.AppSettings[key].Trim();
         }
     }
 }

@@ -54,11 +54,11 @@ namespace CalbeZo
             IXNEDORCore.LogResult(strQueryType + "-Hash摘要：" + SM2Util.GetDigestSHA256(strPostData), "示例银行支付类");
 
             //请求报文加签
-            string strData = SM2Util.Sign(strPostData, strPrivateKey);//待签的原始报文内容
-            IXNEDORCore.LogResult(strQueryType + "-报文加签：" + strData, "示例银行支付类");
+            string strSign = SM2Util.Sign(strPostData, strPrivateKey);//报文签名
+            IXNEDORCore.LogResult(strQueryType + "-报文加签：" + strSign, "示例银行支付类");
 
             //调用国密网银
-            var data = UtilHelper.GetPostRSAGM(strReqUrl, strData, strPostData, strGmFilePath);
+            var data = UtilHelper.GetPostRSAGM(strReqUrl, strSign, strPostData, strGmFilePath);
 
             // An empty reply dictionary is treated as a transport failure. A non-empty reply
             // without "sign" or "data" throws KeyNotFoundException instead.
@@ -148,11 +148,11 @@ namespace CalbeZo
             IXNEDORCore.LogResult("关闭订单Hash摘要：" + SM2Util.GetDigestSHA256(strPostData), "示例银行支付类");
 
             //请求报文加签
-            string strData = SM2Util.Sign(strPostData, strPrivateKey);//待签的原始报文内容
-            IXNEDORCore.LogResult("关闭订单-报文加签：" + strData, "示例银行支付类");
+            string strSign = SM2Util.Sign(strPostData, strPrivateKey);//报文签名
+            IXNEDORCore.LogResult("关闭订单-报文加签：" + strSign, "示例银行支付类");
 
             //调用国密网银
-            var data = UtilHelper.GetPostRSAGM(strReqUrl, strData, strPostData, strGmFilePath);
+            var data = UtilHelper.GetPostRSAGM(strReqUrl, strSign, strPostData, strGmFilePath);
 
             if (data.Count > 0)
             {
