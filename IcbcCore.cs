@@ -18,6 +18,6 @@ public class IcbcCore
     /// </summary>
     public static string GetValue(string key)
     {
-        return ConfigurationManager.AppSettings[key].ToString().Trim();
+        return ConfigurationManager.AppSettings[key].Trim();
     }
 }
