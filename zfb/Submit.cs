@@ -24,11 +24,11 @@ namespace zfb
             Dictionary<string, string> sPara = sParaTemp.Where(p => p.Key != "sign" && p.Key != "sign_type" && !string.IsNullOrEmpty(p.Value))
                 .ToDictionary(p => p.Key, p => p.Value);
             string prestr = string.Join("&", sPara.OrderBy(p => p.Key, StringComparer.Ordinal).Select(p => p.Key + "=" + p.Value));
-            sPara.Add("sign", Md5(prestr + Config1.key));
-            sPara.Add("sign_type", Config1.sign_type);
+            sPara.Add("sign", Md5(prestr + Config.key));
+            sPara.Add("sign_type", Config.sign_type);
 
             StringBuilder sbHtml = new StringBuilder();
-            sbHtml.Append("<form id='alipaysubmit' name='alipaysubmit' action='" + Config1.gateway + "' method='" + strMethod.ToLower() + "'>");
+            sbHtml.Append("<form id='alipaysubmit' name='alipaysubmit' action='" + Config.gateway + "' method='" + strMethod.ToLower() + "'>");
             foreach (KeyValuePair<string, string> temp in sPara)
             {
                 sbHtml.Append("<input type='hidden' name='" + temp.Key + "' value='" + HttpUtility.HtmlAttributeEncode(temp.Value) + "'/>");
@@ -41,7 +41,7 @@ namespace zfb
         {
             using (MD5 md5 = MD5.Create())
             {
-                return string.Concat(md5.ComputeHash(Encoding.GetEncoding(Config1.input_charset).GetBytes(text)).Select(b => b.ToString("x2")));
+                return string.Concat(md5.ComputeHash(Encoding.GetEncoding(Config.input_charset).GetBytes(text)).Select(b => b.ToString("x2")));
             }
         }
     }

@@ -35,14 +35,14 @@ namespace ALRITOR.DORRIVIO.common
             string body = openid;
             //构造要请求的参数数组，无需改动
             SortedDictionary<string, string> sParaTemp = new SortedDictionary<string, string>();
-            sParaTemp.Add("partner", zfb.Config1.partner);
-            sParaTemp.Add("seller_id", zfb.Config1.seller_id);
+            sParaTemp.Add("partner", zfb.Config.partner);
+            sParaTemp.Add("seller_id", zfb.Config.seller_id);
 
-            sParaTemp.Add("_input_charset", zfb.Config1.input_charset.ToLower());
-            sParaTemp.Add("service", zfb.Config1.service);
-            sParaTemp.Add("payment_type", zfb.Config1.payment_type);
-            sParaTemp.Add("notify_url", zfb.Config1.notify_url);
-            sParaTemp.Add("return_url", zfb.Config1.return_url);
+            sParaTemp.Add("_input_charset", zfb.Config.input_charset.ToLower());
+            sParaTemp.Add("service", zfb.Config.service);
+            sParaTemp.Add("payment_type", zfb.Config.payment_type);
+            sParaTemp.Add("notify_url", zfb.Config.notify_url);
+            sParaTemp.Add("return_url", zfb.Config.return_url);
 
             sParaTemp.Add("out_trade_no", out_trade_no);
             sParaTemp.Add("subject", subject);

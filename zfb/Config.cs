@@ -3,7 +3,7 @@ namespace zfb
     /// <summary>
     /// 支付宝即时到账接口配置：合作身份者ID、密钥、网关和通知地址取自web.config
     /// </summary>
-    public class Config1
+    public class Config
     {
         /// <summary>
         /// 合作身份者ID，以2088开头的16位纯数字
