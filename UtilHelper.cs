@@ -226,7 +226,6 @@ public class UtilHelper
         using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
         StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding("utf-8"));
         strResult = sr.ReadToEnd();
-        response.Close();
         return strResult;
     }
 
@@ -299,9 +298,7 @@ public class UtilHelper
         {
             enc = "UTF-8";//默认为UTF-8
         }
-        string strResult = new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(enc)).ReadToEnd();
-        response.Close();
-        return strResult;
+        return new StreamReader(response.GetResponseStream(), Encoding.GetEncoding(enc)).ReadToEnd();
     }
 
 

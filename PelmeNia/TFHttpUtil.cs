@@ -31,7 +31,6 @@ namespace PelmeNia
                 encoding = "UTF-8"; //默认编码
 
             string replyValue = new StreamReader(webreponse.GetResponseStream(), Encoding.GetEncoding(encoding)).ReadToEnd();
-            webreponse.Close();
             return replyValue;
         }
 
